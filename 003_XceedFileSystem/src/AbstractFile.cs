@@ -1165,9 +1165,9 @@ namespace Xceed.FileSystem
 
         m_sourceFile.DoCopyToComplete( this.SessionInternal, m_destination, this.ReplaceExistingFilesInternal, m_destinationFile, m_created, success, exception );
 
-        // For a file item this raises completed-byte progress a second time, after Process has
-        // already done so.
-        if( this.ItemPairInternal.current is AbstractFile )
+        // For a copied file item this raises completed-byte progress a second time, after Process
+        // has already done so; a failed file's bytes stay undone.
+        if( success && ( this.ItemPairInternal.current is AbstractFile ) )
           this.SessionInternal.OnBytesCompleted( this.ByteProgressionEventArgsInternal );
 
         base.Complete( success, exception );

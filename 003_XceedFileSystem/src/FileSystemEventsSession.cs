@@ -474,16 +474,14 @@ namespace Xceed.FileSystem
     }
 
     /// <summary>
-    /// Subtracts the file's processed bytes from the overall count when a file is rolled back. Its
-    /// own count is not reset.
+    /// Subtracts the file's processed bytes from the overall count when a file is rolled back, and
+    /// resets its own count, so that a retry counts the file from zero.
     /// </summary>
     public void OnUndoBytesProcessed( ByteProgressionEventArgs byteProgressionArgs )
     {
       if( m_events.WantsByteProgression )
       {
-        ProgressionInfo currentFileBytes = byteProgressionArgs.CurrentFileBytes;
-
-        m_allFilesBytes.Processed -= currentFileBytes.Processed;
+        OnUndoBytesProcessed( byteProgressionArgs.CurrentFileBytes );
       }
     }
 
@@ -491,7 +489,8 @@ namespace Xceed.FileSystem
     {
       if( m_events.WantsByteProgression )
       {
-        m_allFilesBytes.Processed -= currentFileBytes.Processed;
+        m_allFilesBytes.IncrementProcessed( -currentFileBytes.Processed );
+        currentFileBytes.Processed = 0;
       }
     }
 
@@ -632,6 +631,7 @@ namespace Xceed.FileSystem
         m_propertiesAppliedEventArgs.CurrentItem = this.CurrentItem;
         m_propertiesAppliedEventArgs.TargetItem = this.TargetItem;
         m_propertiesAppliedEventArgs.Excluded = false;
+        m_propertiesAppliedEventArgs.UserData = m_userData;
 
         try
         {
@@ -641,6 +641,8 @@ namespace Xceed.FileSystem
         {
           throw new TargetInvocationException( error );
         }
+
+        m_userData = m_propertiesAppliedEventArgs.UserData;
       }
     }
 

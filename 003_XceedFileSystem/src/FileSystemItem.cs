@@ -1112,7 +1112,10 @@ namespace Xceed.FileSystem
           {
             currentItemPair = session.GetNextItemPair( false );
             if( currentItemPair != null )
+            {
               currentItemPair.current.DoApplyPropertiesTo( session, currentItemPair.target );
+              session.OnPropertiesApplied();
+            }
           }
           while( currentItemPair != null );
         }

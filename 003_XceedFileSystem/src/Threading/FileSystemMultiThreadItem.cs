@@ -115,7 +115,8 @@ namespace Xceed.FileSystem.Threading
             {
                 // Bytes already counted for this item are rolled back before the handler chooses
                 // an action, so a retry or skip does not count them twice.
-                this.SessionInternal.OnUndoBytesProcessed();
+                if( this.ByteProgressionEventArgsInternal != null )
+                    this.SessionInternal.OnUndoBytesProcessed( this.ByteProgressionEventArgsInternal );
 
                 ItemExceptionAction exceptionAction = this.SessionInternal.OnException( exception, this.ItemPairInternal.current, this.ItemPairInternal.target );
 

@@ -166,7 +166,7 @@ class MultiThreadManager : IDisposable
 
   public static int ComputeEffectiveNumThreads( int numThreads )
   {
-    int processors = Environment.ProcessorCount;
+    int processors = System.Environment.ProcessorCount;
     if( numThreads > MultiThreadManager.MaxThreads )
       numThreads = MultiThreadManager.MaxThreads;
     if( numThreads > MultiThreadManager.MaxWaitObjects )
