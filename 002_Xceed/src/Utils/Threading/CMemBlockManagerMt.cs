@@ -81,7 +81,7 @@ class CMemBlockManagerMt : CMemBlockManager, IDisposable
     Threads.Semaphore_Close( ref Semaphore );
 
     return Threads.Semaphore_Create( ref Semaphore,
-      (long)numLockBlocks, (long)numLockBlocks );
+      numLockBlocks, numLockBlocks );
   }
 
   public uint AllocateSpaceAlways( uint desiredNumberOfBlocks, uint numNoLockBlocks )
