@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Xml.Serialization;
-using Xceed.Grid.Collections;
-using Xceed.Grid.Design;
 using Xceed.Grid.Reporting.Design;
 
 namespace Xceed.Grid.Reporting

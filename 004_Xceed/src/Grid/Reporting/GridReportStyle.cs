@@ -3,8 +3,6 @@ using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Drawing;
 using System.Xml.Serialization;
-using Xceed.Grid.Collections;
-using Xceed.Grid.Design;
 using Xceed.Grid.Reporting.Design;
 using Xceed.Utils.XmlSerialization;
 
