@@ -21,9 +21,14 @@ class CMemBlockManager
     if( ( totalSize / _blockSize != numBlocks ) )
       return false;
 
-    _data = new byte[ totalSize ];
-    if( _data == null )
+    try
+    {
+      _data = new byte[ totalSize ];
+    }
+    catch( OutOfMemoryException )
+    {
       return false;
+    }
 
     uint offset = 0;
     byte[] bytes;

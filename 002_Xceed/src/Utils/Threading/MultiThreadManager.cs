@@ -167,12 +167,12 @@ class MultiThreadManager : IDisposable
   public static int ComputeEffectiveNumThreads( int numThreads )
   {
     int processors = System.Environment.ProcessorCount;
+    if( numThreads < 1 )
+      numThreads = processors;
     if( numThreads > MultiThreadManager.MaxThreads )
       numThreads = MultiThreadManager.MaxThreads;
     if( numThreads > MultiThreadManager.MaxWaitObjects )
       numThreads = MultiThreadManager.MaxWaitObjects;
-    if( numThreads < 1 )
-      numThreads = processors;
 
     return numThreads;
   }
@@ -215,7 +215,7 @@ class MultiThreadManager : IDisposable
     {
       lock( m_setupItemsLock )
       {    
-        if( ( !this.m_items.IsEmpty ) && ( threadIndices.Count < NumThreadsInternal ) )
+        if( ( !this.m_items.IsEmpty ) && ( threadIndices.Count < NumThreadsInternal ) && this.CanSetupNextItem() )
         {
           IMultiThreadItem item = null;
 
@@ -230,21 +230,37 @@ class MultiThreadManager : IDisposable
               this.m_items.TryDequeue(out item);
               if( !item.CanBeProcessed() )
               {
+                // Processed in place, on this thread, in its turn: no item runs, and the buffered
+                // ones, all older, are written first. The free thread's stream writes straight to
+                // the destination.
+                while( this.WriteBufferedCompletedItem( this.refs.RefsList.FirstOrDefault(), this.refs.RefsIndexes.FirstOrDefault() ) )
+                {
+                }
+
                 tryAgain = false;
                 do
                 {
                   try
                   {
-                    item.Setup( null );
+                    info.OutStreamSpec.Init();
+                    item.Setup( info.OutStreamSpec );
                     Exception exception = null;
                     try
                     {
-                      item.Process( out exception );                      
+                      info.OutStreamSpec.SetSeqOutStream( new GenericSequentialWriteStream( item.OpenPhysicalDestination() ) );
+                      info.OutStreamSpec.WriteToRealStream();
+                      item.Process( out exception );
+                    }
+                    catch( Exception ex )
+                    {
+                      exception = ex;
                     }
                     finally
                     {
-                      item.Complete( ( exception == null ), exception );
+                      item.ProcessEnded( exception );
+                      info.OutStreamSpec.ReleaseOutStream();
                     }
+                    item.Complete( ( exception == null ), exception );
                     tryAgain = false; 
                   }
                   catch( Exception ex )
@@ -265,6 +281,7 @@ class MultiThreadManager : IDisposable
               {
                 try
                 {
+                  info.OutStreamSpec.Init();
                   item.Setup( info.OutStreamSpec );
                   tryAgain = false;
                 }
@@ -288,14 +305,13 @@ class MultiThreadManager : IDisposable
 
               if( tryAgain )
               {
-                item.Complete( false, null );
+                item.Reset();
+                QueueItem( item );
                 break; // breaks the for!
               }
 
               info.IsFree = false;
               info.Item = item;
-
-              info.OutStreamSpec.Init();
 
               info.UpdateIndex = mtItemIndex;
               compressingCompletedEvents.Add( info.CompressionCompletedEvent );
@@ -330,16 +346,9 @@ class MultiThreadManager : IDisposable
       {        
         // write ahead
 
-        IList<CMemBlocks2> memRefsList = this.refs.RefsList;
-        CMemBlocks2 memBlocks = null;
-        UInt64 memRefIndexNumber = 0;
-        if( memRefsList.Count > 0 )
+        while( this.WriteBufferedCompletedItem( this.refs.RefsList.FirstOrDefault(), this.refs.RefsIndexes.FirstOrDefault() ) )
         {
-          memBlocks = memRefsList[ 0 ];
-          memRefIndexNumber = this.refs.RefsIndexes[ 0 ];
         }
-        
-        WriteBufferedCompletedItem( memBlocks, memRefIndexNumber );
 
         if( threadIndices.Count > 0 )
         {
@@ -444,6 +453,12 @@ class MultiThreadManager : IDisposable
     } while ( this.HasWork() );
   }
 
+  private bool CanSetupNextItem()
+  {
+    IMultiThreadItem item;
+    return ( !this.m_items.TryPeek( out item ) ) || item.CanBeProcessed() || ( threadIndices.Count == 0 );
+  }
+
   private bool HasWork()
   {
     bool hasWork = ( this.HasThreads() || this.HasBufferedItems() );
@@ -480,7 +495,9 @@ class MultiThreadManager : IDisposable
 
   private bool WriteBufferedCompletedItem( CMemBlocks2 memRef, UInt64 memRefIndexNumber )
   {
-    bool doWrite = ( ( memRef != null ) && ( memRef.Defined) && ( !this.leadThreadDirectWrite ) );
+    // An item is written only once every item queued before it is written: none may still run.
+    bool doWrite = ( ( memRef != null ) && ( memRef.Defined) && ( !this.leadThreadDirectWrite )
+      && ( ( threadIndices.Count == 0 ) || ( memRefIndexNumber < threads.List[ threadIndices[ 0 ] ].UpdateIndex ) ) );
 
     if( doWrite )
     {
