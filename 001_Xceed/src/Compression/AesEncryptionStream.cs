@@ -170,16 +170,9 @@ namespace Xceed.Compression
 
       if( writing )
       {
-        // Check if they are cached.
-        if( rfc2898DeriveBytesManager != null )
-        {
-          // When a cached record is found, its salt and keys are reused and no new random salt is
-          // generated.
-          cachedInformation = rfc2898DeriveBytesManager.FindRfc2898DeriveBytesData(
-            passwordBytes, saltAndKeyLength, out rfc2898DeriveBytesRecord );
-        }
-        else
-          rfc2898DeriveBytesRecord = new Rfc2898DeriveBytesRecord( passwordBytes, saltAndKeyLength );
+        // Each stream written gets a fresh salt, so no two entries share a keystream; the cache
+        // serves reading only.
+        rfc2898DeriveBytesRecord = new Rfc2898DeriveBytesRecord( passwordBytes, saltAndKeyLength );
       }
 
       // Initialize the AES engine.
@@ -239,8 +232,8 @@ namespace Xceed.Compression
         // The 2-byte verifier lets a wrong password be detected before any data is decrypted.
         rfc2898DeriveBytesRecord.VerifierKey = rfc2898DeriveBytes.GetBytes( 2 );
 
-        // Cache this information.
-        if( writing && ( rfc2898DeriveBytesManager != null ) )
+        // Cache this information, once the keys are filled.
+        if( !writing && ( rfc2898DeriveBytesManager != null ) )
           rfc2898DeriveBytesManager.CacheRfc2898DeriveBytesData( rfc2898DeriveBytesRecord );
       }
 

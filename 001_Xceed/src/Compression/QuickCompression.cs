@@ -86,7 +86,7 @@ namespace Xceed.Compression
           return compressedBuffer;
         }
 
-        case CompressionMethod.Deflate64:
+        case CompressionMethod.Deflated64:
         {
           Compressor tempDeflate64 = new ManagedDeflate64Compressor( (int)level );
           byte[] compressedBuffer;
@@ -133,7 +133,7 @@ namespace Xceed.Compression
           return compressedBuffer;
         }
 
-        case CompressionMethod.Lzma:
+        case CompressionMethod.LZMA:
         {
           Compressor tempLzma = CompressorFactory.CreateLzmaCompressor( level );
           byte[] compressedBuffer;
@@ -265,7 +265,7 @@ namespace Xceed.Compression
           return decompressedBuffer;
         }
 
-        case CompressionMethod.Deflate64:
+        case CompressionMethod.Deflated64:
         {
           Decompressor tempDeflate64 = new ManagedDeflate64Decompressor( false, enforceFormatIntegrity );
           bool endOfInput = true;
@@ -316,7 +316,7 @@ namespace Xceed.Compression
           return decompressedBuffer;
         }
 
-        case CompressionMethod.Lzma:
+        case CompressionMethod.LZMA:
         {
           Decompressor tempLzma = DecompressorFactory.CreateLzmaDecompressor();
           bool endOfInput = true;

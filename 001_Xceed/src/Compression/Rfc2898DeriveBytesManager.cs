@@ -109,8 +109,8 @@ namespace Xceed.Compression
     }
 
     /// <summary>
-    /// Returns false after inserting a new record whose keys are still null. The caller must fill
-    /// them in on that same instance.
+    /// Returns false with a new record whose keys are still null. The caller fills them in and
+    /// then caches the record, so no other caller ever gets a record without keys.
     /// </summary>
     public bool ObtainRfc2898DeriveBytesData(byte[] password, byte[] salt, out Rfc2898DeriveBytesRecord record)
     {
@@ -128,9 +128,6 @@ namespace Xceed.Compression
         }
         else
         {
-          index = ~index;
-
-          this.m_data.Insert(index, record);
           found = false;
         }
       }

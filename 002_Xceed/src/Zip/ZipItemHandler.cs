@@ -162,7 +162,7 @@ namespace Xceed.Zip
             if( m_header.UseUnsafeCompressionMethodVersions )
               method += 1000;
 
-            if( ( method == CompressionMethod.Store ) && m_zipHandler.SkipChecksumOnStoredFiles )
+            if( ( method == CompressionMethod.Stored ) && m_zipHandler.SkipChecksumOnStoredFiles )
               checksumRequired = false;
 
             innerStream = new CompressedStream( innerStream, method, CompressionLevel );
@@ -591,13 +591,13 @@ namespace Xceed.Zip
       }
       set 
       {
-        if( value == CompressionMethod.Deflate64 )
+        if( value == CompressionMethod.Deflated64 )
         {
           Licenser.VerifyLicense( FeatureID.Deflate64 );
         }
         else
         if( ( value == CompressionMethod.BZip2 )
-        || ( value == CompressionMethod.Bwt ) )
+        || ( value == CompressionMethod.BWT ) )
         {
           Licenser.VerifyLicense( FeatureID.BZip2_BWT );
         }

@@ -1,0 +1,10 @@
+namespace Xceed.Compression
+{
+  public class CompressionInternalException : CompressionException
+  {
+    public CompressionInternalException( string message )
+      : base( message )
+    {
+    }
+  }
+}
