@@ -59,6 +59,12 @@ namespace Xceed.Tests
         stream.Write( Text, 0, Text.Length );
       using( CompressedStream stream = new CompressedStream( new MemoryStream( written.ToArray(), false ), method, CompressionLevel.Normal ) )
         Assert.Equal( Text, ReadAll( stream ) );
+
+      // Closed unwritten at the end of its output, it still ends valid (empty) compressed data.
+      MemoryStream empty = new MemoryStream();
+      new CompressedStream( empty, method, CompressionLevel.Normal ).Close();
+      using( CompressedStream stream = new CompressedStream( new MemoryStream( empty.ToArray(), false ), method, CompressionLevel.Normal ) )
+        Assert.Empty( ReadAll( stream ) );
     }
 
     [Fact]

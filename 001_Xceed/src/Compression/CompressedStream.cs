@@ -36,8 +36,9 @@ namespace Xceed.Compression
 
     /// <summary>
     /// Reads when the inner stream can only be read, writes when it can only be written;
-    /// otherwise the first Read or Write sets the direction. A method plus 1000 selects the
-    /// unsafe implementation.
+    /// otherwise the first Read or Write sets the direction, and a stream closed before either
+    /// ends empty compressed data when the inner stream is at its end. A method plus 1000 selects
+    /// the unsafe implementation.
     /// </summary>
     public CompressedStream( Stream innerStream, CompressionMethod method, CompressionLevel level )
       : this( innerStream )
@@ -304,6 +305,9 @@ namespace Xceed.Compression
 
         try
         {
+          if( !m_reading && !m_writing && innerStream.CanSeek && ( innerStream.Position == innerStream.Length ) )
+            this.StartWriting();
+
           // Ends the compressed data before the inner stream is closed.
           if( m_ppmdCompressor != null )
             m_ppmdCompressor.Compress( new byte[ 0 ], 0, 0, true, innerStream );
