@@ -75,9 +75,13 @@ namespace Xceed.Zip
 
     protected override Stream OnPreparingReadStream( FileSystemEventsSession session, System.IO.FileShare share, Stream innerStream, object context )
     {
-      // The password is read before the base call, so it reflects the item's state before any
-      // stream is prepared.
-      string decrypPassword = this.EffectiveDecryptionPassword;
+      // A password given to OpenRead travels as the context; without one, the item's or the
+      // archive's applies. It is read before the base call, so it reflects the item's state before
+      // any stream is prepared.
+      string decrypPassword = context as string;
+
+      if( String.IsNullOrEmpty( decrypPassword ) )
+        decrypPassword = this.EffectiveDecryptionPassword;
 
       innerStream = base.OnPreparingReadStream( session, share, innerStream, context );
 
@@ -138,7 +142,7 @@ namespace Xceed.Zip
                 break;
               }
             default:
-              throw new FileSystemNotSupportedException( "Unsupported encryption method '" + m_header.EncryptionMethod.ToString() + "'." );
+              throw new FileSystemNotSupportedException( "Unsupported encryption method '" + m_header.EncryptionMethod.ToString() + "'.", m_zipHandler.LastZipFile );
           }
         }
 
@@ -278,7 +282,7 @@ namespace Xceed.Zip
                 break;
               }
             default:
-              throw new FileSystemNotSupportedException( "Unsupported encryption method '" + m_header.EncryptionMethod.ToString() + "'." );
+              throw new FileSystemNotSupportedException( "Unsupported encryption method '" + m_header.EncryptionMethod.ToString() + "'.", m_zipHandler.LastZipFile );
           }
         }
 

@@ -5,7 +5,6 @@ using Xceed.FileSystem;
 using Xceed.Compression;
 using Xceed.Utils.Paths;
 using Xceed.Utils.Strings;
-using Xceed.Utils.Data;
 
 using Path = Xceed.Utils.Paths.Path;
 
@@ -546,7 +545,7 @@ namespace Xceed.Zip
         try
         {
           using (ZipItemHandlerToken itemToken = m_zipHandler.GetItemToken(m_fullName))
-            return itemToken.ItemHandler.LanguageEncoding ? TextEncoding.UTF8 : TextEncoding.Default;
+            return itemToken.ItemHandler.LanguageEncoding ? TextEncoding.Unicode : TextEncoding.Standard;
         }
         catch (Exception exception)
         {
@@ -1248,10 +1247,8 @@ namespace Xceed.Zip
     }
 
     /// <summary>
-    /// Every compression and encryption argument passed in is overwritten below: the method comes
-    /// from the item's effective method, the password from its effective password, and level,
-    /// encryption method and strength from the handler defaults. Callers cannot override them
-    /// through this overload.
+    /// The entry is written with the compression and encryption arguments given; the text settings
+    /// come from the handler defaults.
     /// </summary>
     protected virtual Stream DoOpenWrite(FileSystemEventsSession session, bool overwrite, FileShare share,
                                          AbstractFile sourceFileHint, bool openPhysicalStreamOnly, Stream outputStream,
@@ -1262,21 +1259,13 @@ namespace Xceed.Zip
 
       try
       {
-        // The compressionMethod, compressionLevel, encryptionPassword, encryptionMethod and
-        // encryptionStrength parameters are reassigned here, so values supplied by the public
-        // OpenWrite overloads have no effect on the stream that is opened.
-        compressionMethod = item.EffectiveCompressionMethod;
-        compressionLevel  = m_zipHandler.DefaultCompressionLevel;
-        encryptionPassword = item.EffectiveEncryptionPassword;
-        encryptionMethod  = m_zipHandler.DefaultEncryptionMethod;
-        encryptionStrength = m_zipHandler.DefaultEncryptionStrength;
         var defaultTextEncoding = m_zipHandler.DefaultTextEncoding;
         var defaultUnicodeUsagePolicy = m_zipHandler.DefaultDefaultUnicodeUsagePolicy;
         var useUnsafeCompressionMethodVersions = m_zipHandler.UseUnsafeCompressionMethodVersions;
 
-        // The third argument is false, which makes this the path for overwriting an entry.
-        // DoCreateWrite passes true for a new entry.
-        return item.OpenWrite(session, share, false, sourceFileHint, openPhysicalStreamOnly, outputStream, compressionMethod,
+        // An entry that doesn't exist yet is created: the public OpenWrite overloads can create
+        // the ZippedFile, as DoCreateWrite does.
+        return item.OpenWrite(session, share, !item.Exists, sourceFileHint, openPhysicalStreamOnly, outputStream, compressionMethod,
                               compressionLevel,
                               encryptionPassword,
                               encryptionMethod,
@@ -1352,7 +1341,7 @@ namespace Xceed.Zip
       }
     }
 
-    protected override void DoCreate(FileSystemEventsSession session)
+    protected internal override void DoCreate(FileSystemEventsSession session)
     {
       try
       {
@@ -1382,7 +1371,7 @@ namespace Xceed.Zip
       }
     }
 
-    protected override void DoDelete(FileSystemEventsSession session)
+    protected internal override void DoDelete(FileSystemEventsSession session)
     {
       try
       {

@@ -310,7 +310,7 @@ namespace Xceed.Utils.Storage
         string fullName = this.FullName;
         string name = this.Name;
 
-        int lastSeparator = fullName.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
+        int lastSeparator = fullName.LastIndexOf(Xceed.Utils.Paths.Path.DirectorySeparatorChar);
 
         m_duplicatePath = fullName.Substring(0, lastSeparator + 1);
 
@@ -410,7 +410,7 @@ namespace Xceed.Utils.Storage
       if( storageStream == null )
       {
         Storage storage = location.Storage;
-        storageStream = storage.OpenRead( session, this.Item, session );
+        storageStream = storage.OpenRead( session, this.Item, context );
       }
       else
       {
@@ -709,7 +709,7 @@ namespace Xceed.Utils.Storage
 
           // Folder names need their trailing separator restored, because Name strips it.
           if( child.IsFolder )
-            childFullName += System.IO.Path.DirectorySeparatorChar;
+            childFullName += Xceed.Utils.Paths.Path.DirectorySeparatorChar;
 
           child.RenameTo( this, childFullName );
         }

@@ -44,8 +44,8 @@ namespace Xceed.Utils.Storage
     }
 
     /// <summary>
-    /// When adding is false, null keys and equal offsets compare as 0. Any exception is swallowed
-    /// and also yields 0, so callers cannot tell a failure apart from equality.
+    /// When adding is false, null keys and equal offsets compare as 0. When adding is true, null
+    /// or overlapping keys throw FileSystemInternalException; any other exception yields 0.
     /// </summary>
     public static int Compare( StorageKey leftKey, StorageKey rightKey, bool adding )
     {
@@ -110,6 +110,10 @@ namespace Xceed.Utils.Storage
         }
 
         return 0;
+      }
+      catch( FileSystemInternalException )
+      {
+        throw;
       }
       catch
       {
