@@ -1,0 +1,81 @@
+using System;
+using Xceed.UI;
+
+namespace Xceed.Grid
+{
+  /// <summary>
+  /// A grid element: it can be shown or hidden, and it draws with its grid's theme.
+  /// </summary>
+  public abstract class GridElement : GridElementBase
+  {
+    private static readonly object VisiblePropertyKey = new object();
+    private static readonly object VisibleChangedEventKey = new object();
+
+    protected GridElement()
+    {
+    }
+
+    protected GridElement( GridElement template )
+      : base( template )
+    {
+    }
+
+    public Theme Theme
+    {
+      get
+      {
+        return ThemeCache.WindowsClassic;
+      }
+    }
+
+    /// <summary>
+    /// Asks the grid that shows this element to repaint it.
+    /// </summary>
+    public void Invalidate()
+    {
+    }
+
+    public bool Visible
+    {
+      get
+      {
+        object value = this.GetPropertyValue( GridElement.VisiblePropertyKey );
+
+        if( value != GridElementBase.PropertyNotSetObject )
+          return ( bool )value;
+
+        return this.DefaultVisible;
+      }
+      set
+      {
+        if( value == this.Visible )
+          return;
+
+        this.SetPropertyValue( GridElement.VisiblePropertyKey, value );
+
+        this.Invalidate();
+        this.RaiseEvent( GridElement.VisibleChangedEventKey, EventArgs.Empty );
+      }
+    }
+
+    protected virtual bool DefaultVisible
+    {
+      get
+      {
+        return true;
+      }
+    }
+
+    public event EventHandler VisibleChanged
+    {
+      add
+      {
+        this.AddHandler( GridElement.VisibleChangedEventKey, value );
+      }
+      remove
+      {
+        this.RemoveHandler( GridElement.VisibleChangedEventKey, value );
+      }
+    }
+  }
+}
