@@ -5,7 +5,8 @@ namespace Xceed.Grid
 {
   /// <summary>
   /// The meeting of a row and a column. Its value is painted by the column's viewer, with the
-  /// cell's null value, null text and format.
+  /// cell's null value, null text and format. In a data row of a bound column, the value is read
+  /// from and written to the row's item in the data source.
   /// </summary>
   public class Cell : VisualGridElement
   {
@@ -21,6 +22,7 @@ namespace Xceed.Grid
     {
       m_parentRow = parentRow;
       m_parentColumn = parentColumn;
+      m_gridControl = parentRow.m_gridControl;
     }
 
     public Row ParentRow
@@ -43,12 +45,50 @@ namespace Xceed.Grid
     {
       get
       {
+        object item = this.DataItem;
+
+        if( item != null )
+          return m_parentColumn.PropertyDescriptor.GetValue( item );
+
         return m_value;
       }
       set
       {
-        m_value = value;
+        object item = this.DataItem;
+
+        if( item != null )
+          m_parentColumn.PropertyDescriptor.SetValue( item, value );
+        else
+          m_value = value;
+
         this.Invalidate();
+      }
+    }
+
+    /// <summary>
+    /// The data source item the value lives in, or null when the cell holds its own value.
+    /// </summary>
+    private object DataItem
+    {
+      get
+      {
+        DataRow row = m_parentRow as DataRow;
+
+        if( ( m_gridControl == null ) || ( row == null ) || ( m_parentColumn.PropertyDescriptor == null ) )
+          return null;
+
+        return m_gridControl.GetDataItem( row.Index );
+      }
+    }
+
+    /// <summary>
+    /// A grid line on the right and at the bottom.
+    /// </summary>
+    public override Borders Borders
+    {
+      get
+      {
+        return new Borders( 0, 0, 1, 1 );
       }
     }
 

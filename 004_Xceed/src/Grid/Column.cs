@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using Xceed.Grid.Viewers;
 
@@ -6,13 +7,16 @@ namespace Xceed.Grid
 {
   /// <summary>
   /// A column of the grid: the field it shows, its width, and the viewer that paints its cells.
+  /// Fixed columns stay at the left while the other columns scroll.
   /// </summary>
   public class Column : GridElement
   {
     private string m_fieldName;
     private Type m_dataType;
     private int m_width = 75;
+    private bool m_fixed;
     private CellViewerManager m_cellViewerManager;
+    private PropertyDescriptor m_propertyDescriptor;
 
     public Column( string fieldName, Type dataType )
     {
@@ -23,13 +27,39 @@ namespace Xceed.Grid
       m_dataType = ( dataType == null ) ? typeof( object ) : dataType;
     }
 
-    protected Column( Column template )
+    /// <summary>
+    /// A column bound to a field of the grid's data source.
+    /// </summary>
+    internal Column( PropertyDescriptor propertyDescriptor )
+      : this( propertyDescriptor.Name, propertyDescriptor.PropertyType )
+    {
+      m_propertyDescriptor = propertyDescriptor;
+    }
+
+    /// <summary>
+    /// Copies the template's settings and binding; the viewer is shared.
+    /// </summary>
+    protected internal Column( Column template )
       : base( template )
     {
       m_fieldName = template.m_fieldName;
       m_dataType = template.m_dataType;
       m_width = template.m_width;
+      m_fixed = template.m_fixed;
       m_cellViewerManager = template.m_cellViewerManager;
+      m_propertyDescriptor = template.m_propertyDescriptor;
+    }
+
+    internal PropertyDescriptor PropertyDescriptor
+    {
+      get
+      {
+        return m_propertyDescriptor;
+      }
+      set
+      {
+        m_propertyDescriptor = value;
+      }
     }
 
     public string FieldName
@@ -62,6 +92,37 @@ namespace Xceed.Grid
         m_width = value;
         this.Invalidate();
       }
+    }
+
+    public bool Fixed
+    {
+      get
+      {
+        return m_fixed;
+      }
+      set
+      {
+        m_fixed = value;
+        this.Invalidate();
+      }
+    }
+
+    /// <summary>
+    /// The width that shows the content of every data row's cell of this column whole.
+    /// </summary>
+    public int GetFittedWidth()
+    {
+      int width = 0;
+
+      if( m_gridControl == null )
+        return width;
+
+      int index = m_gridControl.Columns.IndexOf( this );
+
+      foreach( DataRow row in m_gridControl.DataRows )
+        width = Math.Max( width, this.CellViewerManager.GetFittedWidth( row.Cells[ index ] ) );
+
+      return width;
     }
 
     /// <summary>

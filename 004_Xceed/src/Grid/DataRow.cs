@@ -1,4 +1,5 @@
 using System;
+using Xceed.Grid.Collections;
 
 namespace Xceed.Grid
 {
@@ -8,12 +9,16 @@ namespace Xceed.Grid
   public class DataRow : Row
   {
     private int m_index = -1;
+    private CellList m_cells = new CellList();
 
     public DataRow()
     {
     }
 
-    protected DataRow( DataRow template )
+    /// <summary>
+    /// Copies the template's settings, such as its height and colors, but not its cells.
+    /// </summary>
+    protected internal DataRow( DataRow template )
       : base( template )
     {
     }
@@ -28,6 +33,22 @@ namespace Xceed.Grid
       {
         return m_index;
       }
+    }
+
+    /// <summary>
+    /// The row's cells, in the order of the grid's columns.
+    /// </summary>
+    public CellList Cells
+    {
+      get
+      {
+        return m_cells;
+      }
+    }
+
+    internal void SetIndex( int index )
+    {
+      m_index = index;
     }
   }
 }

@@ -11,6 +11,8 @@ namespace Xceed.Grid
     private static readonly object VisiblePropertyKey = new object();
     private static readonly object VisibleChangedEventKey = new object();
 
+    internal GridControl m_gridControl;
+
     protected GridElement()
     {
     }
@@ -20,11 +22,22 @@ namespace Xceed.Grid
     {
     }
 
+    /// <summary>
+    /// The grid the element belongs to; null while it belongs to none.
+    /// </summary>
+    public GridControl GridControl
+    {
+      get
+      {
+        return m_gridControl;
+      }
+    }
+
     public Theme Theme
     {
       get
       {
-        return ThemeCache.WindowsClassic;
+        return ( m_gridControl == null ) ? ThemeCache.WindowsClassic : m_gridControl.Theme;
       }
     }
 
@@ -33,6 +46,8 @@ namespace Xceed.Grid
     /// </summary>
     public void Invalidate()
     {
+      if( m_gridControl != null )
+        m_gridControl.Invalidate();
     }
 
     public bool Visible

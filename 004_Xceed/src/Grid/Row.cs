@@ -22,6 +22,17 @@ namespace Xceed.Grid
       m_rowSelector = new RowSelector( this );
     }
 
+    /// <summary>
+    /// The grid that holds the row.
+    /// </summary>
+    public GridControl ParentGrid
+    {
+      get
+      {
+        return m_gridControl;
+      }
+    }
+
     public RowSelector RowSelector
     {
       get

@@ -79,6 +79,9 @@ namespace Xceed.Grid
         if( this.IsBackColorAmbient && ( this.ParentElement != null ) )
           return this.ParentElement.BackColor;
 
+        if( this.IsBackColorAmbient && ( m_gridControl != null ) )
+          return m_gridControl.BackColor;
+
         return this.DefaultBackColor;
       }
       set
@@ -119,6 +122,9 @@ namespace Xceed.Grid
         if( this.ParentElement != null )
           return this.ParentElement.ForeColor;
 
+        if( m_gridControl != null )
+          return m_gridControl.ForeColor;
+
         return SystemColors.WindowText;
       }
       set
@@ -139,6 +145,9 @@ namespace Xceed.Grid
 
         if( this.ParentElement != null )
           return this.ParentElement.Font;
+
+        if( m_gridControl != null )
+          return m_gridControl.Font;
 
         return Control.DefaultFont;
       }
@@ -163,6 +172,9 @@ namespace Xceed.Grid
 
         if( this.ParentElement != null )
           return this.ParentElement.OverrideUIStyle;
+
+        if( m_gridControl != null )
+          return m_gridControl.OverrideUIStyle;
 
         return false;
       }

@@ -510,8 +510,23 @@ namespace Xceed.Grid.Viewers
 
       using( Bitmap bitmap = new Bitmap( bounds.Width, bounds.Height ) )
       {
-        m_control.DrawToBitmap( bitmap, new Rectangle( Point.Empty, bounds.Size ) );
+        CellViewerManager.DrawControl( m_control, bitmap, Point.Empty );
         e.Graphics.DrawImage( bitmap, bounds.Location );
+      }
+    }
+
+    /// <summary>
+    /// Draws the control, then each child over it at its place, since some platforms' DrawToBitmap
+    /// leaves the children out.
+    /// </summary>
+    private static void DrawControl( Control control, Bitmap bitmap, Point location )
+    {
+      control.DrawToBitmap( bitmap, new Rectangle( location, control.Size ) );
+
+      foreach( Control child in control.Controls )
+      {
+        if( child.Visible )
+          CellViewerManager.DrawControl( child, bitmap, new Point( location.X + child.Left, location.Y + child.Top ) );
       }
     }
 
