@@ -6,7 +6,6 @@ using Xceed.Compression;
 using Xceed.Compression.LZMA;
 using Xceed.FileSystem.Threading;
 using Xceed.Utils.Dates;
-using Xceed.Utils.Encoding;
 using Xceed.Utils.Streams;
 #pragma warning disable 1574  // for "no valid reference", above class/member cref values
 
@@ -303,7 +302,7 @@ namespace Xceed.Zip.ReaderWriter
       useUnsafeCompressionVersion = m_useUnsafeCompressionMethodVersions;
 
       // Unsafe methods are encoded as the real method value plus 1000 (e.g. Deflate = 8 so UnsafeDeflate = 1008, BZip2 = 12 so UnsafeBZip2 = 1012, etc.)
-      if( ( int )compressionMethod > 1000 )
+      if( ( int )compressionMethod >= 1000 )
       {
         // Example: 1012 becomes 12 (BZip2) and forces the unsafe version for this item, even when
         // UseUnsafeCompressionMethodVersions is false.
@@ -780,11 +779,11 @@ namespace Xceed.Zip.ReaderWriter
           case EncryptionMethod.Compatible:
             ushort time, date;
 
-            // Compatible (ZipCrypto) encryption is given the item's DOS date as well as the
-            // password.
+            // The item has a data descriptor, so the ZipCrypto check value is the DOS time of
+            // its last modification (its high byte), not the CRC.
             Dates.ToDosDateTime( itemInfo.LastModifiedDateTime, out time, out date );
 
-            encryptionStream = new ZCryptStream( encryptionStream, encryptionPassword, m_defaultPasswordTextEncoding, date, true, true );
+            encryptionStream = new ZCryptStream( encryptionStream, encryptionPassword, m_defaultPasswordTextEncoding, time, true, true );
             break;
           case EncryptionMethod.WinZipAes:
             encryptionStream = new AesEncryptionStream( encryptionStream, m_aesAlgorithmManager, m_rfc2898DeriveBytesManager, encryptionPassword, m_defaultPasswordTextEncoding, itemInfo.EncryptionStrength, true );
@@ -804,9 +803,9 @@ namespace Xceed.Zip.ReaderWriter
 
       if( compressionMethod == CompressionMethod.LZMA )
       {
-        // LZMA gets its own compressor built with the Lzma header type. Every other method goes
-        // through the generic CompressedStream constructor.
-        compressedStream = new CompressedStream( encryptionStream, CompressorFactory.CreateLzmaCompressor( compressionLevel, LZMAHeaderType.Lzma ) );
+        // LZMA gets its own compressor built with the zip header type, as the archive code reads
+        // it. Every other method goes through the generic CompressedStream constructor.
+        compressedStream = new CompressedStream( encryptionStream, CompressorFactory.CreateLzmaCompressor( compressionLevel, LZMAHeaderType.Zip ) );
       }
       else
       {
@@ -1013,8 +1012,7 @@ namespace Xceed.Zip.ReaderWriter
           writer.Write( endHeader.m_zipCommentLength ); //zip structure length (should be zero for strict zip files) 
 
           // The comment bytes are written only when the stored length is positive. The length
-          // field is written as it is, regardless of how many bytes the encoding actually
-          // produces.
+          // is the comment's byte count in the same encoding (ZipEndHeader.Comment).
           if( endHeader.m_zipCommentLength > 0 )
           {
             Encoding encoding = Encoding.Default;

@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+
+namespace Xceed.Zip.ReaderWriter
+{
+  /// <summary>
+  /// A write-only stream over the current item of a ZipWriter: what is written goes to
+  /// ZipWriter.WriteItemData. Closing it leaves the item open; the next header or CloseZipFile
+  /// ends it.
+  /// </summary>
+  internal class ItemDataStreamWriter : Stream
+  {
+    public ItemDataStreamWriter( ZipWriter zipWriter )
+    {
+      if( zipWriter == null )
+        throw new ArgumentNullException( "zipWriter" );
+
+      m_zipWriter = zipWriter;
+    }
+
+    public override bool CanRead
+    {
+      get { return false; }
+    }
+
+    public override bool CanSeek
+    {
+      get { return false; }
+    }
+
+    public override bool CanWrite
+    {
+      get { return true; }
+    }
+
+    public override long Length
+    {
+      get { throw new NotSupportedException(); }
+    }
+
+    public override long Position
+    {
+      get { throw new NotSupportedException(); }
+      set { throw new NotSupportedException(); }
+    }
+
+    public override void Write( byte[] buffer, int offset, int count )
+    {
+      m_zipWriter.WriteItemData( buffer, offset, count );
+    }
+
+    public override void Flush()
+    {
+    }
+
+    public override int Read( byte[] buffer, int offset, int count )
+    {
+      throw new NotSupportedException();
+    }
+
+    public override long Seek( long offset, SeekOrigin origin )
+    {
+      throw new NotSupportedException();
+    }
+
+    public override void SetLength( long value )
+    {
+      throw new NotSupportedException();
+    }
+
+    private ZipWriter m_zipWriter;
+  }
+}
