@@ -44,6 +44,7 @@ namespace Xceed.Tests
       }
 
       Assert.Equal( Data.Length, progressed );
+
       byte[] zip = output.ToArray();
       byte[] comment = Encoding.Default.GetBytes( "archive comment é" );
 
