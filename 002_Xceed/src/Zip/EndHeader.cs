@@ -186,11 +186,12 @@ namespace Xceed.Zip
 
     /// <summary>
     /// Writes the end records at the stream's position: the Zip64 record and locator first when a
-    /// value passes the classic fields. The offsets written leave out prefixSize.
+    /// value passes the classic fields. The offsets written are positions in the file, a prefix
+    /// counted, so the zip data reads where it stands.
     /// </summary>
-    public void Write( Stream stream, long prefixSize, bool allowZip64 )
+    public void Write( Stream stream, bool allowZip64 )
     {
-      ulong centralOffset = ( ulong )( m_centralDirectoryOffset - prefixSize );
+      ulong centralOffset = ( ulong )m_centralDirectoryOffset;
       bool zip64 = ( m_centralHeadersTotal >= 0xFFFF ) || ( m_centralHeadersCurrentDisk >= 0xFFFF )
         || ( m_centralDirectorySize >= 0xFFFFFFFF ) || ( centralOffset >= 0xFFFFFFFF )
         || ( m_diskNumber >= 0xFFFF ) || ( m_centralDiskNumber >= 0xFFFF );
@@ -201,7 +202,7 @@ namespace Xceed.Zip
         if( !allowZip64 )
           throw new InvalidOperationException( "The zip file needs the Zip64 extensions." );
 
-        ulong zip64Offset = ( ulong )( stream.Position - prefixSize );
+        ulong zip64Offset = ( ulong )stream.Position;
 
         writer.Write( Zip64EndHeaderSignature );
         writer.Write( ( ulong )( Zip64EndHeaderLength - 12 ) );

@@ -14,24 +14,19 @@ namespace Xceed.Zip
   /// and reads local headers, central headers and data descriptors, with the Zip64 and AES fields,
   /// DOS and NTFS times, and names and comments in the OEM code page or UTF-8.
   /// </summary>
-  internal class ItemHeader
+  internal class ItemHeader : Xceed.Utils.Storage.StorageItem
   {
     public const uint LocalHeaderSignature = 0x04034b50;
     public const uint CentralHeaderSignature = 0x02014b50;
     public const uint DescriptorHeaderSignature = 0x08074b50;
 
     public ItemHeader( string fullName )
+      : base( fullName )
     {
-      m_fullName = fullName;
+      m_isFolder = ( fullName != null ) && fullName.EndsWith( Xceed.Utils.Paths.Path.DirectorySeparatorString );
     }
 
     #region Properties
-
-    public string FullName
-    {
-      get { return m_fullName; }
-      set { m_fullName = value; }
-    }
 
     /// <summary>
     /// The name as a zip stores it: '/' separators, no leading separator, a folder ends with '/'.
@@ -40,7 +35,7 @@ namespace Xceed.Zip
     {
       get
       {
-        string name = ( m_fullName == null ) ? string.Empty : m_fullName.Replace( '\\', '/' ).TrimStart( '/' );
+        string name = ( this.FullName == null ) ? string.Empty : this.FullName.Replace( '\\', '/' ).TrimStart( '/' );
 
         if( m_isFolder && ( name.Length > 0 ) && !name.EndsWith( "/" ) )
           name += "/";
@@ -170,6 +165,7 @@ namespace Xceed.Zip
     public long OriginalEncryptionKey
     {
       get { return m_originalEncryptionKey; }
+      set { m_originalEncryptionKey = value; }
     }
 
     public FileAttributes FileAttributes
@@ -717,7 +713,7 @@ namespace Xceed.Zip
       Encoding encoding = this.GetTextEncoding( m_languageEncoding );
 
       m_rawName = name;
-      m_fullName = encoding.GetString( name );
+      this.FullName = encoding.GetString( name );
       m_fileComment = encoding.GetString( m_rawComment );
 
       int position = 0;
@@ -736,7 +732,7 @@ namespace Xceed.Zip
         position += 4 + size;
       }
 
-      m_isFolder = m_fullName.EndsWith( "/" ) || m_fullName.EndsWith( "\\" );
+      m_isFolder = this.FullName.EndsWith( "/" ) || this.FullName.EndsWith( "\\" );
     }
 
     private static byte[] ReadBytes( BinaryReader reader, int count )
@@ -813,7 +809,6 @@ namespace Xceed.Zip
 
     #region Fields
 
-    private string m_fullName;
     private ulong m_compressedSize;
     private ulong m_uncompressedSize;
     private uint m_crc32;

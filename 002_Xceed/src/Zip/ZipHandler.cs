@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Threading;
 
 using Xceed.Compression;
 using Xceed.FileSystem;
@@ -392,8 +393,8 @@ namespace Xceed.Zip
     }
 
     /// <summary>
-    /// A copy into the archive compresses its files on the archive's multi-thread manager, which
-    /// finishes its queued items before the last reference releases the archive.
+    /// A copy into the archive compresses its files on the archive's multi-thread manager; the
+    /// batch that the copy runs in waits for them when it ends.
     /// </summary>
     public void OnSessionCreatedDestination( FileSystemEventsSession session, FileSystemItem sourceItem, FileSystemItem destinationItem, CompressionMethod compressionMethod )
     {
@@ -407,27 +408,40 @@ namespace Xceed.Zip
 
       lock( m_pendingThreadUpdates )
       {
-        m_pendingThreadUpdates.Add( multiThreadManager );
+        m_pendingThreadUpdates.Add( new KeyValuePair<int, ZipMultiThreadManager>( Thread.CurrentThread.ManagedThreadId, multiThreadManager ) );
       }
     }
 
-    public override void ReleaseReference( FileSystemEventsSession session )
+    /// <summary>
+    /// The copies that this thread queued are processed and waited for before the batch ends, so
+    /// their data is in before the last reference rebuilds the zip file.
+    /// </summary>
+    public override void EndUpdate( FileSystemEventsSession session )
     {
-      if( this.ReferenceCount == 1 )
+      List<ZipMultiThreadManager> multiThreadManagers = new List<ZipMultiThreadManager>();
+      int threadId = Thread.CurrentThread.ManagedThreadId;
+
+      lock( m_pendingThreadUpdates )
       {
-        ZipMultiThreadManager[] multiThreadManagers;
-
-        lock( m_pendingThreadUpdates )
+        for( int i = m_pendingThreadUpdates.Count - 1; i >= 0; i-- )
         {
-          multiThreadManagers = m_pendingThreadUpdates.ToArray();
-          m_pendingThreadUpdates.Clear();
+          if( m_pendingThreadUpdates[ i ].Key == threadId )
+          {
+            multiThreadManagers.Add( m_pendingThreadUpdates[ i ].Value );
+            m_pendingThreadUpdates.RemoveAt( i );
+          }
         }
+      }
 
+      try
+      {
         foreach( ZipMultiThreadManager multiThreadManager in multiThreadManagers )
           multiThreadManager.EndUpdate();
       }
-
-      base.ReleaseReference( session );
+      finally
+      {
+        base.EndUpdate( session );
+      }
     }
 
     public override Stream CreateNewStorageStream( FileSystemEventsSession session, ISpannedStorage storage, Stream innerStream, bool writing )
@@ -500,7 +514,7 @@ namespace Xceed.Zip
     private string m_registryKey;
     private int m_users;
     private DisposableResourceManager m_disposableResourceManager = new DisposableResourceManager();
-    private List<ZipMultiThreadManager> m_pendingThreadUpdates = new List<ZipMultiThreadManager>();
+    private List<KeyValuePair<int, ZipMultiThreadManager>> m_pendingThreadUpdates = new List<KeyValuePair<int, ZipMultiThreadManager>>();
 
     private CompressionMethod m_defaultCompressionMethod = CompressionMethod.Deflated;
     private CompressionLevel m_defaultCompressionLevel = CompressionLevel.Normal;

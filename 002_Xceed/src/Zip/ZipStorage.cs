@@ -59,8 +59,11 @@ namespace Xceed.Zip
         if( endHeader == null )
           throw new InvalidDataException( "The end of central directory record can't be found: the file is not a zip file." );
 
+        // The offsets read leave out a prefix that was put in front of the zip data afterwards.
+        long offsetAdjustment = endHeader.PrefixSize;
+
         m_rawComment = endHeader.RawComment;
-        m_prefixSize = endHeader.PrefixSize;
+        m_prefixSize = endHeader.CentralDirectoryOffset;
 
         byte[] directory = new byte[ checked( ( int )endHeader.CentralDirectorySize ) ];
 
@@ -81,7 +84,7 @@ namespace Xceed.Zip
           header.FullName = Path.DirectorySeparatorString + name.TrimStart( Path.DirectorySeparatorChar );
 
           // The local header gives the entry's header length; its data follows.
-          long offset = m_prefixSize + header.LocalHeaderOffset;
+          long offset = offsetAdjustment + header.LocalHeaderOffset;
           ItemHeader localHeader = new ItemHeader( string.Empty );
 
           stream.Position = offset;
@@ -93,6 +96,9 @@ namespace Xceed.Zip
           location.HeaderSize = localHeader.ReadLocalHeader( stream );
           location.DataSize = header.CompressedSize;
           location.TotalSize = location.HeaderSize + location.DataSize;
+
+          // What stands before the first entry is a prefix (a self-extractor), kept by Update.
+          m_prefixSize = Math.Min( m_prefixSize, offset );
 
           // An entry named after the root holds nothing to list.
           if( header.FullName.Length > 1 )
@@ -196,7 +202,8 @@ namespace Xceed.Zip
           ISpannedStream spannedOutput = ( ISpannedStream )output;
           byte[] buffer = new byte[ 65536 ];
 
-          // A prefix (a self-extractor) stays in front of the zip data.
+          // A prefix (a self-extractor) stays in front of the zip data; the offsets written count
+          // it, as the positions in the file.
           if( m_prefixSize > 0 )
           {
             source = this.OpenSource( session );
@@ -281,12 +288,12 @@ namespace Xceed.Zip
           {
             ItemHeader header = ( ItemHeader )itemHandlers[ index ].Item;
 
-            header.LocalHeaderOffset = offsets[ index ] - m_prefixSize;
+            header.LocalHeaderOffset = offsets[ index ];
             itemHandlers[ index ].WriteCentralHeader( this, output, endHeader );
           }
 
           endHeader.DiskNumber = spannedOutput.DiskNumber;
-          endHeader.Write( output, m_prefixSize, true );
+          endHeader.Write( output, true );
         }
         finally
         {
@@ -456,6 +463,9 @@ namespace Xceed.Zip
 
     private ZipHandler m_zipHandler;
     private byte[] m_rawComment = new byte[ 0 ];
+    /// <summary>
+    /// The bytes before the first entry.
+    /// </summary>
     private long m_prefixSize;
   }
 }

@@ -122,8 +122,9 @@ namespace Xceed.Zip
       {
         try
         {
+          // An existing entry reports its own level; a new one, the level it will be written with.
           using (ZipItemHandlerToken itemToken = m_zipHandler.GetItemToken(m_fullName))
-            return itemToken.ItemHandler.EffectiveCompressionLevel;
+            return itemToken.ItemHandler.Exists ? itemToken.ItemHandler.CompressionLevel : itemToken.ItemHandler.EffectiveCompressionLevel;
         }
         catch (Exception exception)
         {
@@ -170,7 +171,7 @@ namespace Xceed.Zip
         try
         {
           using (ZipItemHandlerToken itemToken = m_zipHandler.GetItemToken(m_fullName))
-            return itemToken.ItemHandler.EffectiveCompressionMethod;
+            return itemToken.ItemHandler.Exists ? itemToken.ItemHandler.CompressionMethod : itemToken.ItemHandler.EffectiveCompressionMethod;
         }
         catch (Exception exception)
         {

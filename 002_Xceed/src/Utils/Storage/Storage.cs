@@ -8,8 +8,8 @@ namespace Xceed.Utils.Storage
 {
   /// <summary>
   /// The items kept in one physical file, ordered by location. A storage that can't be updated in
-  /// place (an archive) hands each item written to a slave storage: a temporary file that holds
-  /// that item's data until Update writes the archive anew.
+  /// place (an archive) writes each item's data to a slave storage: a temporary file that holds
+  /// that data until Update writes the archive anew.
   /// </summary>
   internal abstract class Storage : ISpannedStorage
   {
@@ -64,16 +64,12 @@ namespace Xceed.Utils.Storage
     public abstract void Update( FileSystemEventsSession session );
 
     /// <summary>
-    /// Returns a new slave storage, over a temporary file, to hold the item's new data.
+    /// Each item written gets its own slave storage, made by OpenWrite; until then the item stays
+    /// with this storage.
     /// </summary>
     public virtual Storage FindSlaveStorage( StorageItem item )
     {
-      Storage slave = m_handler.CreateNewStorage();
-
-      slave.m_master = this;
-      m_slaveStorages.Add( slave );
-
-      return slave;
+      return this;
     }
 
     public virtual void CleanUpSlaveStorages()
@@ -98,13 +94,10 @@ namespace Xceed.Utils.Storage
     }
 
     /// <summary>
-    /// A slave takes the items that have no storage yet; any change marks the handler modified.
+    /// Any change marks the handler modified: the next final release rebuilds.
     /// </summary>
     public virtual void RequiresUpdate( StorageItem item, bool allowAdd )
     {
-      if( this.CanUpdateInPlace && ( item.Location.Storage == null ) && ( item.State != StorageItemState.Discarded ) )
-        item.Location.Storage = this;
-
       m_handler.RequiresUpdate();
     }
 
@@ -137,7 +130,14 @@ namespace Xceed.Utils.Storage
     public virtual Stream OpenWrite( FileSystemEventsSession session, StorageItem item, bool create )
     {
       if( !this.CanUpdateInPlace )
-        return this.FindSlaveStorage( item ).OpenWrite( session, item, create );
+      {
+        Storage slave = m_handler.CreateNewStorage();
+
+        slave.m_master = this;
+        m_slaveStorages.Add( slave );
+
+        return slave.OpenWrite( session, item, create );
+      }
 
       // While the master is rebuilt (a repack), no reference can be taken on the handler.
       bool holdReference = ( m_master == null ) || !m_master.m_updating;

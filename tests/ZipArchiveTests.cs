@@ -1,0 +1,285 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Xceed.Compression;
+using Xceed.FileSystem;
+using Xceed.Zip;
+using Xunit;
+using Sic = System.IO.Compression;
+
+namespace Xceed.Tests
+{
+  [Collection( "Licence" )]
+  public class ZipArchiveTests : IDisposable
+  {
+    private readonly string m_folder;
+
+    public ZipArchiveTests()
+    {
+      LicenseGate.Open();
+      m_folder = System.IO.Path.Combine( System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName() );
+      Directory.CreateDirectory( m_folder );
+    }
+
+    public void Dispose()
+    {
+      Directory.Delete( m_folder, true );
+    }
+
+    private string PathOf( string name )
+    {
+      return System.IO.Path.Combine( m_folder, name );
+    }
+
+    private ZipArchive Open( string name )
+    {
+      return new ZipArchive( new DiskFile( this.PathOf( name ) ) );
+    }
+
+    private static byte[] Data( int size )
+    {
+      byte[] data = new byte[ size ];
+
+      for( int i = 0; i < size; i++ )
+        data[ i ] = ( byte )( ( i * 7 ) % 61 );
+
+      return data;
+    }
+
+    private static void Write( AbstractFile file, byte[] data )
+    {
+      using( Stream stream = file.CreateWrite() )
+        stream.Write( data, 0, data.Length );
+    }
+
+    private static byte[] Read( Stream stream )
+    {
+      using( stream )
+      using( MemoryStream memory = new MemoryStream() )
+      {
+        stream.CopyTo( memory );
+        return memory.ToArray();
+      }
+    }
+
+    private static string[] Names( ZipArchive archive )
+    {
+      return archive.GetItems( true ).Select( item => item.FullName ).OrderBy( name => name, StringComparer.Ordinal ).ToArray();
+    }
+
+    [Fact]
+    public void WrittenArchiveReadsWithSystemIOCompressionAndSharpCompress()
+    {
+      ZipArchive archive = this.Open( "a.zip" );
+
+      Write( archive.GetFile( "one.txt" ), Data( 5000 ) );
+      Write( archive.GetFolder( "sub" ).GetFile( "two.bin" ), Data( 70000 ) );
+      archive.GetFolder( "empty" ).Create();
+
+      using( Sic.ZipArchive zip = Sic.ZipFile.OpenRead( this.PathOf( "a.zip" ) ) )
+      {
+        Assert.Equal( new[] { "empty/", "one.txt", "sub/", "sub/two.bin" }, zip.Entries.Select( e => e.FullName ).OrderBy( n => n, StringComparer.Ordinal ).ToArray() );
+        Assert.Equal( Data( 70000 ), Read( zip.GetEntry( "sub/two.bin" ).Open() ) );
+      }
+
+      using( SharpCompress.Archives.Zip.ZipArchive zip = SharpCompress.Archives.Zip.ZipArchive.Open( this.PathOf( "a.zip" ) ) )
+      {
+        SharpCompress.Archives.Zip.ZipArchiveEntry entry = zip.Entries.First( e => e.Key == "one.txt" );
+
+        Assert.Equal( Data( 5000 ), Read( entry.OpenEntryStream() ) );
+      }
+    }
+
+    [Fact]
+    public void ArchiveWrittenBySystemIOCompressionReadsAndExtracts()
+    {
+      using( Sic.ZipArchive zip = Sic.ZipFile.Open( this.PathOf( "b.zip" ), Sic.ZipArchiveMode.Create ) )
+      {
+        using( Stream stream = zip.CreateEntry( "x/y.txt" ).Open() )
+          stream.Write( Data( 3000 ), 0, 3000 );
+
+        zip.CreateEntry( "z.bin", Sic.CompressionLevel.NoCompression ).Open().Close();
+      }
+
+      ZipArchive archive = this.Open( "b.zip" );
+
+      Assert.Equal( new[] { "\\x\\", "\\x\\y.txt", "\\z.bin" }, Names( archive ) );
+
+      DiskFolder target = new DiskFolder( this.PathOf( "out" ) );
+
+      archive.GetFolder( "x" ).CopyTo( target, true );
+      Assert.Equal( Data( 3000 ), File.ReadAllBytes( this.PathOf( "out/x/y.txt" ) ) );
+      Assert.Equal( 3000, archive.GetFolder( "x" ).GetFile( "y.txt" ).Size );
+    }
+
+    [Fact]
+    public void UpdatesLeaveTheOtherEntriesIntact()
+    {
+      ZipArchive archive = this.Open( "c.zip" );
+
+      Write( archive.GetFile( "keep.txt" ), Data( 100 ) );
+      Write( archive.GetFile( "replace.txt" ), Data( 200 ) );
+      Write( archive.GetFile( "rename.txt" ), Data( 300 ) );
+      Write( archive.GetFile( "delete.txt" ), Data( 400 ) );
+
+      File.WriteAllBytes( this.PathOf( "keep.txt" ), Data( 150 ) );
+      new DiskFile( this.PathOf( "keep.txt" ) ).CopyTo( archive, true );
+
+      using( Stream stream = ( ( ZippedFile )archive.GetFile( "replace.txt" ) ).OpenWrite( true, CompressionMethod.Stored, CompressionLevel.Normal, "" ) )
+        stream.Write( Data( 250 ), 0, 250 );
+
+      archive.GetFile( "rename.txt" ).Name = "renamed.txt";
+      archive.GetFile( "delete.txt" ).Delete();
+      Write( archive.GetFile( "added.txt" ), Data( 500 ) );
+
+      archive = this.Open( "c.zip" );
+      archive.Refresh();
+
+      Assert.Equal( new[] { "\\added.txt", "\\keep.txt", "\\renamed.txt", "\\replace.txt" }, Names( archive ) );
+      Assert.Equal( Data( 150 ), Read( archive.GetFile( "keep.txt" ).OpenRead() ) );
+      Assert.Equal( Data( 250 ), Read( archive.GetFile( "replace.txt" ).OpenRead() ) );
+      Assert.Equal( CompressionMethod.Stored, ( ( ZippedFile )archive.GetFile( "replace.txt" ) ).CompressionMethod );
+      Assert.Equal( Data( 300 ), Read( archive.GetFile( "renamed.txt" ).OpenRead() ) );
+      Assert.Equal( Data( 500 ), Read( archive.GetFile( "added.txt" ).OpenRead() ) );
+    }
+
+    [Fact]
+    public void BatchUpdateRebuildsOnceWithEventTotals()
+    {
+      ZipArchive archive = this.Open( "d.zip" );
+      ZipEvents events = new ZipEvents();
+      List<long[]> items = new List<long[]>();
+      List<long[]> bytes = new List<long[]>();
+
+      events.BuildingZipItemProgression += ( sender, e ) => items.Add( new[] { e.AllItems.Processed, e.AllItems.Total } );
+      events.BuildingZipByteProgression += ( sender, e ) => bytes.Add( new[] { e.AllFilesBytes.Processed, e.AllFilesBytes.Total } );
+
+      archive.BeginUpdate( events, null );
+
+      for( int i = 0; i < 3; i++ )
+        Write( archive.GetFile( "f" + i + ".txt" ), Data( 100000 * ( i + 1 ) ) );
+
+      Assert.False( File.Exists( this.PathOf( "d.zip" ) ) );
+      archive.EndUpdate( events, null );
+
+      Assert.Equal( new[] { 1L, 2L, 3L }, items.Select( item => item[ 0 ] ) );
+      Assert.All( items, item => Assert.Equal( 3, item[ 1 ] ) );
+      Assert.Equal( bytes.Last()[ 1 ], bytes.Last()[ 0 ] );
+
+      ZipEvents readEvents = new ZipEvents();
+      List<long[]> read = new List<long[]>();
+
+      readEvents.ReadingZipItemProgression += ( sender, e ) => read.Add( new[] { e.AllItems.Processed, e.AllItems.Total } );
+      readEvents.GatheringZipContentByteProgression += ( sender, e ) => read.Add( new[] { e.AllFilesBytes.Processed, e.AllFilesBytes.Total } );
+      ZipArchive.ClearCachedZipHandlers();
+      new ZipArchive( readEvents, null, new DiskFile( this.PathOf( "d.zip" ) ) );
+
+      Assert.Equal( new[] { 3L, 3L }, read.Last() );
+      Assert.Equal( read[ read.Count - 2 ][ 1 ], read[ read.Count - 2 ][ 0 ] );
+    }
+
+    [Theory]
+    [InlineData( EncryptionMethod.Compatible )]
+    [InlineData( EncryptionMethod.WinZipAes )]
+    public void EncryptedEntriesNeedTheirPassword( EncryptionMethod method )
+    {
+      ZipArchive archive = this.Open( "e.zip" );
+      ZippedFile file = ( ZippedFile )archive.GetFile( "secret.txt" );
+
+      using( Stream stream = file.OpenWrite( CompressionMethod.Deflated, CompressionLevel.Normal, "right", method, 256 ) )
+        stream.Write( Data( 1000 ), 0, 1000 );
+
+      ZipArchive.ClearCachedZipHandlers();
+      file = ( ZippedFile )this.Open( "e.zip" ).GetFile( "secret.txt" );
+
+      Assert.True( file.Encrypted );
+      Assert.Equal( method, file.EncryptionMethod );
+      Assert.Equal( Data( 1000 ), Read( file.OpenRead( "right" ) ) );
+      Assert.Throws<InvalidDecryptionPasswordException>( () => Read( file.OpenRead( "wrong" ) ) );
+      Assert.Throws<InvalidDecryptionPasswordException>( () => file.OpenRead() );
+    }
+
+    [Fact]
+    public void CorruptFileRaisesInvalidZipStructure()
+    {
+      File.WriteAllBytes( this.PathOf( "bad.zip" ), Data( 1000 ) );
+
+      Assert.Throws<InvalidZipStructureException>( () => this.Open( "bad.zip" ) );
+    }
+
+    /// <summary>
+    /// A stub in front of a zip whose end records are in the Zip64 form.
+    /// </summary>
+    [Fact]
+    public void PrefixedZip64ArchiveReadsAndKeepsItsPrefixOnUpdate()
+    {
+      using( Sic.ZipArchive zip = Sic.ZipFile.Open( this.PathOf( "s.zip" ), Sic.ZipArchiveMode.Create ) )
+      using( Stream stream = zip.CreateEntry( "a.txt" ).Open() )
+        stream.Write( Data( 800 ), 0, 800 );
+
+      byte[] zipBytes = File.ReadAllBytes( this.PathOf( "s.zip" ) );
+      int end = zipBytes.Length - 22;
+
+      using( FileStream file = File.Create( this.PathOf( "s.exe" ) ) )
+      {
+        BinaryWriter writer = new BinaryWriter( file );
+
+        writer.Write( Data( 333 ) );
+        writer.Write( zipBytes, 0, end );
+        writer.Write( 0x06064b50 );
+        writer.Write( 44L );
+        writer.Write( ( ushort )45 );
+        writer.Write( ( ushort )45 );
+        writer.Write( 0L );
+        writer.Write( 1L );
+        writer.Write( 1L );
+        writer.Write( ( long )BitConverter.ToUInt32( zipBytes, end + 12 ) );
+        writer.Write( ( long )BitConverter.ToUInt32( zipBytes, end + 16 ) );
+        writer.Write( 0x07064b50 );
+        writer.Write( 0 );
+        writer.Write( ( long )end );
+        writer.Write( 1 );
+        writer.Write( 0x06054b50 );
+        writer.Write( 0 );
+        writer.Write( uint.MaxValue );
+        writer.Write( ulong.MaxValue );
+        writer.Write( ( ushort )0 );
+      }
+
+      ZipArchive archive = this.Open( "s.exe" );
+
+      Assert.Equal( Data( 800 ), Read( archive.GetFile( "a.txt" ).OpenRead() ) );
+      Write( archive.GetFile( "b.txt" ), Data( 10 ) );
+
+      Assert.Equal( Data( 333 ), File.ReadAllBytes( this.PathOf( "s.exe" ) ).Take( 333 ).ToArray() );
+
+      using( Sic.ZipArchive zip = Sic.ZipFile.OpenRead( this.PathOf( "s.exe" ) ) )
+        Assert.Equal( Data( 800 ), Read( zip.GetEntry( "a.txt" ).Open() ) );
+    }
+
+    [Fact]
+    public void CopyThroughMultiThreadManager()
+    {
+      Directory.CreateDirectory( this.PathOf( "many" ) );
+
+      for( int i = 0; i < 6; i++ )
+        File.WriteAllBytes( this.PathOf( "many/f" + i + ".bin" ), Data( 50000 * i + 1 ) );
+
+      ZipArchive archive = this.Open( "mt.zip" );
+
+      using( ZipMultiThreadManager manager = new ZipMultiThreadManager( 3 ) )
+      {
+        archive.MultiThreadManager = manager;
+        new DiskFolder( this.PathOf( "many" ) ).CopyTo( archive, true );
+      }
+
+      using( Sic.ZipArchive zip = Sic.ZipFile.OpenRead( this.PathOf( "mt.zip" ) ) )
+      {
+        for( int i = 0; i < 6; i++ )
+          Assert.Equal( Data( 50000 * i + 1 ), Read( zip.GetEntry( "many/f" + i + ".bin" ).Open() ) );
+      }
+    }
+  }
+}
