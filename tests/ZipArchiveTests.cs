@@ -281,5 +281,40 @@ namespace Xceed.Tests
           Assert.Equal( Data( 50000 * i + 1 ), Read( zip.GetEntry( "many/f" + i + ".bin" ).Open() ) );
       }
     }
+
+    [Fact]
+    public void EntryMetadataSurvivesTheRebuild()
+    {
+      DateTime written = new DateTime( 2011, 3, 4, 5, 6, 7 );
+      ZipArchive archive = this.Open( "m.zip" );
+      ZippedFile file = ( ZippedFile )archive.GetFile( "\u00e9t\u00e9.txt" );
+
+      archive.DefaultTextEncoding = TextEncoding.Unicode;
+      file.CompressionMethod = CompressionMethod.BZip2;
+      Write( file, Data( 4000 ) );
+      file.Comment = "note";
+      file.LastWriteDateTime = written;
+      archive.Comment = "archive note";
+
+      ZipArchive.ClearCachedZipHandlers();
+      archive = this.Open( "m.zip" );
+      file = ( ZippedFile )archive.GetFile( "\u00e9t\u00e9.txt" );
+
+      Assert.Equal( CompressionMethod.BZip2, file.CompressionMethod );
+      Assert.Equal( "note", file.Comment );
+      Assert.Equal( "archive note", archive.Comment );
+      Assert.Equal( written, file.LastWriteDateTime );
+      Assert.Equal( TextEncoding.Unicode, file.TextEncoding );
+
+      using( SharpCompress.Archives.Zip.ZipArchive zip = SharpCompress.Archives.Zip.ZipArchive.Open( this.PathOf( "m.zip" ) ) )
+      {
+        SharpCompress.Archives.Zip.ZipArchiveEntry entry = zip.Entries.Single();
+
+        Assert.Equal( "\u00e9t\u00e9.txt", entry.Key );
+        Assert.Equal( ( long )( uint )file.Crc32, entry.Crc );
+        Assert.Equal( file.CompressedSize, entry.CompressedSize );
+        Assert.Equal( Data( 4000 ), Read( entry.OpenEntryStream() ) );
+      }
+    }
   }
 }

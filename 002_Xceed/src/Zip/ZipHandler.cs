@@ -17,7 +17,7 @@ namespace Xceed.Zip
   /// registry hands out one handler per file. It keeps the archive's defaults, makes the zip
   /// storage and the item handlers, and rebuilds the zip file when the last reference goes.
   /// </summary>
-  internal class ZipHandler : StorageHandler
+  internal class ZipHandler : StorageHandler, IZipHeaderManager
   {
     internal enum DisposableResourceKeys
     {
@@ -191,6 +191,19 @@ namespace Xceed.Zip
     public AbstractFile LastZipFile
     {
       get { return this.MainFile; }
+    }
+
+    /// <summary>
+    /// The buffers that the rebuild writes entry headers with.
+    /// </summary>
+    public ZipHeaderBinaryWriterCache ZipHeaderBinaryWriterCache
+    {
+      get { return m_zipHeaderBinaryWriterCache; }
+    }
+
+    public TransientDataCache TransientDataCache
+    {
+      get { return m_transientDataCache; }
     }
 
     public DisposableResourceManager DisposableResourceManager
@@ -514,6 +527,8 @@ namespace Xceed.Zip
     private string m_registryKey;
     private int m_users;
     private DisposableResourceManager m_disposableResourceManager = new DisposableResourceManager();
+    private ZipHeaderBinaryWriterCache m_zipHeaderBinaryWriterCache = new ZipHeaderBinaryWriterCache();
+    private TransientDataCache m_transientDataCache = new TransientDataCache();
     private List<KeyValuePair<int, ZipMultiThreadManager>> m_pendingThreadUpdates = new List<KeyValuePair<int, ZipMultiThreadManager>>();
 
     private CompressionMethod m_defaultCompressionMethod = CompressionMethod.Deflated;

@@ -196,6 +196,8 @@ namespace Xceed.Zip
       {
         Stream output = m_zipHandler.CreateNewStorageStream( session, this, commitFile.OpenWrite(), true );
         Stream source = null;
+        BinaryWriter headerWriter = null;
+        ItemHeader.TransientData transientData = null;
 
         try
         {
@@ -212,7 +214,8 @@ namespace Xceed.Zip
             this.CopyData( zipSession, null, source, output, buffer, m_prefixSize, ref allProcessed, allTotal );
           }
 
-          ItemHeader.TransientData transientData = new ItemHeader.TransientData();
+          headerWriter = m_zipHandler.ZipHeaderBinaryWriterCache.Obtain();
+          transientData = m_zipHandler.TransientDataCache.Obtain();
 
           for( int index = 0; index < itemHandlers.Count; index++ )
           {
@@ -232,16 +235,16 @@ namespace Xceed.Zip
               header.HasZip64ExtraHeader = true;
 
             // The local header is never split between two parts.
-            MemoryStream headerStream = new MemoryStream();
-            BinaryWriter headerWriter = new BinaryWriter( headerStream );
-
+            headerWriter.BaseStream.Position = 0;
             header.WriteLocalHeader( headerWriter, transientData, ZipHandler.AvailableExtraHeaders );
             headerWriter.Flush();
 
+            int headerLength = ( int )headerWriter.BaseStream.Position;
+
             offsets[ index ] = output.Position;
-            headerSizes[ index ] = headerStream.Length;
+            headerSizes[ index ] = headerLength;
             header.LocalHeaderDisk = spannedOutput.DiskNumber;
-            spannedOutput.WriteNoBreak( output, headerStream.GetBuffer(), 0, ( int )headerStream.Length );
+            spannedOutput.WriteNoBreak( output, ( ( MemoryStream )headerWriter.BaseStream ).GetBuffer(), 0, headerLength );
 
             if( dataSize > 0 )
             {
@@ -297,6 +300,9 @@ namespace Xceed.Zip
         }
         finally
         {
+          m_zipHandler.ZipHeaderBinaryWriterCache.Release( headerWriter );
+          m_zipHandler.TransientDataCache.Release( transientData );
+
           if( source != null )
             source.Close();
 
