@@ -112,6 +112,15 @@ namespace Xceed.Tests
       archive.GetFolder( "x" ).CopyTo( target, true );
       Assert.Equal( Data( 3000 ), File.ReadAllBytes( this.PathOf( "out/x/y.txt" ) ) );
       Assert.Equal( 3000, archive.GetFolder( "x" ).GetFile( "y.txt" ).Size );
+
+      foreach( SharpCompress.Common.CompressionType type in new[] { SharpCompress.Common.CompressionType.BZip2, SharpCompress.Common.CompressionType.LZMA, SharpCompress.Common.CompressionType.PPMd } )
+      {
+        using( Stream stream = File.Create( this.PathOf( type + ".zip" ) ) )
+        using( SharpCompress.Writers.Zip.ZipWriter writer = new SharpCompress.Writers.Zip.ZipWriter( stream, new SharpCompress.Writers.Zip.ZipWriterOptions( type ) ) )
+          writer.Write( "w.bin", new MemoryStream( Data( 9000 ) ), DateTime.Now );
+
+        Assert.Equal( Data( 9000 ), Read( this.Open( type + ".zip" ).GetFile( "w.bin" ).OpenRead() ) );
+      }
     }
 
     [Fact]
