@@ -1,0 +1,11 @@
+using System;
+
+namespace Xceed.Editors
+{
+  public enum ColumnWidthAdjustment
+  {
+    FitToItems,
+    ExtendLastColumn,
+    FitMaximumWidth
+  }
+}

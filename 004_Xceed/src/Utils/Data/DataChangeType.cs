@@ -1,0 +1,13 @@
+using System;
+
+namespace Xceed.Utils.Data
+{
+  internal enum DataChangeType
+  {
+    Reset,
+    ItemAdded,
+    ItemDeleted,
+    ItemChanged,
+    ItemMoved
+  }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace Xceed.Utils.Data
+{
+  internal delegate void DataChangedEventHandler( object sender, DataChangedEventArgs e );
+}
