@@ -5,7 +5,6 @@ using System.Drawing;
 using Xceed.Editors;
 using Xceed.Utils.Exceptions;
 using Xceed.Utils.Data;
-using Xceed.Utils.Standard;
 
 using Xceed.UI;
 
@@ -620,7 +619,7 @@ namespace Xceed.Editors
         // Only a root data row is highlighted. Pointing at a child, group or header row leaves the
         // selection unchanged.
         DataRow dataRow = this.GetRootDataRow( row );
-        if( ( dataRow == row ) && ( this.SelectedRows.Contains( dataRow ) == false ) )
+        if( ( dataRow != null ) && ( dataRow == row ) && ( this.SelectedRows.Contains( dataRow ) == false ) )
         {
           // The single selected row follows the pointer, like hover highlighting in a list box.
           this.SelectedRows.ResetTo( dataRow );
@@ -679,16 +678,16 @@ namespace Xceed.Editors
           this.CurrentRow = dataRow;
         }
 
-        // If the current row did not change, OnCurrentRowChanged will not fire. The index is
-        // pushed to the combo box here so that re-picking the same item still commits it.
-        if( currentRow == this.CurrentRow )
-        {
-          this.SynchComboBoxSelectedIndex();
-        }
-
         WinComboBox winCombo = this.ParentWinComboBox;
         if( winCombo != null )
         {
+          // If the current row did not change, OnCurrentRowChanged will not fire. The index is
+          // pushed to the combo box here so that re-picking the same item still commits it.
+          if( currentRow == this.CurrentRow )
+          {
+            this.SynchComboBoxSelectedIndex();
+          }
+
           winCombo.DroppedDown = false;
         }
       }

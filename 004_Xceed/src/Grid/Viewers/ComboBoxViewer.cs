@@ -630,7 +630,7 @@ namespace Xceed.Grid.Viewers
 
     private bool ShouldSerializeImageArea()
     {
-      return ( this.ImageArea != ComboBoxViewer.DefaultImageArea );
+      return ( this.ImageArea != this.DefaultImageArea );
     }
 
     [Description( "Raised when the value of the ImageArea property is changed." )]
@@ -652,7 +652,7 @@ namespace Xceed.Grid.Viewers
     [Category( "Appearance" )]
     [DesignerSerializationVisibility( DesignerSerializationVisibility.Visible )]
     [Browsable( true )]
-    new public Margins ImagePadding
+    new public Xceed.UI.Margins ImagePadding
     {
       get
       {
@@ -671,7 +671,7 @@ namespace Xceed.Grid.Viewers
 
     private bool ShouldSerializeImagePadding()
     {
-      return ( this.ImagePadding != ComboBoxViewer.DefaultImagePadding );
+      return ( this.ImagePadding != this.DefaultImagePadding );
     }
 
     [Description( "Raised when the value of the ImagePadding property is changed." )]
@@ -712,7 +712,7 @@ namespace Xceed.Grid.Viewers
 
     private bool ShouldSerializeImageSize()
     {
-      return ( this.ImageSize != ComboBoxViewer.DefaultImageSize );
+      return ( this.ImageSize != this.DefaultImageSize );
     }
 
     [Description( "Raised when the value of the ImageSize property is changed." )]
@@ -754,7 +754,7 @@ namespace Xceed.Grid.Viewers
 
     private bool ShouldSerializeImageStyle()
     {
-      return ( this.ImageStyle != ComboBoxViewer.DefaultImageStyle );
+      return ( this.ImageStyle != this.DefaultImageStyle );
     }
 
     [Description( "Raised when the value of the ImageStyle property is changed." )]
@@ -795,7 +795,7 @@ namespace Xceed.Grid.Viewers
 
     private bool ShouldSerializePreserveImageAspectRatio()
     {
-      return ( this.PreserveImageAspectRatio != ComboBoxViewer.DefaultPreserveImageAspectRatio );
+      return ( this.PreserveImageAspectRatio != this.DefaultPreserveImageAspectRatio );
     }
 
     [Description( "Raised when the value of the PreserveImageAspectRatio property is changed." )]
