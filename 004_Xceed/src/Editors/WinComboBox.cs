@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Xceed.Grid;
+using Xceed.Grid.Collections;
 
 namespace Xceed.Editors
 {
@@ -248,7 +249,8 @@ namespace Xceed.Editors
 
         // The list opens on the selected item; the current row only feeds the selection back
         // once the list is shown.
-        m_listBoxGrid.CurrentRow = ( m_selectedIndex < 0 ) ? null : m_listBoxGrid.DataRows[ m_selectedIndex ];
+        DataRowList rows = m_listBoxGrid.DataRows;
+        m_listBoxGrid.CurrentRow = ( ( m_selectedIndex < 0 ) || ( m_selectedIndex >= rows.Count ) ) ? null : rows[ m_selectedIndex ];
 
         Screen screen = Screen.FromControl( this );
         m_dropDownContainer.DropDown( screen.WorkingArea.Bottom - this.PointToScreen( new Point( 0, this.Height ) ).Y );
@@ -305,7 +307,11 @@ namespace Xceed.Editors
 
     public void SetDataBinding( object dataSource, string dataMember )
     {
-      m_listBoxGrid.SetDataBinding( dataSource, dataMember );
+      // The grid binds once, to the new pair.
+      m_listBoxGrid.BeginInit();
+      m_listBoxGrid.DataSource = dataSource;
+      m_listBoxGrid.DataMember = dataMember;
+      m_listBoxGrid.EndInit();
     }
 
     public void ResetValueMember()
