@@ -250,10 +250,16 @@ namespace Xceed.Editors
         // The list opens on the selected item; the current row only feeds the selection back
         // once the list is shown.
         DataRowList rows = m_listBoxGrid.DataRows;
-        m_listBoxGrid.CurrentRow = ( ( m_selectedIndex < 0 ) || ( m_selectedIndex >= rows.Count ) ) ? null : rows[ m_selectedIndex ];
+        DataRow row = ( ( m_selectedIndex < 0 ) || ( m_selectedIndex >= rows.Count ) ) ? null : rows[ m_selectedIndex ];
 
-        Screen screen = Screen.FromControl( this );
-        m_dropDownContainer.DropDown( screen.WorkingArea.Bottom - this.PointToScreen( new Point( 0, this.Height ) ).Y );
+        m_listBoxGrid.CurrentRow = row;
+        m_listBoxGrid.SelectedRows.Clear();
+        if( row != null )
+          m_listBoxGrid.SelectedRows.Add( row );
+
+        // No more than the items' height is offered, nor more than the room below the control.
+        int room = Screen.FromControl( this ).WorkingArea.Bottom - this.PointToScreen( new Point( 0, this.Height ) ).Y;
+        m_dropDownContainer.DropDown( Math.Min( room, rows.Count * m_listBoxGrid.DataRowTemplate.Height ) );
       }
     }
 
