@@ -5,6 +5,7 @@ using Xceed.FileSystem;
 using Xceed.Compression;
 using Xceed.Utils.Paths;
 using Xceed.Utils.Strings;
+using Xceed.Utils.Data;
 
 using Path = Xceed.Utils.Paths.Path;
 
