@@ -167,17 +167,27 @@ namespace Xceed.Zip
       }
 
       // Unchanged entries keep their order; new ones follow in the order they were written.
-      List<Xceed.Utils.Storage.Storage> storages = new List<Xceed.Utils.Storage.Storage>();
+      Dictionary<Xceed.Utils.Storage.Storage, int> ranks = new Dictionary<Xceed.Utils.Storage.Storage, int>();
 
-      storages.Add( this );
-      storages.AddRange( this.SlaveStorages );
+      ranks.Add( this, 0 );
+
+      foreach( Xceed.Utils.Storage.Storage slave in this.SlaveStorages )
+        ranks.Add( slave, ranks.Count );
+
       itemHandlers.Sort( delegate( ZipItemHandler left, ZipItemHandler right )
       {
-        int leftRank = storages.IndexOf( left.Item.Location.Storage );
-        int rightRank = storages.IndexOf( right.Item.Location.Storage );
+        int leftRank;
+        int rightRank;
+
+        // An entry without data (a new folder or empty file) comes last.
+        if( ( left.Item.Location.Storage == null ) || !ranks.TryGetValue( left.Item.Location.Storage, out leftRank ) )
+          leftRank = int.MaxValue;
+
+        if( ( right.Item.Location.Storage == null ) || !ranks.TryGetValue( right.Item.Location.Storage, out rightRank ) )
+          rightRank = int.MaxValue;
 
         if( leftRank != rightRank )
-          return ( leftRank < 0 ) ? 1 : ( rightRank < 0 ) ? -1 : leftRank.CompareTo( rightRank );
+          return leftRank.CompareTo( rightRank );
 
         int compare = left.Item.Location.Offset.CompareTo( right.Item.Location.Offset );
 
