@@ -75,9 +75,13 @@ namespace Xceed.Zip
 
     protected override Stream OnPreparingReadStream( FileSystemEventsSession session, System.IO.FileShare share, Stream innerStream, object context )
     {
-      // The password is read before the base call, so it reflects the item's state before any
-      // stream is prepared.
-      string decrypPassword = this.EffectiveDecryptionPassword;
+      // A password given to OpenRead travels as the context; without one, the item's or the
+      // archive's applies. It is read before the base call, so it reflects the item's state before
+      // any stream is prepared.
+      string decrypPassword = context as string;
+
+      if( String.IsNullOrEmpty( decrypPassword ) )
+        decrypPassword = this.EffectiveDecryptionPassword;
 
       innerStream = base.OnPreparingReadStream( session, share, innerStream, context );
 
@@ -138,7 +142,7 @@ namespace Xceed.Zip
                 break;
               }
             default:
-              throw new FileSystemNotSupportedException( "Unsupported encryption method '" + m_header.EncryptionMethod.ToString() + "'." );
+              throw new FileSystemNotSupportedException( "Unsupported encryption method '" + m_header.EncryptionMethod.ToString() + "'.", m_zipHandler.LastZipFile );
           }
         }
 
@@ -162,7 +166,7 @@ namespace Xceed.Zip
             if( m_header.UseUnsafeCompressionMethodVersions )
               method += 1000;
 
-            if( ( method == CompressionMethod.Store ) && m_zipHandler.SkipChecksumOnStoredFiles )
+            if( ( method == CompressionMethod.Stored ) && m_zipHandler.SkipChecksumOnStoredFiles )
               checksumRequired = false;
 
             innerStream = new CompressedStream( innerStream, method, CompressionLevel );
@@ -278,7 +282,7 @@ namespace Xceed.Zip
                 break;
               }
             default:
-              throw new FileSystemNotSupportedException( "Unsupported encryption method '" + m_header.EncryptionMethod.ToString() + "'." );
+              throw new FileSystemNotSupportedException( "Unsupported encryption method '" + m_header.EncryptionMethod.ToString() + "'.", m_zipHandler.LastZipFile );
           }
         }
 
@@ -591,13 +595,13 @@ namespace Xceed.Zip
       }
       set 
       {
-        if( value == CompressionMethod.Deflate64 )
+        if( value == CompressionMethod.Deflated64 )
         {
           Licenser.VerifyLicense( FeatureID.Deflate64 );
         }
         else
         if( ( value == CompressionMethod.BZip2 )
-        || ( value == CompressionMethod.Bwt ) )
+        || ( value == CompressionMethod.BWT ) )
         {
           Licenser.VerifyLicense( FeatureID.BZip2_BWT );
         }
