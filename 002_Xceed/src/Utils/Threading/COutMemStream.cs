@@ -62,6 +62,15 @@ namespace Xceed.Utils.Threading
         }
 
         /// <summary>
+        /// Adds a block for which the caller already holds the manager's semaphore, so the first
+        /// writes don't wait for one.
+        /// </summary>
+        public void AddReservedBlock()
+        {
+            Blocks.Blocks.Add(_memManager.AllocateBlock());
+        }
+
+        /// <summary>
         /// Moves the buffered blocks into the caller's list and then empties this stream, so the
         /// blocks are owned by the caller afterwards.
         /// </summary>

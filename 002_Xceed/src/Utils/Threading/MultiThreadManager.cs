@@ -232,7 +232,7 @@ class MultiThreadManager : IDisposable
               {
                 // Processed in place, on this thread, in its turn: no item runs, and the buffered
                 // ones, all older, are written first. The free thread's stream writes straight to
-                // the destination.
+                // the destination, if the item has one.
                 while( this.WriteBufferedCompletedItem( this.refs.RefsList.FirstOrDefault(), this.refs.RefsIndexes.FirstOrDefault() ) )
                 {
                 }
@@ -247,8 +247,12 @@ class MultiThreadManager : IDisposable
                     Exception exception = null;
                     try
                     {
-                      info.OutStreamSpec.SetSeqOutStream( new GenericSequentialWriteStream( item.OpenPhysicalDestination() ) );
-                      info.OutStreamSpec.WriteToRealStream();
+                      Stream destination = item.OpenPhysicalDestination();
+                      if( destination != null )
+                      {
+                        info.OutStreamSpec.SetSeqOutStream( new GenericSequentialWriteStream( destination ) );
+                        info.OutStreamSpec.WriteToRealStream();
+                      }
                       item.Process( out exception );
                     }
                     catch( Exception ex )
@@ -282,6 +286,11 @@ class MultiThreadManager : IDisposable
                 try
                 {
                   info.OutStreamSpec.Init();
+                  if( m_setupBlockReserved )
+                  {
+                    info.OutStreamSpec.AddReservedBlock();
+                    m_setupBlockReserved = false;
+                  }
                   item.Setup( info.OutStreamSpec );
                   tryAgain = false;
                 }
@@ -366,9 +375,10 @@ class MultiThreadManager : IDisposable
           }
         }
 
-        if( ( !wait ) || ( !this.HasThreads() ) )
+        if( ( !wait ) || ( threadIndices.Count == 0 ) )
         {
-          if( !this.HasBufferedItems() )
+          // With no item running there is nothing to wait for; queued items are set up next.
+          if( ( !this.HasBufferedItems() ) && ( ( !wait ) || ( this.m_items.IsEmpty ) ) )
             break;
         }
         else
@@ -456,7 +466,18 @@ class MultiThreadManager : IDisposable
   private bool CanSetupNextItem()
   {
     IMultiThreadItem item;
-    return ( !this.m_items.TryPeek( out item ) ) || item.CanBeProcessed() || ( threadIndices.Count == 0 );
+    if( !this.m_items.TryPeek( out item ) )
+      return true;
+
+    if( !item.CanBeProcessed() )
+      return ( threadIndices.Count == 0 );
+
+    // What an item writes while it is set up, on this thread, goes to a block taken here without
+    // waiting: only this thread frees the memory that the other items hold.
+    if( !m_setupBlockReserved )
+      m_setupBlockReserved = memManager.Semaphore.WaitOne( 0 );
+
+    return m_setupBlockReserved;
   }
 
   private bool HasWork()
@@ -492,6 +513,8 @@ class MultiThreadManager : IDisposable
   uint itemIndex;
 
   bool leadThreadDirectWrite = false;
+
+  bool m_setupBlockReserved;
 
   private bool WriteBufferedCompletedItem( CMemBlocks2 memRef, UInt64 memRefIndexNumber )
   {

@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xceed.Compression;
+using Xceed.Zip.ReaderWriter;
+using Xunit;
+using SharpZipArchive = SharpCompress.Archives.Zip.ZipArchive;
+
+namespace Xceed.Tests
+{
+  public class ThreadingTests
+  {
+    public ThreadingTests()
+    {
+      LicenseGate.Open();
+    }
+
+    // PPMd items run in place on the calling thread, between the threaded ones.
+    private static readonly CompressionMethod[] Methods = { CompressionMethod.Deflated, CompressionMethod.PPMd, CompressionMethod.BZip2, CompressionMethod.Stored,
+      CompressionMethod.LZMA, CompressionMethod.Deflated64, CompressionMethod.PPMd, CompressionMethod.Deflated, CompressionMethod.Stored, CompressionMethod.Deflated };
+    private static readonly int[] Sizes = { 400000, 3000, 10, 150000, 200000, 1, 120000, 0, 70000, 5 };
+
+    [Fact]
+    public void QueuedItemsReadBackCompleteAndInQueueOrder()
+    {
+      MemoryStream output = new MemoryStream();
+
+      using( ZipWriterMultiThreadManager manager = new ZipWriterMultiThreadManager( 3, 64 * 1024 ) )
+      using( ZipWriter writer = new ZipWriter( output ) )
+      {
+        writer.AllowUncompressedData = true;
+        writer.MultiThreadManager = manager;
+
+        for( int i = 0; i < Sizes.Length; i++ )
+          writer.QueueItem( new ZipItemLocalHeader( "f" + i ) { CompressionMethod = Methods[ i ], UncompressedSize = Sizes[ i ] }, Data( i, Sizes[ i ] ), WriteInChunks );
+
+        writer.CloseZipFile();
+      }
+
+      output.Position = 0;
+
+      using( var archive = SharpZipArchive.Open( output ) )
+      {
+        var entries = archive.Entries.ToList();
+
+        Assert.Equal( Sizes.Select( ( size, i ) => "f" + i ), entries.Select( e => e.Key ) );
+
+        for( int i = 0; i < Sizes.Length; i++ )
+        {
+          using( MemoryStream copy = new MemoryStream() )
+          {
+            entries[ i ].OpenEntryStream().CopyTo( copy );
+            Assert.Equal( Data( i, Sizes[ i ] ), copy.ToArray() );
+          }
+        }
+      }
+    }
+
+    [Fact]
+    public void ThrowingProviderSurfacesFromCloseZipFile()
+    {
+      using( ZipWriterMultiThreadManager manager = new ZipWriterMultiThreadManager( 3, 64 * 1024 ) )
+      using( ZipWriter writer = new ZipWriter( new MemoryStream() ) )
+      {
+        writer.MultiThreadManager = manager;
+
+        for( int i = 0; i < 4; i++ )
+          writer.QueueItem( new ZipItemLocalHeader( "f" + i ), Data( i, 20000 ), WriteInChunks );
+
+        writer.QueueItem( new ZipItemLocalHeader( "bad" ), ( ZipItemLocalHeader header, ref object userData, IMultiThreadWriteItemData data ) =>
+        {
+          throw new IOException( "source lost" );
+        } );
+
+        ZipWriterException exception = Assert.Throws<ZipWriterException>( () => writer.CloseZipFile() );
+        Assert.IsType<IOException>( exception.InnerException );
+      }
+    }
+
+    /// <summary>
+    /// Writes the item's bytes 50000 at a time, one call each, keeping what is left in userData.
+    /// </summary>
+    private static bool WriteInChunks( ZipItemLocalHeader header, ref object userData, IMultiThreadWriteItemData data )
+    {
+      byte[] rest = ( byte[] )userData;
+      int count = Math.Min( 50000, rest.Length );
+
+      data.WriteItemData( rest, 0, count );
+      userData = rest.Skip( count ).ToArray();
+
+      return ( count == rest.Length );
+    }
+
+    private static byte[] Data( int seed, int size )
+    {
+      return Enumerable.Range( 0, size ).Select( i => ( byte )( ( i / ( seed + 3 ) ) % 61 + ( i * seed ) % 7 ) ).ToArray();
+    }
+  }
+}
