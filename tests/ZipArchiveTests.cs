@@ -48,13 +48,13 @@ namespace Xceed.Tests
       return data;
     }
 
-    private static void Write( AbstractFile file, byte[] data )
+    internal static void Write( AbstractFile file, byte[] data )
     {
       using( Stream stream = file.CreateWrite() )
         stream.Write( data, 0, data.Length );
     }
 
-    private static byte[] Read( Stream stream )
+    internal static byte[] Read( Stream stream )
     {
       using( stream )
       using( MemoryStream memory = new MemoryStream() )

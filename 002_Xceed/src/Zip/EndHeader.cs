@@ -58,8 +58,8 @@ namespace Xceed.Zip
     }
 
     /// <summary>
-    /// Where the central directory starts. Once read, it is the true position in the file, with
-    /// the prefix counted.
+    /// Where the central directory starts, on its disk. Once read, it is the true position in the
+    /// file, with the prefix counted.
     /// </summary>
     public long CentralDirectoryOffset
     {
@@ -168,13 +168,21 @@ namespace Xceed.Zip
         }
       }
 
+      // A central directory that starts on an earlier disk stands at its stated offset there.
+      if( m_centralDiskNumber != m_diskNumber )
+      {
+        m_centralDirectoryOffset = ( long )statedOffset;
+        return;
+      }
+
       if( ( ulong )centralEnd < m_centralDirectorySize )
         throw new InvalidDataException( "The central directory size is larger than the file." );
 
       m_centralDirectoryOffset = centralEnd - ( long )m_centralDirectorySize;
 
-      // A spanned archive's offsets are per disk: only a one-disk archive can have a prefix.
-      m_prefixSize = ( m_centralDiskNumber == m_diskNumber ) ? m_centralDirectoryOffset - ( long )statedOffset : 0;
+      // A spanned archive's offsets are per disk: only a central directory on the end record's disk
+      // can tell a prefix.
+      m_prefixSize = m_centralDirectoryOffset - ( long )statedOffset;
 
       if( m_prefixSize < 0 )
         throw new InvalidDataException( "The central directory offset is past its end." );

@@ -144,6 +144,24 @@ namespace Xceed.Zip
       m_userData = m_zipByteProgressionArgs.UserData;
     }
 
+    /// <summary>
+    /// A split or spanned archive needs another part; the handler answers in the arguments.
+    /// </summary>
+    internal void OnDiskRequired( DiskRequiredEventArgs e )
+    {
+      if( !m_zipEvents.WantsDiskRequired )
+        return;
+
+      try
+      {
+        m_zipEvents.OnDiskRequired( m_sender, e );
+      }
+      catch( Exception error )
+      {
+        throw new TargetInvocationException( error );
+      }
+    }
+
     #endregion Internal Methods
 
     #region Private Methods

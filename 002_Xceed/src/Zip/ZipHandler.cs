@@ -338,10 +338,26 @@ namespace Xceed.Zip
       set { m_multiThreadManager = value; }
     }
 
+    /// <summary>
+    /// Setting the prefix rewrites the zip file, with the stub first, once no update is pending.
+    /// </summary>
     public SfxPrefix SfxPrefix
     {
       get { return m_sfxPrefix; }
-      set { m_sfxPrefix = value; }
+      set
+      {
+        this.AddReference();
+
+        try
+        {
+          m_sfxPrefix = value;
+          this.RequiresUpdate();
+        }
+        finally
+        {
+          this.ReleaseReference();
+        }
+      }
     }
 
     public SplitNameFormat SplitNameFormat

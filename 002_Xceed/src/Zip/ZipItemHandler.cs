@@ -935,25 +935,22 @@ namespace Xceed.Zip
       if( endHeader == null )
         throw new ArgumentNullException( "endHeader" );
 
+      // This disk number is captured before the record is written, which may cross to a new disk.
+      uint currentDiskNumber = storage.CurrentDiskNumber;
+
       int headerWrittenLength;
       long headerStreamPosition = m_header.WriteCentralHeader( stream, out headerWrittenLength );
-
-      // This disk number is captured after the record is written.
-      uint currentDiskNumber = storage.CurrentDiskNumber;
 
       // The first record sets the central directory's start offset and disk.
       if( ( endHeader.CentralHeadersTotal == 0 ) )
       {
         endHeader.CentralDirectoryOffset = headerStreamPosition;
-        endHeader.CentralDiskNumber = storage.CurrentDiskNumber;
+        endHeader.CentralDiskNumber = currentDiskNumber;
       }
-      else
-      {
-        // The disk number was read after the same write, so this comparison never differs and the
-        // count is never reset.
-        if( ( storage.CurrentDiskNumber != currentDiskNumber ) )
-          endHeader.CentralHeadersCurrentDisk = 0;
-      }
+
+      // A record that ends on a new disk starts that disk's count.
+      if( ( storage.CurrentDiskNumber != currentDiskNumber ) )
+        endHeader.CentralHeadersCurrentDisk = 0;
 
       // Example: records of 46 and 60 bytes make CentralDirectorySize 106 and CentralHeadersTotal
       // 2.

@@ -7,6 +7,7 @@ using System.Threading;
 using Xceed.FileSystem;
 using Xceed.Utils.Files;
 using Xceed.Utils.Storage;
+using Xceed.Zip.Sfx;
 
 using Path = Xceed.Utils.Paths.Path;
 
@@ -16,7 +17,9 @@ namespace Xceed.Zip
   /// The zip storage of a handler. It reads the entries from the end records and the central
   /// directory (after a prefix too), and Update writes the zip file anew in a working file that is
   /// then committed over it: the entries whose data didn't change are copied raw, the new ones come
-  /// from their slave storages, and the central directory and end records follow.
+  /// from their slave storages, and the central directory and end records follow. A split or
+  /// spanned archive has one file a disk: the zip file is the last one, the others are the parts
+  /// named by the SplitNameFormat beside it, and Update writes one working file a part.
   /// </summary>
   internal class ZipStorage : Xceed.Utils.Storage.Storage
   {
@@ -44,6 +47,80 @@ namespace Xceed.Zip
       get { return !this.CanUpdateInPlace && m_zipHandler.AllowSpanning; }
     }
 
+    public override uint CurrentDiskNumber
+    {
+      get { return m_currentDiskNumber; }
+    }
+
+    public override uint LastDiskNumber
+    {
+      get { return m_lastDiskNumber; }
+    }
+
+    public override bool IsOnLastDisk
+    {
+      get { return ( m_currentDiskNumber == m_lastDiskNumber ); }
+    }
+
+    /// <summary>
+    /// The number of disks is known once read, and not while the archive is written.
+    /// </summary>
+    public override bool HaveLastDiskNumber
+    {
+      get { return ( m_parts == null ); }
+    }
+
+    #endregion
+
+    #region Disks
+
+    /// <summary>
+    /// Reading, the disk's file is the zip file for the last disk, else the part named by the
+    /// SplitNameFormat (or by the other format, when only that part is there). Writing, each disk
+    /// goes to a working file that Update commits over its part once the archive is complete.
+    /// The DiskRequired handler can point either at another file.
+    /// </summary>
+    public override void DoChangeDisk( FileSystemEventsSession session, ref uint diskNumber, Xceed.Utils.Storage.DiskRequiredReason reason, ref AbstractFile storageFile )
+    {
+      SplitNameFormat format = m_zipHandler.SplitNameFormat;
+
+      if( m_parts == null )
+      {
+        AbstractFile file = m_zipHandler.MainFile;
+
+        if( diskNumber != m_lastDiskNumber )
+        {
+          file = this.GetPartFile( diskNumber, format );
+
+          if( !file.Exists )
+          {
+            AbstractFile otherFile = this.GetPartFile( diskNumber, ( format == SplitNameFormat.XceedZipActiveX ) ? SplitNameFormat.None : SplitNameFormat.XceedZipActiveX );
+
+            if( otherFile.Exists )
+              file = otherFile;
+          }
+        }
+
+        storageFile = this.RequireDisk( session, diskNumber, reason, file );
+      }
+      else
+      {
+        // A disk left empty is asked for again: its part is made anew.
+        if( diskNumber < m_parts.Count )
+        {
+          m_parts[ ( int )diskNumber ].Dispose();
+          m_parts.RemoveAt( ( int )diskNumber );
+        }
+
+        CommitFile part = m_zipHandler.CreateNewCommitFile( this.RequireDisk( session, diskNumber, reason, this.GetPartFile( diskNumber, format ) ), m_zipHandler.TempFolder );
+
+        m_parts.Add( part );
+        storageFile = part.WorkingFile;
+      }
+
+      m_currentDiskNumber = diskNumber;
+    }
+
     #endregion
 
     #region Reading
@@ -51,6 +128,8 @@ namespace Xceed.Zip
     public override void ReadItems( FileSystemEventsSession session, Stream stream )
     {
       ZipEventsSession zipSession = session as ZipEventsSession;
+      Stream diskStream = stream;
+      uint streamDisk = 0;
 
       try
       {
@@ -59,16 +138,21 @@ namespace Xceed.Zip
         if( endHeader == null )
           throw new InvalidDataException( "The end of central directory record can't be found: the file is not a zip file." );
 
+        // The zip file is the last disk.
+        m_lastDiskNumber = endHeader.DiskNumber;
+        m_currentDiskNumber = endHeader.DiskNumber;
+        streamDisk = endHeader.DiskNumber;
+
         // The offsets read leave out a prefix that was put in front of the zip data afterwards.
         long offsetAdjustment = endHeader.PrefixSize;
 
         m_rawComment = endHeader.RawComment;
-        m_prefixSize = endHeader.CentralDirectoryOffset;
+        m_prefixSize = ( endHeader.CentralDiskNumber == 0 ) ? endHeader.CentralDirectoryOffset : long.MaxValue;
 
         byte[] directory = new byte[ checked( ( int )endHeader.CentralDirectorySize ) ];
 
-        stream.Position = endHeader.CentralDirectoryOffset;
-        ReadFully( stream, directory, directory.Length );
+        diskStream = this.OpenDisk( session, diskStream, ref streamDisk, endHeader.CentralDiskNumber, endHeader.CentralDirectoryOffset );
+        ReadFully( diskStream, directory, directory.Length );
 
         MemoryStream centralStream = new MemoryStream( directory, false );
         ulong total = endHeader.CentralHeadersTotal;
@@ -87,18 +171,20 @@ namespace Xceed.Zip
           long offset = offsetAdjustment + header.LocalHeaderOffset;
           ItemHeader localHeader = new ItemHeader( string.Empty );
 
-          stream.Position = offset;
+          diskStream = this.OpenDisk( session, diskStream, ref streamDisk, header.LocalHeaderDisk, offset );
 
           StorageKey location = header.Location;
 
           location.DiskNumber = header.LocalHeaderDisk;
           location.Offset = offset;
-          location.HeaderSize = localHeader.ReadLocalHeader( stream );
+          location.HeaderSize = localHeader.ReadLocalHeader( diskStream );
           location.DataSize = header.CompressedSize;
           location.TotalSize = location.HeaderSize + location.DataSize;
 
-          // What stands before the first entry is a prefix (a self-extractor), kept by Update.
-          m_prefixSize = Math.Min( m_prefixSize, offset );
+          // What stands before the first entry of the first disk is a prefix (a self-extractor),
+          // kept by Update.
+          if( location.DiskNumber == 0 )
+            m_prefixSize = Math.Min( m_prefixSize, offset );
 
           // An entry named after the root holds nothing to list.
           if( header.FullName.Length > 1 )
@@ -115,6 +201,9 @@ namespace Xceed.Zip
               zipSession.OnReadingZipItemProgression( this.CreateItem( header ), ( long )index + 1, ( long )total );
           }
         }
+
+        if( m_prefixSize == long.MaxValue )
+          m_prefixSize = 0;
       }
       catch( Exception exception )
       {
@@ -123,6 +212,11 @@ namespace Xceed.Zip
           throw;
 
         throw new InvalidZipStructureException( "The zip file's structure is invalid.", this.StorageFile, exception );
+      }
+      finally
+      {
+        if( diskStream != stream )
+          diskStream.Close();
       }
     }
 
@@ -196,16 +290,26 @@ namespace Xceed.Zip
 
       long[] offsets = new long[ itemHandlers.Count ];
       long[] headerSizes = new long[ itemHandlers.Count ];
-      long allTotal = m_prefixSize;
+      SfxPrefix sfxPrefix = m_zipHandler.SfxPrefix;
+      long prefixSize = ( sfxPrefix != null ) ? sfxPrefix.Executable.Size : m_prefixSize;
+      long allTotal = prefixSize;
       long allProcessed = 0;
 
       foreach( ZipItemHandler itemHandler in itemHandlers )
         allTotal += this.GetDataSize( itemHandler );
 
-      using( CommitFile commitFile = m_zipHandler.CreateNewCommitFile( session, this, 0, m_zipHandler.TempFolder ) )
+      // The disks are written to the working files of a storage of their own, since this one reads.
+      ZipStorage target = new ZipStorage( m_zipHandler, m_zipHandler.MainFile );
+
+      target.m_parts = new List<CommitFile>();
+
+      try
       {
-        Stream output = m_zipHandler.CreateNewStorageStream( session, this, commitFile.OpenWrite(), true );
+        target.ChangeDisk( session, 0, Xceed.Utils.Storage.DiskRequiredReason.Updating );
+
+        Stream output = m_zipHandler.CreateNewStorageStream( session, target, target.OpenStorageFileForWriting(), true );
         Stream source = null;
+        uint sourceDisk = 0;
         BinaryWriter headerWriter = null;
         ItemHeader.TransientData transientData = null;
 
@@ -214,12 +318,16 @@ namespace Xceed.Zip
           ISpannedStream spannedOutput = ( ISpannedStream )output;
           byte[] buffer = new byte[ 65536 ];
 
-          // A prefix (a self-extractor) stays in front of the zip data; the offsets written count
-          // it, as the positions in the file.
-          if( m_prefixSize > 0 )
+          // A prefix (a self-extractor) stays in front of the zip data, or the SfxPrefix's stub
+          // takes its place; the offsets written count it, as the positions in the file.
+          if( sfxPrefix != null )
           {
-            source = this.OpenSource( session );
-            source.Position = 0;
+            using( Stream stub = sfxPrefix.Executable.OpenRead() )
+              this.CopyData( zipSession, null, stub, output, buffer, prefixSize, ref allProcessed, allTotal );
+          }
+          else if( m_prefixSize > 0 )
+          {
+            source = this.OpenDisk( session, source, ref sourceDisk, 0, 0 );
             ( ( ISpannedStream )source ).Lock( m_prefixSize );
             this.CopyData( zipSession, null, source, output, buffer, m_prefixSize, ref allProcessed, allTotal );
           }
@@ -251,19 +359,17 @@ namespace Xceed.Zip
 
             int headerLength = ( int )headerWriter.BaseStream.Position;
 
-            offsets[ index ] = output.Position;
+            // Where the header stands is known once written: a part too full for it moves it on.
+            spannedOutput.WriteNoBreak( output, ( ( MemoryStream )headerWriter.BaseStream ).GetBuffer(), 0, headerLength );
+            offsets[ index ] = output.Position - headerLength;
             headerSizes[ index ] = headerLength;
             header.LocalHeaderDisk = spannedOutput.DiskNumber;
-            spannedOutput.WriteNoBreak( output, ( ( MemoryStream )headerWriter.BaseStream ).GetBuffer(), 0, headerLength );
 
             if( dataSize > 0 )
             {
               if( location.Storage == this )
               {
-                if( source == null )
-                  source = this.OpenSource( session );
-
-                source.Position = location.Offset + location.HeaderSize;
+                source = this.OpenDisk( session, source, ref sourceDisk, location.DiskNumber, location.Offset + location.HeaderSize );
                 ( ( ISpannedStream )source ).Lock( dataSize );
                 this.CopyData( zipSession, item, source, output, buffer, dataSize, ref allProcessed, allTotal );
               }
@@ -297,13 +403,27 @@ namespace Xceed.Zip
 
           endHeader.RawComment = m_rawComment;
 
+          // The central directory starts on the next part when this one is full.
+          ZipStorage.MoveToNextDisk( spannedOutput, output.Position, 1 );
+
           for( int index = 0; index < itemHandlers.Count; index++ )
           {
             ItemHeader header = ( ItemHeader )itemHandlers[ index ].Item;
 
             header.LocalHeaderOffset = offsets[ index ];
-            itemHandlers[ index ].WriteCentralHeader( this, output, endHeader );
+            itemHandlers[ index ].WriteCentralHeader( target, output, endHeader );
           }
+
+          // The end records are never split: they go whole on the part that ends the archive,
+          // which then holds no central record when they move on.
+          MemoryStream endRecords = new MemoryStream();
+          uint centralEndDisk = spannedOutput.DiskNumber;
+
+          endHeader.Write( endRecords, true );
+          ZipStorage.MoveToNextDisk( spannedOutput, output.Position, endRecords.Length );
+
+          if( spannedOutput.DiskNumber != centralEndDisk )
+            endHeader.CentralHeadersCurrentDisk = 0;
 
           endHeader.DiskNumber = spannedOutput.DiskNumber;
           endHeader.Write( output, true );
@@ -319,8 +439,31 @@ namespace Xceed.Zip
           output.Close();
         }
 
-        this.Commit( commitFile );
+        // The last part is the zip file itself.
+        target.m_parts[ target.m_parts.Count - 1 ].MatchingFile = m_zipHandler.MainFile;
+
+        foreach( CommitFile part in target.m_parts )
+          this.Commit( part );
       }
+      finally
+      {
+        foreach( CommitFile part in target.m_parts )
+          part.Dispose();
+      }
+
+      // The parts that the archive no longer has are deleted.
+      for( uint diskNumber = target.m_currentDiskNumber; diskNumber < m_lastDiskNumber; diskNumber++ )
+      {
+        AbstractFile part = this.GetPartFile( diskNumber, m_zipHandler.SplitNameFormat );
+
+        if( part.Exists )
+          part.Delete();
+      }
+
+      m_lastDiskNumber = target.m_currentDiskNumber;
+      m_currentDiskNumber = m_lastDiskNumber;
+      m_prefixSize = prefixSize;
+      this.StorageFile = m_zipHandler.MainFile;
 
       // The entries now stand where they were written.
       this.ClearStoredItems();
@@ -399,9 +542,86 @@ namespace Xceed.Zip
       return location.DataSize;
     }
 
-    private Stream OpenSource( FileSystemEventsSession session )
+    /// <summary>
+    /// Returns a stream at the position on the disk: the stream given, when it still stands on that
+    /// disk, or a new one (the stream given is then closed).
+    /// </summary>
+    private Stream OpenDisk( FileSystemEventsSession session, Stream stream, ref uint streamDisk, uint diskNumber, long position )
     {
-      return m_zipHandler.CreateNewStorageStream( session, this, this.OpenStorageFileForReading(), false );
+      if( ( stream == null ) || ( streamDisk != diskNumber ) || ( m_currentDiskNumber != diskNumber ) )
+      {
+        if( stream != null )
+          stream.Close();
+
+        if( m_currentDiskNumber != diskNumber )
+          this.ChangeDisk( session, diskNumber, Xceed.Utils.Storage.DiskRequiredReason.Reading );
+
+        stream = m_zipHandler.CreateNewStorageStream( session, this, this.OpenStorageFileForReading(), false );
+        streamDisk = diskNumber;
+      }
+
+      stream.Position = position;
+      return stream;
+    }
+
+    /// <summary>
+    /// Moves the output on to the next part when count bytes from the position don't fit on this
+    /// one.
+    /// </summary>
+    private static void MoveToNextDisk( ISpannedStream output, long position, long count )
+    {
+      ulong splitSize = output.Storage.SplitSize;
+
+      if( ( splitSize > 0 ) && ( ( ulong )( position + count ) > splitSize ) )
+        output.ChangeDisk( output.DiskNumber + 1, Xceed.Utils.Storage.DiskRequiredReason.SplitSizeReached );
+    }
+
+    /// <summary>
+    /// The file of a disk before the last one, beside the zip file: the n-th part (from 1) of
+    /// "a.zip" is "a.z0n", or "a.zip.00n" in the XceedZipActiveX format.
+    /// </summary>
+    private AbstractFile GetPartFile( uint diskNumber, SplitNameFormat format )
+    {
+      AbstractFile zipFile = m_zipHandler.MainFile;
+      string name = ( format == SplitNameFormat.XceedZipActiveX )
+        ? zipFile.Name + "." + ( diskNumber + 1 ).ToString( "000" )
+        : Path.GetFileNameWithoutExtensionSimple( zipFile.Name ) + ".z" + ( diskNumber + 1 ).ToString( "00" );
+
+      return zipFile.ParentFolder.GetFile( name );
+    }
+
+    /// <summary>
+    /// Asks the session's DiskRequired handler for a disk of a spanned archive, for each part of a
+    /// split archive written, and for a part that can't be found. The handler may point at another
+    /// file; a missing part is asked for again until it is there. Without a handler, or when it
+    /// answers Fail, a missing part or a full disk fails.
+    /// </summary>
+    private AbstractFile RequireDisk( FileSystemEventsSession session, uint diskNumber, Xceed.Utils.Storage.DiskRequiredReason reason, AbstractFile file )
+    {
+      bool reading = ( m_parts == null );
+
+      if( reading ? ( file.Exists && !this.AllowSpanning ) : ( ( this.SplitSize == 0 ) && !this.AllowSpanning ) )
+        return file;
+
+      ZipEventsSession zipSession = session as ZipEventsSession;
+
+      while( true )
+      {
+        bool missing = reading && !file.Exists;
+        DiskRequiredEventArgs args = new DiskRequiredEventArgs( file, ( int )diskNumber + 1, ( Xceed.Zip.DiskRequiredReason )reason,
+          ( missing || ( reason == Xceed.Utils.Storage.DiskRequiredReason.DiskFull ) ) ? DiskRequiredAction.Fail : DiskRequiredAction.Continue );
+
+        if( zipSession != null )
+          zipSession.OnDiskRequired( args );
+
+        if( args.Action == DiskRequiredAction.Fail )
+          throw new ZipIOException( "Part " + args.DiskNumber + " of the zip file is required.", args.ZipFile, null );
+
+        file = args.ZipFile;
+
+        if( !reading || file.Exists )
+          return file;
+      }
     }
 
     /// <summary>
@@ -478,6 +698,13 @@ namespace Xceed.Zip
     #endregion
 
     private ZipHandler m_zipHandler;
+    private uint m_currentDiskNumber;
+    private uint m_lastDiskNumber;
+    /// <summary>
+    /// The working files of the disks, while this storage writes a zip file anew; null on a
+    /// storage that reads.
+    /// </summary>
+    private List<CommitFile> m_parts;
     private byte[] m_rawComment = new byte[ 0 ];
     /// <summary>
     /// The bytes before the first entry.

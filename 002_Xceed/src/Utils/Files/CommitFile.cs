@@ -32,9 +32,13 @@ namespace Xceed.Utils.Files
       }
     }
 
+    /// <summary>
+    /// The file committed over; set before the commit, it changes which file that is.
+    /// </summary>
     public AbstractFile MatchingFile
     {
       get { return m_matchingFile; }
+      set { m_matchingFile = value; }
     }
 
     public AbstractFile WorkingFile

@@ -32,9 +32,13 @@ namespace Xceed.Utils.Storage
       get { return m_handler; }
     }
 
+    /// <summary>
+    /// The file of the current disk.
+    /// </summary>
     public AbstractFile StorageFile
     {
       get { return m_storageFile; }
+      protected set { m_storageFile = value; }
     }
 
     /// <summary>
@@ -102,11 +106,16 @@ namespace Xceed.Utils.Storage
     }
 
     /// <summary>
-    /// Returns the item's data: a stream positioned after its header that ends with the data.
+    /// Returns the item's data: a stream positioned after its header, on the item's disk, that ends
+    /// with the data.
     /// </summary>
     public virtual Stream OpenRead( FileSystemEventsSession session, StorageItem item, object context )
     {
       StorageKey location = item.Location;
+
+      if( location.DiskNumber != this.CurrentDiskNumber )
+        this.ChangeDisk( session, location.DiskNumber, DiskRequiredReason.Reading );
+
       Stream stream = m_handler.CreateNewStorageStream( session, this, this.OpenStorageFileForReading(), false );
 
       try

@@ -296,12 +296,13 @@ namespace Xceed.Utils.Storage
 
       int readCount = m_innerStream.Read( buffer, offset, count );
 
-      // End of data on a multi-disk storage moves to the next disk and retries the read. The
-      // recursion continues until data is found or ChangeDisk throws.
+      // End of data on a disk before the last one of a multi-disk storage moves to the next disk
+      // and retries the read. The recursion continues until data is found or ChangeDisk throws.
       if ( ( readCount == 0 ) &&
            ( count > 0 ) &&
            m_storage.HaveLastDiskNumber &&
-           ( m_storage.LastDiskNumber > 0 ) )
+           ( m_storage.LastDiskNumber > 0 ) &&
+           !m_storage.IsOnLastDisk )
       {
         this.ChangeDisk( ( m_storage.CurrentDiskNumber + 1 ), DiskRequiredReason.Reading );
         return this.Read( buffer, offset, count );
@@ -340,9 +341,9 @@ namespace Xceed.Utils.Storage
 
       if ( splitSize > 0 )
       {
-        // Moves on when this disk is exactly full, or when an unbreakable block would not fit.
+        // Moves on when this disk is full, or when an unbreakable block would not fit.
         // Values are read again afterwards, because ChangeDisk resets the position.
-        if ( ( currentPosition == splitSize ) ||
+        if ( ( currentPosition >= splitSize ) ||
              ( !m_allowBreak && ( expectedPosition > splitSize ) ) )
         {
           this.ChangeDisk( m_storage.CurrentDiskNumber + 1u, DiskRequiredReason.SplitSizeReached );
@@ -410,10 +411,9 @@ namespace Xceed.Utils.Storage
     {
       bool retryWrite;
 
-      var oldPosition = this.InnerPosition;
-
       do
       {
+        var oldPosition = this.InnerPosition;
         retryWrite = false;
 
         try
@@ -432,17 +432,16 @@ namespace Xceed.Utils.Storage
         }
         catch ( System.IO.IOException )
         {
-          // Without spanning, IOExceptions propagate. With spanning, the same whole buffer is
-          // retried on the next disk.
+          // Without spanning, IOExceptions propagate. With spanning, what the full disk took of
+          // the buffer is cut, and the whole buffer is retried on the next disk.
           if ( !m_allowSpanning )
           {
             throw;
           }
 
+          m_innerStream.SetLength( oldPosition );
           this.ChangeDisk( ( m_storage.CurrentDiskNumber + 1 ), DiskRequiredReason.DiskFull );
           retryWrite = true;
-
-          var newPosition = this.InnerPosition;
         }
       }
       while ( retryWrite );
