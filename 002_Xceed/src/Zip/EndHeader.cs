@@ -255,7 +255,7 @@ namespace Xceed.Zip
       return true;
     }
 
-    private static void ReadFully( Stream stream, byte[] buffer, int count )
+    internal static void ReadFully( Stream stream, byte[] buffer, int count )
     {
       int offset = 0;
 

@@ -152,7 +152,7 @@ namespace Xceed.Zip
         byte[] directory = new byte[ checked( ( int )endHeader.CentralDirectorySize ) ];
 
         diskStream = this.OpenDisk( session, diskStream, ref streamDisk, endHeader.CentralDiskNumber, endHeader.CentralDirectoryOffset );
-        ReadFully( diskStream, directory, directory.Length );
+        EndHeader.ReadFully( diskStream, directory, directory.Length );
 
         MemoryStream centralStream = new MemoryStream( directory, false );
         ulong total = endHeader.CentralHeadersTotal;
@@ -678,21 +678,6 @@ namespace Xceed.Zip
         return new ZippedFolder( m_zipHandler, header.FullName );
 
       return new ZippedFile( m_zipHandler, header.FullName );
-    }
-
-    private static void ReadFully( Stream stream, byte[] buffer, int count )
-    {
-      int offset = 0;
-
-      while( offset < count )
-      {
-        int read = stream.Read( buffer, offset, count - offset );
-
-        if( read <= 0 )
-          throw new EndOfStreamException();
-
-        offset += read;
-      }
     }
 
     #endregion
