@@ -113,6 +113,34 @@ namespace Xceed.Tests
     }
 
     [Fact]
+    public void RowSelectorShowsThePaneImageOfTheCurrentRow()
+    {
+      using( Form form = new Form() )
+      using( ImageList images = new ImageList() )
+      using( Bitmap red = new Bitmap( 16, 16 ) )
+      {
+        using( Graphics graphics = Graphics.FromImage( red ) )
+          graphics.Clear( Color.Red );
+
+        images.Images.Add( red );
+        GridControl grid = new GridControl();
+        grid.Size = new Size( 300, 200 );
+        form.Controls.Add( grid );
+        grid.DataSource = NewTable();
+        grid.RowSelectorPane.ImageList = images;
+        grid.RowSelectorPane.CurrentImageIndex = 0;
+        grid.CurrentRow = grid.DataRows[ 1 ];
+
+        using( Bitmap bitmap = new Bitmap( 300, 200 ) )
+        {
+          grid.DrawToBitmap( bitmap, new Rectangle( 0, 0, 300, 200 ) );
+          Rectangle bounds = grid.DataRows[ 1 ].RowSelector.Bounds;
+          Assert.Equal( Color.Red.ToArgb(), bitmap.GetPixel( bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2 ).ToArgb() );
+        }
+      }
+    }
+
+    [Fact]
     public void CloneAndBatchInitializationBindToTheSameData()
     {
       List<Point> points = new List<Point> { new Point( 1, 2 ), new Point( 3, 4 ) };

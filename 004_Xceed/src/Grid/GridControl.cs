@@ -1195,6 +1195,7 @@ namespace Xceed.Grid
 
       if( !selectorBounds.IsEmpty )
       {
+        graphics.SetClip( display );
         row.RowSelector.PaintImage( graphics, selectorBounds, m_rowSelectorPane, row == m_currentRow, selected );
 
         if( ( row == m_hotRow ) && m_rowSelectorPane.HotTracking )
