@@ -299,7 +299,8 @@ namespace Xceed.Tests
       ZippedFile file = ( ZippedFile )archive.GetFile( "\u00e9t\u00e9.txt" );
 
       archive.DefaultTextEncoding = TextEncoding.Unicode;
-      file.CompressionMethod = CompressionMethod.BZip2;
+      file.CompressionMethod = CompressionMethod.Deflated64;
+      file.CompressionLevel = ( CompressionLevel )9;
       Write( file, Data( 4000 ) );
       file.Comment = "note";
       file.LastWriteDateTime = written;
@@ -309,7 +310,8 @@ namespace Xceed.Tests
       archive = this.Open( "m.zip" );
       file = ( ZippedFile )archive.GetFile( "\u00e9t\u00e9.txt" );
 
-      Assert.Equal( CompressionMethod.BZip2, file.CompressionMethod );
+      Assert.Equal( CompressionMethod.Deflated64, file.CompressionMethod );
+      Assert.Equal( ( CompressionLevel )9, file.CompressionLevel );
       Assert.Equal( "note", file.Comment );
       Assert.Equal( "archive note", archive.Comment );
       Assert.Equal( written, file.LastWriteDateTime );

@@ -1308,7 +1308,7 @@ namespace Xceed.Zip
       try
       {
         CompressionMethod compressionMethod = item.EffectiveCompressionMethod;
-        CompressionLevel compressionLevel = m_zipHandler.DefaultCompressionLevel;
+        CompressionLevel compressionLevel = item.EffectiveCompressionLevel;
         string encryptionPassword = item.EffectiveEncryptionPassword;
         EncryptionMethod encryptionMethod = m_zipHandler.DefaultEncryptionMethod;
         int encryptionStrength = m_zipHandler.DefaultEncryptionStrength;
