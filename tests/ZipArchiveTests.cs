@@ -303,8 +303,8 @@ namespace Xceed.Tests
       file.CompressionLevel = ( CompressionLevel )9;
       Write( file, Data( 4000 ) );
       file.Comment = "note";
-      file.LastWriteDateTime = written;
       archive.Comment = "archive note";
+      file.LastWriteDateTime = written;
 
       ZipArchive.ClearCachedZipHandlers();
       archive = this.Open( "m.zip" );

@@ -402,10 +402,11 @@ namespace Xceed.Zip
       set
       {
         // Changes are silently ignored when the date cannot be set, instead of throwing.
-        if( this.CannotSetLastModifiedDateTime() )
+        if( this.CannotSetLastModifiedDateTime() || ( m_header.LastModifiedDateTime == value ) )
           return;
 
         this.SetLastModifiedDateTimeCore( value );
+        RequiresUpdate();
       }
     }
 
