@@ -303,6 +303,7 @@ namespace Xceed.Tests
       file.CompressionLevel = ( CompressionLevel )9;
       Write( file, Data( 4000 ) );
       file.Comment = "note";
+      file.CreationDateTime = written.AddYears( -1 );
       archive.Comment = "archive note";
       file.LastWriteDateTime = written;
 
@@ -315,6 +316,7 @@ namespace Xceed.Tests
       Assert.Equal( "note", file.Comment );
       Assert.Equal( "archive note", archive.Comment );
       Assert.Equal( written, file.LastWriteDateTime );
+      Assert.Equal( written.AddYears( -1 ), file.CreationDateTime );
       Assert.Equal( TextEncoding.Unicode, file.TextEncoding );
 
       using( SharpCompress.Archives.Zip.ZipArchive zip = SharpCompress.Archives.Zip.ZipArchive.Open( this.PathOf( "m.zip" ) ) )

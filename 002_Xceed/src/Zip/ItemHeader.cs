@@ -98,13 +98,21 @@ namespace Xceed.Zip
     public DateTime CreationDateTime
     {
       get { return m_creationDateTime; }
-      set { m_creationDateTime = value; }
+      set
+      {
+        m_creationDateTime = value;
+        m_hasCreationDateTime = true;
+      }
     }
 
     public DateTime LastAccessedDateTime
     {
       get { return m_lastAccessedDateTime; }
-      set { m_lastAccessedDateTime = value; }
+      set
+      {
+        m_lastAccessedDateTime = value;
+        m_hasLastAccessDateTime = true;
+      }
     }
 
     public bool HasCreationDateTime
