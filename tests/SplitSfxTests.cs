@@ -41,20 +41,22 @@ namespace Xceed.Tests
     }
 
     /// <summary>
-    /// Three entries of 30000 bytes that don't compress, in parts of at most 40000 bytes.
+    /// Three entries of 30000 bytes that don't compress, in parts of at most 40000 bytes; spanned
+    /// when events are given.
     /// </summary>
-    private ZipArchive WriteSplit( SplitNameFormat format )
+    private ZipArchive WriteSplit( SplitNameFormat format, ZipEvents events = null )
     {
       ZipArchive archive = new ZipArchive( new DiskFile( this.PathOf( "s.zip" ) ) );
 
       archive.BeginUpdate();
       archive.SplitSize = 40000;
       archive.SplitNameFormat = format;
+      archive.AllowSpanning = ( events != null );
 
       for( int i = 0; i < 3; i++ )
         ZipArchiveTests.Write( archive.GetFile( "f" + i + ".bin" ), Data( 30000, i ) );
 
-      archive.EndUpdate();
+      archive.EndUpdate( events ?? new ZipEvents(), null );
       return archive;
     }
 
@@ -115,6 +117,32 @@ namespace Xceed.Tests
       ZipArchive archive = new ZipArchive( events, null, new DiskFile( this.PathOf( "s.zip" ) ) );
 
       Assert.Equal( Data( 30000, 0 ), ZipArchiveTests.Read( archive.GetFile( "f0.bin" ).OpenRead( events, null ) ) );
+    }
+
+    [Fact]
+    public void SpannedArchiveTakesEachDiskFromTheHandler()
+    {
+      ZipEvents events = new ZipEvents();
+
+      // As on removable media: each disk before the last (the zip file itself) has the same name.
+      events.DiskRequired += ( sender, e ) =>
+      {
+        if( e.DiskNumber < 3 )
+          e.ZipFile = new DiskFolder( this.PathOf( e.DiskNumber.ToString() ) ).GetFile( "s.zip" );
+
+        e.Action = DiskRequiredAction.Continue;
+      };
+
+      Directory.CreateDirectory( this.PathOf( "1" ) );
+      Directory.CreateDirectory( this.PathOf( "2" ) );
+      this.WriteSplit( SplitNameFormat.None, events );
+
+      Assert.Equal( new long[] { 40000, 40000 }, new[] { "1", "2" }.Select( disk => new FileInfo( this.PathOf( disk + "/s.zip" ) ).Length ) );
+
+      ZipArchive.ClearCachedZipHandlers();
+      ZipArchive archive = new ZipArchive( events, null, new DiskFile( this.PathOf( "s.zip" ) ) );
+
+      Assert.Equal( Data( 30000, 1 ), ZipArchiveTests.Read( archive.GetFile( "f1.bin" ).OpenRead( events, null ) ) );
     }
 
     [Fact]
