@@ -299,20 +299,24 @@ namespace Xceed.Tests
       ZippedFile file = ( ZippedFile )archive.GetFile( "\u00e9t\u00e9.txt" );
 
       archive.DefaultTextEncoding = TextEncoding.Unicode;
-      file.CompressionMethod = CompressionMethod.BZip2;
+      file.CompressionMethod = CompressionMethod.Deflated64;
+      file.CompressionLevel = ( CompressionLevel )9;
       Write( file, Data( 4000 ) );
       file.Comment = "note";
-      file.LastWriteDateTime = written;
+      file.CreationDateTime = written.AddYears( -1 );
       archive.Comment = "archive note";
+      file.LastWriteDateTime = written;
 
       ZipArchive.ClearCachedZipHandlers();
       archive = this.Open( "m.zip" );
       file = ( ZippedFile )archive.GetFile( "\u00e9t\u00e9.txt" );
 
-      Assert.Equal( CompressionMethod.BZip2, file.CompressionMethod );
+      Assert.Equal( CompressionMethod.Deflated64, file.CompressionMethod );
+      Assert.Equal( ( CompressionLevel )9, file.CompressionLevel );
       Assert.Equal( "note", file.Comment );
       Assert.Equal( "archive note", archive.Comment );
       Assert.Equal( written, file.LastWriteDateTime );
+      Assert.Equal( written.AddYears( -1 ), file.CreationDateTime );
       Assert.Equal( TextEncoding.Unicode, file.TextEncoding );
 
       using( SharpCompress.Archives.Zip.ZipArchive zip = SharpCompress.Archives.Zip.ZipArchive.Open( this.PathOf( "m.zip" ) ) )
