@@ -277,12 +277,18 @@ namespace Xceed.Tests
         File.WriteAllBytes( this.PathOf( "many/f" + i + ".bin" ), Data( 50000 * i + 1 ) );
 
       ZipArchive archive = this.Open( "mt.zip" );
+      FileSystemEvents events = new FileSystemEvents();
+      long allFilesBytes = 0;
+      events.ByteProgression += ( sender, e ) => allFilesBytes = Math.Max( allFilesBytes, e.AllFilesBytes.Processed );
 
       using( ZipMultiThreadManager manager = new ZipMultiThreadManager( 3 ) )
       {
         archive.MultiThreadManager = manager;
-        new DiskFolder( this.PathOf( "many" ) ).CopyTo( archive, true );
+        // The folder is created in a nested operation, which must not process the copy's queue.
+        new DiskFolder( this.PathOf( "many" ) ).CopyTo( events, null, archive, true );
       }
+
+      Assert.Equal( 750006, allFilesBytes );
 
       using( Sic.ZipArchive zip = Sic.ZipFile.OpenRead( this.PathOf( "mt.zip" ) ) )
       {

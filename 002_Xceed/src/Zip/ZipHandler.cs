@@ -435,30 +435,35 @@ namespace Xceed.Zip
       session.MultiThreadManager = multiThreadManager;
       multiThreadManager.BeginUpdate();
 
-      lock( m_pendingThreadUpdates )
-      {
-        m_pendingThreadUpdates.Add( new KeyValuePair<int, ZipMultiThreadManager>( Thread.CurrentThread.ManagedThreadId, multiThreadManager ) );
-      }
+      if( m_pendingThreadUpdates.Value == null )
+        m_pendingThreadUpdates.Value = new List<KeyValuePair<int, ZipMultiThreadManager>>();
+
+      m_pendingThreadUpdates.Value.Add( new KeyValuePair<int, ZipMultiThreadManager>( m_threadUpdateDepth.Value, multiThreadManager ) );
+    }
+
+    public override void BeginUpdate( FileSystemEventsSession session )
+    {
+      base.BeginUpdate( session );
+      m_threadUpdateDepth.Value++;
     }
 
     /// <summary>
-    /// The copies that this thread queued are processed and waited for before the batch ends, so
-    /// their data is in before the last reference rebuilds the zip file.
+    /// The copies that this thread queued are processed and waited for when the batch that the
+    /// copy opened ends, so their data is in before the last reference rebuilds the zip file. A
+    /// batch nested in the copy, such as the creation of a copied folder, leaves them queued.
     /// </summary>
     public override void EndUpdate( FileSystemEventsSession session )
     {
       List<ZipMultiThreadManager> multiThreadManagers = new List<ZipMultiThreadManager>();
-      int threadId = Thread.CurrentThread.ManagedThreadId;
+      List<KeyValuePair<int, ZipMultiThreadManager>> pendingThreadUpdates = m_pendingThreadUpdates.Value;
+      int depth = --m_threadUpdateDepth.Value;
 
-      lock( m_pendingThreadUpdates )
+      for( int i = ( pendingThreadUpdates == null ) ? -1 : pendingThreadUpdates.Count - 1; i >= 0; i-- )
       {
-        for( int i = m_pendingThreadUpdates.Count - 1; i >= 0; i-- )
+        if( pendingThreadUpdates[ i ].Key >= depth )
         {
-          if( m_pendingThreadUpdates[ i ].Key == threadId )
-          {
-            multiThreadManagers.Add( m_pendingThreadUpdates[ i ].Value );
-            m_pendingThreadUpdates.RemoveAt( i );
-          }
+          multiThreadManagers.Add( pendingThreadUpdates[ i ].Value );
+          pendingThreadUpdates.RemoveAt( i );
         }
       }
 
@@ -545,7 +550,12 @@ namespace Xceed.Zip
     private DisposableResourceManager m_disposableResourceManager = new DisposableResourceManager();
     private ZipHeaderBinaryWriterCache m_zipHeaderBinaryWriterCache = new ZipHeaderBinaryWriterCache();
     private TransientDataCache m_transientDataCache = new TransientDataCache();
-    private List<KeyValuePair<int, ZipMultiThreadManager>> m_pendingThreadUpdates = new List<KeyValuePair<int, ZipMultiThreadManager>>();
+    /// <summary>
+    /// Per thread: the managers of the copies into this archive, each with the batch depth at
+    /// which its copy started, and the depth of the batches this thread has open.
+    /// </summary>
+    private ThreadLocal<List<KeyValuePair<int, ZipMultiThreadManager>>> m_pendingThreadUpdates = new ThreadLocal<List<KeyValuePair<int, ZipMultiThreadManager>>>();
+    private ThreadLocal<int> m_threadUpdateDepth = new ThreadLocal<int>();
 
     private CompressionMethod m_defaultCompressionMethod = CompressionMethod.Deflated;
     private CompressionLevel m_defaultCompressionLevel = CompressionLevel.Normal;
