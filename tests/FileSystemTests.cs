@@ -226,7 +226,8 @@ namespace Xceed.Tests
       };
       events.ItemException += ( sender, e ) => e.Action = ( retries++ == 0 ) ? ItemExceptionAction.Retry : ItemExceptionAction.Abort;
 
-      source.CopyTo( events, null, target, true );
+      // The target is new: the failed try deletes what it wrote, so the retry can create it again.
+      source.CopyTo( events, null, target, false );
 
       Assert.Equal( 1, retries );
       Assert.Equal( 300000, bytes.AllFilesBytes.Total );

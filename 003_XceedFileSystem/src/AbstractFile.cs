@@ -664,13 +664,15 @@ namespace Xceed.FileSystem
       this.DoCopyToSetup( session, destination, replaceExistingFiles, null, out sourceStream, out destinationFile, out destinationStream, out created, out buffer, out bufferOffset, out bufferSize );
 
       Exception exception;
+      bool copied = false;
 
       try
       {
         // Passing throwException as true makes any copy failure propagate right away. The finally
-        // block still closes the streams. DoCopyToComplete is then never reached, so the partially
-        // created destination is not deleted on that path.
+        // block still closes the streams, then deletes a partially created destination, so that a
+        // retry starts anew.
         this.DoCopyToLoop( session, destination, replaceExistingFiles, sourceStream, destinationFile, destinationStream, created, buffer, bufferOffset, bufferSize, null, true, out exception, null );
+        copied = true;
       }
       finally
       {
@@ -681,6 +683,9 @@ namespace Xceed.FileSystem
 
         if( destinationStream != null )
           destinationStream.Close(); // Don't by pass basic close mechanism
+
+        if( !copied )
+          this.DoCopyToComplete( session, destination, replaceExistingFiles, destinationFile, created, false, null );
       }
 
       // Reaching this line means the loop did not throw. In that case exception is always null and
