@@ -141,6 +141,7 @@ namespace Xceed.Tests
 
       tree.Delete();
       Assert.False( tree.Exists );
+      Assert.Throws<ItemDoesNotExistException>( () => tree.Delete() );
       Assert.Throws<ItemIsRootFolderException>( () => m_root.RootFolder.Delete() );
     }
 
@@ -279,6 +280,7 @@ namespace Xceed.Tests
 
       Assert.Equal( new byte[] { 7 }, Read( file ) );
       Assert.Throws<ItemDoesNotExistException>( () => m_root.GetFile( "none.bin" ).OpenWrite( true ) );
+      Assert.Throws<ItemDoesNotExistException>( () => m_root.GetFile( "none.bin" ).OpenRead() );
     }
 
     [Fact]

@@ -138,6 +138,9 @@ namespace Xceed.FileSystem
     /// </summary>
     protected internal override void DoDelete( FileSystemEventsSession session )
     {
+      if( !File.Exists( m_fullName ) )
+        throw new ItemDoesNotExistException( this );
+
       File.SetAttributes( m_fullName, FileAttributes.Normal );
       File.Delete( m_fullName );
     }
@@ -160,12 +163,18 @@ namespace Xceed.FileSystem
     {
       get
       {
+        if( !File.Exists( m_fullName ) )
+          throw new ItemDoesNotExistException( this );
+
         return new FileInfo( m_fullName ).Length;
       }
     }
 
     protected override Stream DoOpenRead( FileSystemEventsSession session, FileShare share, FileOptions fileOptions )
     {
+      if( !File.Exists( m_fullName ) )
+        throw new ItemDoesNotExistException( this );
+
       return new FileStream( m_fullName, FileMode.Open, FileAccess.Read, share, DiskFile.FileStreamBufferSize, fileOptions );
     }
 

@@ -189,6 +189,9 @@ namespace Xceed.FileSystem
 
     protected override FileSystemItem[] DoGetItems()
     {
+      if( !Directory.Exists( m_fullName ) )
+        throw new ItemDoesNotExistException( this );
+
       string[] folderNames = Directory.GetDirectories( m_fullName );
       string[] fileNames = Directory.GetFiles( m_fullName );
       FileSystemItem[] items = new FileSystemItem[ folderNames.Length + fileNames.Length ];
