@@ -141,6 +141,7 @@ namespace Xceed.Tests
 
       tree.Delete();
       Assert.False( tree.Exists );
+      Assert.Throws<ItemDoesNotExistException>( () => tree.Delete() );
       Assert.Throws<ItemIsRootFolderException>( () => m_root.RootFolder.Delete() );
     }
 
@@ -226,7 +227,8 @@ namespace Xceed.Tests
       };
       events.ItemException += ( sender, e ) => e.Action = ( retries++ == 0 ) ? ItemExceptionAction.Retry : ItemExceptionAction.Abort;
 
-      source.CopyTo( events, null, target, true );
+      // The target is new: the failed try deletes what it wrote, so the retry can create it again.
+      source.CopyTo( events, null, target, false );
 
       Assert.Equal( 1, retries );
       Assert.Equal( 300000, bytes.AllFilesBytes.Total );
@@ -278,6 +280,7 @@ namespace Xceed.Tests
 
       Assert.Equal( new byte[] { 7 }, Read( file ) );
       Assert.Throws<ItemDoesNotExistException>( () => m_root.GetFile( "none.bin" ).OpenWrite( true ) );
+      Assert.Throws<ItemDoesNotExistException>( () => m_root.GetFile( "none.bin" ).OpenRead() );
     }
 
     [Fact]
