@@ -65,6 +65,10 @@ namespace Xceed.Tests
       new CompressedStream( empty, method, CompressionLevel.Normal ).Close();
       using( CompressedStream stream = new CompressedStream( new MemoryStream( empty.ToArray(), false ), method, CompressionLevel.Normal ) )
         Assert.Empty( ReadAll( stream ) );
+
+      // Empty raw deflate data is the empty final block, as zlib writes it.
+      if( ( method == CompressionMethod.Deflated ) || ( method == CompressionMethod.Deflated64 ) || ( method == CompressionMethod.Deflated + 1000 ) )
+        Assert.Equal( new byte[] { 3, 0, 3, 0 }, empty.ToArray().Concat( QuickCompression.Compress( new byte[ 0 ], method, CompressionLevel.Normal ) ) );
     }
 
     [Fact]
@@ -109,6 +113,14 @@ namespace Xceed.Tests
       byte[] garbage = Enumerable.Repeat( ( byte )0xFF, 64 ).ToArray();
       Assert.Throws<CompressionException>( () => QuickCompression.Decompress( garbage, CompressionMethod.Deflated ) );
       Assert.ThrowsAny<IOException>( () => QuickCompression.Decompress( garbage, CompressionMethod.LZMA ) );
+
+      // BZip2's decoder reads its header when it is made: that failure is turned the same way.
+      byte[] header = Encoding.ASCII.GetBytes( "BZh9" );
+      Assert.Throws<CompressionException>( () => QuickCompression.Decompress( header, CompressionMethod.BZip2 ) );
+      Assert.Throws<CompressionException>( () => ReadAll( new CompressedStream( new MemoryStream( header ), CompressionMethod.BWT, CompressionLevel.Normal ) ) );
+
+      ManagedBZip2Decompressor lenient = new ManagedBZip2Decompressor( '\0' ) { EnforceFormatIntegrity = false };
+      Assert.Empty( ReadAll( new CompressedStream( new MemoryStream( header ), lenient ) ) );
     }
 
     private static byte[] AesEncrypt( byte[] data, string password, Rfc2898DeriveBytesManager manager )

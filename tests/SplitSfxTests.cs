@@ -92,6 +92,10 @@ namespace Xceed.Tests
       Assert.Equal( new[] { "\\f0.bin", "\\f2.bin" }, archive.GetItems( false ).Select( item => item.FullName ).OrderBy( name => name ) );
       Assert.Equal( Data( 30000, 2 ), ZipArchiveTests.Read( archive.GetFile( "f2.bin" ).OpenRead() ) );
       this.AssertParts( first, "s.zip" );
+
+      // Updated after a reopen, unsplit: the old parts go, whatever their naming.
+      archive.GetFile( "f0.bin" ).Delete();
+      this.AssertParts( "s.zip" );
     }
 
     [Fact]

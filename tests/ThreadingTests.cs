@@ -56,6 +56,35 @@ namespace Xceed.Tests
       }
     }
 
+    /// <summary>
+    /// Queued items with no data, encrypted or not, and a folder are empty Stored entries, as the
+    /// single-threaded writer writes them.
+    /// </summary>
+    [Fact]
+    public void QueuedItemsWithNoDataAreEmptyStoredEntries()
+    {
+      MemoryStream output = new MemoryStream();
+
+      using( ZipWriterMultiThreadManager manager = new ZipWriterMultiThreadManager( 2, 64 * 1024 ) )
+      using( ZipWriter writer = new ZipWriter( output ) )
+      {
+        writer.MultiThreadManager = manager;
+        writer.QueueItem( new ZipItemLocalHeader( "deflated" ), new byte[ 0 ], WriteInChunks );
+        writer.QueueItem( new ZipItemLocalHeader( "zipcrypto" ) { EncryptionPassword = "pw" }, new byte[ 0 ], WriteInChunks );
+        writer.QueueItem( new ZipItemLocalHeader( "aes" ) { EncryptionPassword = "pw", EncryptionMethod = Xceed.Zip.EncryptionMethod.WinZipAes }, new byte[ 0 ], WriteInChunks );
+        writer.QueueItem( new ZipItemLocalHeader( "folder" ) { IsFolder = true }, new byte[ 0 ], WriteInChunks );
+        writer.CloseZipFile();
+      }
+
+      output.Position = 0;
+
+      using( var archive = SharpZipArchive.Open( output ) )
+      {
+        Assert.Equal( new[] { "deflated", "zipcrypto", "aes", "folder/" }, archive.Entries.Select( e => e.Key ) );
+        Assert.All( archive.Entries, e => Assert.Equal( new object[] { SharpCompress.Common.CompressionType.None, false, 0L }, new object[] { e.CompressionType, e.IsEncrypted, e.CompressedSize } ) );
+      }
+    }
+
     [Fact]
     public void ThrowingProviderSurfacesFromCloseZipFile()
     {

@@ -190,14 +190,15 @@ namespace Xceed.Tests
     }
 
     [Theory]
-    [InlineData( EncryptionMethod.Compatible )]
-    [InlineData( EncryptionMethod.WinZipAes )]
-    public void EncryptedEntriesNeedTheirPassword( EncryptionMethod method )
+    [InlineData( EncryptionMethod.Compatible, CompressionMethod.Deflated )]
+    [InlineData( EncryptionMethod.WinZipAes, CompressionMethod.Deflated )]
+    [InlineData( EncryptionMethod.WinZipAes, CompressionMethod.PPMd )]
+    public void EncryptedEntriesNeedTheirPassword( EncryptionMethod method, CompressionMethod compression )
     {
       ZipArchive archive = this.Open( "e.zip" );
       ZippedFile file = ( ZippedFile )archive.GetFile( "secret.txt" );
 
-      using( Stream stream = file.OpenWrite( CompressionMethod.Deflated, CompressionLevel.Normal, "right", method, 256 ) )
+      using( Stream stream = file.OpenWrite( compression, CompressionLevel.Normal, "right", method, 256 ) )
         stream.Write( Data( 1000 ), 0, 1000 );
 
       ZipArchive.ClearCachedZipHandlers();
@@ -208,6 +209,45 @@ namespace Xceed.Tests
       Assert.Equal( Data( 1000 ), Read( file.OpenRead( "right" ) ) );
       Assert.Throws<InvalidDecryptionPasswordException>( () => Read( file.OpenRead( "wrong" ) ) );
       Assert.Throws<InvalidDecryptionPasswordException>( () => file.OpenRead() );
+    }
+
+    /// <summary>
+    /// An empty file is an empty Stored entry, not encrypted, whatever the defaults ask.
+    /// </summary>
+    [Theory]
+    [InlineData( "", EncryptionMethod.Compatible )]
+    [InlineData( "pw", EncryptionMethod.Compatible )]
+    [InlineData( "pw", EncryptionMethod.WinZipAes )]
+    public void EmptyFileIsAnEmptyStoredEntry( string password, EncryptionMethod method )
+    {
+      File.WriteAllBytes( this.PathOf( "empty.txt" ), new byte[ 0 ] );
+
+      ZipArchive archive = this.Open( "z.zip" );
+
+      archive.DefaultEncryptionPassword = password;
+      archive.DefaultEncryptionMethod = method;
+      new DiskFile( this.PathOf( "empty.txt" ) ).CopyTo( archive, true );
+
+      ZipArchive.ClearCachedZipHandlers();
+      ZippedFile file = ( ZippedFile )this.Open( "z.zip" ).GetFile( "empty.txt" );
+
+      Assert.Equal( new object[] { CompressionMethod.Stored, false, 0L, 0 }, new object[] { file.CompressionMethod, file.Encrypted, file.CompressedSize, file.Crc32 } );
+      Assert.Empty( Read( file.OpenRead() ) );
+    }
+
+    [Fact]
+    public void FolderMadeInTheSessionCopiesAndMovesToAnotherFolder()
+    {
+      ZipArchive archive = this.Open( "f.zip" );
+
+      Write( archive.GetFile( "d/f.txt" ), Data( 10 ) );
+      archive.GetFolder( "e" ).Create();
+      archive.GetFolder( "g" ).Create();
+      archive.GetFolder( "d" ).CopyTo( archive.GetFolder( "e" ), false );
+      archive.GetFolder( "d" ).MoveTo( archive.GetFolder( "g" ), false );
+
+      Assert.Equal( new[] { "\\e\\", "\\e\\d\\", "\\e\\d\\f.txt", "\\g\\", "\\g\\d\\", "\\g\\d\\f.txt" }, Names( archive ) );
+      Assert.Equal( Data( 10 ), Read( archive.GetFile( "g/d/f.txt" ).OpenRead() ) );
     }
 
     [Fact]

@@ -109,6 +109,17 @@ namespace Xceed.Tests
     }
 
     [Fact]
+    public void ItemDataBeforeAHeaderOrAfterClosingIsRefused()
+    {
+      using( ZipWriter writer = new ZipWriter( new MemoryStream() ) )
+      {
+        Assert.Throws<InvalidOperationException>( () => writer.WriteItemData( Data ) );
+        writer.CloseZipFile();
+        Assert.Throws<InvalidOperationException>( () => writer.WriteItemData( Data ) );
+      }
+    }
+
+    [Fact]
     public void SixtyFiveThousandEntriesNeedZip64()
     {
       MemoryStream output = new MemoryStream();

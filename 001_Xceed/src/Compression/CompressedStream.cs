@@ -168,7 +168,8 @@ namespace Xceed.Compression
       int value = ( order - 1 ) | ( ( memory - 1 ) << 4 );
       byte[] header = new byte[] { ( byte )value, ( byte )( value >> 8 ) };
 
-      output.Write( header, 0, 2 );
+      // A copy is written: an encryption stream under this one may encrypt the buffer in place.
+      output.Write( ( byte[] )header.Clone(), 0, 2 );
       return new ManagedPPMdCompressor( header );
     }
 
@@ -234,7 +235,7 @@ namespace Xceed.Compression
       if( m_decompressor != null )
       {
         m_enforceFormatIntegrity = m_decompressor.EnforceFormatIntegrity;
-        m_codecStream = m_decompressor.CreateStream( input );
+        m_codecStream = m_decompressor.CreateDecoder( input );
       }
     }
 

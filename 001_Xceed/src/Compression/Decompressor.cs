@@ -58,7 +58,7 @@ namespace Xceed.Compression
       m_input.Position = 0;
 
       using( MemoryStream output = new MemoryStream() )
-      using( Stream stream = this.CreateStream( m_input ) )
+      using( Stream stream = this.CreateDecoder( m_input ) )
       {
         m_input = null;
         Copy( stream, output, m_enforceFormatIntegrity );
@@ -72,6 +72,28 @@ namespace Xceed.Compression
     /// Returns a stream that decompresses the data read from input.
     /// </summary>
     internal abstract Stream CreateStream( Stream input );
+
+    /// <summary>
+    /// CreateStream, whose exceptions on damaged data (some decoders read a header at once) are
+    /// turned as Read turns them: a decoder that can't start then gives no data.
+    /// </summary>
+    internal Stream CreateDecoder( Stream input )
+    {
+      try
+      {
+        return this.CreateStream( input );
+      }
+      catch( Exception exception )
+      {
+        if( exception is IOException )
+          throw;
+
+        if( !m_enforceFormatIntegrity )
+          return Stream.Null;
+
+        throw new CompressionException( "The data is not valid compressed data.", exception );
+      }
+    }
 
     /// <summary>
     /// Reads from a decoder. The decoders raise many kinds of exceptions on damaged data: all but

@@ -28,7 +28,14 @@ namespace Xceed.Compression
 
     internal override Stream CreateStream( Stream output )
     {
-      return new DeflateStream( output, CompressionMode.Compress, ( SharpCompress.Compressors.Deflate.CompressionLevel )m_level );
+      Stream stream = new DeflateStream( output, CompressionMode.Compress, ( SharpCompress.Compressors.Deflate.CompressionLevel )m_level );
+
+      // The coder ends no data into which nothing was written; an empty write and a flush start
+      // it, so that closing writes the empty final block (03 00) that raw deflate needs.
+      stream.Write( new byte[ 0 ], 0, 0 );
+      stream.Flush();
+
+      return stream;
     }
 
     #endregion

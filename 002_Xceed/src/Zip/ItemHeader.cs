@@ -24,6 +24,10 @@ namespace Xceed.Zip
       : base( fullName )
     {
       m_isFolder = ( fullName != null ) && fullName.EndsWith( Xceed.Utils.Paths.Path.DirectorySeparatorString );
+
+      // A folder's attributes hold the Directory flag, as reading an archive sets it.
+      if( m_isFolder )
+        m_fileAttributes = FileAttributes.Directory;
     }
 
     #region Properties

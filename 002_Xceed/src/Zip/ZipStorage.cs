@@ -451,10 +451,13 @@ namespace Xceed.Zip
           part.Dispose();
       }
 
-      // The parts that the archive no longer has are deleted.
+      // The parts that the archive no longer has are deleted, named as reading finds them.
       for( uint diskNumber = target.m_currentDiskNumber; diskNumber < m_lastDiskNumber; diskNumber++ )
       {
         AbstractFile part = this.GetPartFile( diskNumber, m_zipHandler.SplitNameFormat );
+
+        if( !part.Exists )
+          part = this.GetPartFile( diskNumber, ( m_zipHandler.SplitNameFormat == SplitNameFormat.XceedZipActiveX ) ? SplitNameFormat.None : SplitNameFormat.XceedZipActiveX );
 
         if( part.Exists )
           part.Delete();
@@ -504,6 +507,20 @@ namespace Xceed.Zip
     protected override void OnItemWritten( StorageItem item, long dataSize )
     {
       ItemHeader header = ( ItemHeader )item;
+
+      // An item with no data is written as an empty Stored entry, not encrypted, with zero sizes
+      // and CRC, as ZipWriter writes it.
+      if( header.UncompressedSize == 0 )
+      {
+        header.CompressionMethod = ZipCompressionMethod.Stored;
+        header.CompressionLevel = Xceed.Compression.CompressionLevel.Normal;
+        header.Encrypted = false;
+        header.HasDescriptorHeader = false;
+        header.Crc32 = 0;
+        dataSize = 0;
+        item.Location.DataSize = 0;
+        item.Location.TotalSize = 0;
+      }
 
       header.CompressedSize = dataSize;
       header.OriginalEncryptionKey = header.EncryptionKey;

@@ -475,18 +475,19 @@ namespace Xceed.Zip.ReaderWriter
         return;
 
 
-      // Folder entries must stay empty. Even an empty write is rejected only when count is
-      // positive, because the earlier return comes first.
-      if( m_currentItemInfo.IsFolder )
-        throw new ZipWriterException( "A folder item cannot have any data." );
-
       // The first data write is what emits the local header and builds the compression and
-      // encryption stream chain for the item.
+      // encryption stream chain for the item (a queued item builds its own).
       if( m_zipWriterState == ZipWriterState.WRITE_LOCAL_HEADER )
       {
+        // Folder entries must stay empty. Even an empty write is rejected only when count is
+        // positive, because the earlier return comes first.
+        if( m_currentItemInfo.IsFolder )
+          throw new ZipWriterException( "A folder item cannot have any data." );
+
         this.PrepareWriteDataState();
 
-        this.InitializeZipWriter( m_currentItemInfo );
+        if( m_multiThreadManager == null )
+          this.InitializeZipWriter( m_currentItemInfo );
       }
 
       if( m_zipWriterState != ZipWriterState.WRITE_DATA )
@@ -1197,14 +1198,7 @@ namespace Xceed.Zip.ReaderWriter
           , out m_compressedSize
           , out m_uncompressedSize );
 
-        m_zipWriter.InitializeZipWriter( m_currentItemInfo
-          , outputStream
-          , m_compressionMethod
-          , m_compressionLevel
-          , m_encryptionPassword
-          , out m_compressedStream
-          , out m_checksumStream
-          , out m_zipWriterStream );
+        m_outputStream = outputStream;
       }
 
       public void Process( out Exception exception )
@@ -1241,9 +1235,27 @@ namespace Xceed.Zip.ReaderWriter
 
       public void WriteItemData( byte[] buffer, int offset, int count )
       {
+        // As in ZipWriter.WriteItemData, a non-positive count is ignored.
+        if( count <= 0 )
+          return;
+
         // Only the uncompressed count is tracked here. Complete copies it to the writer, because
         // the data descriptor reads the writer's field.
         m_uncompressedSize += ( uint )count;
+
+        // The streams are built with the first data, so an item with none writes no byte and is
+        // written as an empty Stored entry.
+        if( m_zipWriterStream == null )
+        {
+          m_zipWriter.InitializeZipWriter( m_currentItemInfo
+            , m_outputStream
+            , m_compressionMethod
+            , m_compressionLevel
+            , m_encryptionPassword
+            , out m_compressedStream
+            , out m_checksumStream
+            , out m_zipWriterStream );
+        }
 
         m_zipWriterStream.Write( buffer, offset, count );
       }
@@ -1293,18 +1305,13 @@ namespace Xceed.Zip.ReaderWriter
       }
 
       /// <summary>
-      /// Writes the local header into the real archive and then installs this item's streams on the
-      /// writer, so the descriptor can read this item's CRC. The returned stream writes through the
-      /// writer's multi-threaded path, which passes bytes through unchanged.
+      /// Makes this item the writer's current one; its local header goes into the real archive with
+      /// the first byte. The returned stream writes through the writer's multi-threaded path, which
+      /// passes bytes through unchanged.
       /// </summary>
       public Stream OpenPhysicalDestination()
       {
         m_zipWriter.WriteItemLocalHeaderInternal( m_zipItemLocalHeader );
-        m_zipWriter.PrepareWriteDataState();
-
-        m_zipWriter.m_compressedStream = m_compressedStream;
-        m_zipWriter.m_checksumStream = m_checksumStream;
-        m_zipWriter.m_zipWriterStream = m_zipWriterStream;
 
         Stream iostream = m_zipWriter.GetItemDataStream();
 
@@ -1327,7 +1334,9 @@ namespace Xceed.Zip.ReaderWriter
           throw new ZipWriterException( "An exception was thrown in a background thread. See the InnerException(s) for details", exception );
         }
 
+        // This item's checksum stream is installed on the writer, so the descriptor reads its CRC.
         m_zipWriter.m_uncompressedSize = m_uncompressedSize;
+        m_zipWriter.m_checksumStream = m_checksumStream;
         m_zipWriter.WriteItemLocalHeader( null );
       }
 
@@ -1359,6 +1368,7 @@ namespace Xceed.Zip.ReaderWriter
       CompressedStream m_compressedStream;
       ChecksumStream m_checksumStream;
       Stream m_zipWriterStream;
+      Stream m_outputStream;
     }
   }
 }
