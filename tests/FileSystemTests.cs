@@ -152,6 +152,7 @@ namespace Xceed.Tests
       Write( source, "a.bin", 150000 ).LastWriteDateTime = new DateTime( 2001, 2, 3 );
       Write( source, "sub/b.bin", 5 );
       m_root.GetFolder( "src/empty" ).Create();
+      source.LastWriteDateTime = new DateTime( 2002, 3, 4 );
       AbstractFolder destination = m_root.GetFolder( "dst" );
 
       FileSystemEvents events = new FileSystemEvents();
@@ -170,6 +171,7 @@ namespace Xceed.Tests
       Assert.Equal( 5, destination.GetFile( "src/sub/b.bin" ).Size );
       Assert.True( destination.GetFolder( "src/empty" ).Exists );
       Assert.Equal( new DateTime( 2001, 2, 3 ), destination.GetFile( "src/a.bin" ).LastWriteDateTime );
+      Assert.Equal( new DateTime( 2002, 3, 4 ), destination.GetFolder( "src" ).LastWriteDateTime );
       Assert.Equal( 150005, bytes.AllFilesBytes.Total );
       Assert.Equal( 100, bytes.AllFilesBytes.Percent );
       Assert.Equal( 3, log.FindAll( line => line.StartsWith( "scan" ) ).Count );

@@ -220,6 +220,16 @@ namespace Xceed.FileSystem
     /// </summary>
     protected override void DoCopyTo( FileSystemEventsSession session, FileSystemItem destination, bool replaceExistingFiles )
     {
+      this.DoCopyFolderTo( session, destination, true );
+    }
+
+    /// <summary>
+    /// Without applyProperties, only creates the destination folder: an inline copy lists a folder
+    /// before its items, and creating them changes its dates, so ListCopyTo gives it its properties
+    /// once they are in place.
+    /// </summary>
+    internal void DoCopyFolderTo( FileSystemEventsSession session, FileSystemItem destination, bool applyProperties )
+    {
       AbstractFolder destinationFolder = ( AbstractFolder )destination;
 
       session.Events.BeginSubOperation();
@@ -229,7 +239,8 @@ namespace Xceed.FileSystem
         if( !destinationFolder.Exists )
           destinationFolder.Create( session.Events, session.UserData );
 
-        this.ApplyPropertiesTo( session.Events, session.UserData, destinationFolder );
+        if( applyProperties )
+          this.ApplyPropertiesTo( session.Events, session.UserData, destinationFolder );
       }
       finally
       {

@@ -789,6 +789,9 @@ namespace Xceed.FileSystem
 
       ItemPair firstItemPair = session.GetNextItemPair( multithread, true );
       ItemPair currentItemPair = firstItemPair;
+      // Inline, folders are only created in the loop; they get their properties after it,
+      // innermost first, once their items are in place.
+      System.Collections.Generic.List<ItemPair> folderPairs = new System.Collections.Generic.List<ItemPair>();
 
       while( currentItemPair != null )
       {
@@ -797,9 +800,18 @@ namespace Xceed.FileSystem
         if( multithread == true )
         {
           session.OnItemCompleted();
+
+          if( currentItemPair.current is AbstractFolder )
+            folderPairs.Insert( 0, currentItemPair );
         }
 
         currentItemPair = session.GetNextItemPair( multithread, true );
+      }
+
+      foreach( ItemPair folderPair in folderPairs )
+      {
+        if( folderPair.target.Exists )
+          folderPair.current.DoCopyTo( session, folderPair.target, replaceExistingFiles );
       }
 
       // Queued items are processed only after the whole list has been queued.
@@ -828,7 +840,11 @@ namespace Xceed.FileSystem
         {
           FileSystemItem currentItem = currentItemPair.current;
           FileSystemItem targetItem = currentItemPair.target;
-          if( threadManager == null )
+          if( ( threadManager == null ) && ( currentItem is AbstractFolder ) )
+          {
+            ( ( AbstractFolder )currentItem ).DoCopyFolderTo( session, targetItem, false );
+          }
+          else if( threadManager == null )
           {
             currentItem.DoCopyTo( session, targetItem, replaceExistingFiles );
           }
