@@ -73,6 +73,8 @@ namespace Xceed.Tests
       file.Name = "b.txt";
       Assert.Equal( "b.txt", file.Name );
       Assert.True( file.Exists && !m_root.GetFile( "a.txt" ).Exists );
+      Assert.Throws<ItemDoesNotExistException>( () => m_root.GetFile( "a.txt" ).Name = "c.txt" );
+      Assert.Throws<ItemDoesNotExistException>( () => m_root.GetFolder( "none" ).Name = "other" );
 
       Assert.Throws<ArgumentException>( () => file.Name = "c\0.txt" );
       Assert.Throws<ArgumentException>( () => file.Name = "d/c.txt" );
@@ -105,7 +107,9 @@ namespace Xceed.Tests
       file.SetName( skip, null, "c.txt" );
       Assert.Equal( "b.txt", file.Name );
 
-      Assert.Throws<FileSystemInternalException>( () => file.SetName( new FileSystemEvents(), null, "c.txt" ) );
+      Assert.Throws<ItemAlreadyExistsException>( () => file.SetName( new FileSystemEvents(), null, "c.txt" ) );
+      m_root.GetFolder( "d" ).Create();
+      Assert.Throws<ItemAlreadyExistsException>( () => m_root.GetFolder( "d" ).Name = "c.txt" );
     }
 
     [Fact]

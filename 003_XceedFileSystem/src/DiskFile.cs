@@ -28,6 +28,12 @@ namespace Xceed.FileSystem
       {
         string fullName = System.IO.Path.Combine( System.IO.Path.GetDirectoryName( m_fullName ), value );
 
+        if( !File.Exists( m_fullName ) )
+          throw new ItemDoesNotExistException( this );
+
+        if( File.Exists( fullName ) || Directory.Exists( fullName ) )
+          throw new ItemAlreadyExistsException( new DiskFile( fullName ) );
+
         File.Move( m_fullName, fullName );
         m_fullName = fullName;
       }

@@ -56,6 +56,12 @@ namespace Xceed.FileSystem
       {
         string fullName = System.IO.Path.Combine( System.IO.Path.GetDirectoryName( m_fullName ), value );
 
+        if( !Directory.Exists( m_fullName ) )
+          throw new ItemDoesNotExistException( this );
+
+        if( File.Exists( fullName ) || Directory.Exists( fullName ) )
+          throw new ItemAlreadyExistsException( new DiskFolder( fullName ) );
+
         Directory.Move( m_fullName, fullName );
         m_fullName = fullName;
       }
