@@ -137,8 +137,8 @@ namespace Xceed.Tests
       Write( tree, "b.txt", 10 ).Attributes = FileAttributes.ReadOnly;
 
       FileSystemEvents events = new FileSystemEvents();
-      events.AddingItemToProcess += ( sender, e ) => e.Excluded = ( e.CurrentItem.Name == "keep.txt" );
-      tree.Delete( events, null );
+      events.AddingItemToProcess += ( sender, e ) => e.Excluded = ( e.CurrentItem.Name == ( string )e.UserData );
+      tree.Delete( events, "keep.txt" );
 
       FileSystemItem[] left = m_root.GetItems( true );
       Assert.Equal( new[] { "tree", "sub", "keep.txt" }, Array.ConvertAll( left, item => item.Name ) );

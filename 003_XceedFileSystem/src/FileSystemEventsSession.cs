@@ -212,6 +212,7 @@ namespace Xceed.FileSystem
           m_addingItemToProcessEventArgs.CurrentItem = currentItem;
           m_addingItemToProcessEventArgs.TargetItem = targetItem;
           m_addingItemToProcessEventArgs.Excluded = false;
+          m_addingItemToProcessEventArgs.UserData = m_userData;
 
           try
           {
@@ -226,6 +227,8 @@ namespace Xceed.FileSystem
           {
             throw new TargetInvocationException( error );
           }
+
+          m_userData = m_addingItemToProcessEventArgs.UserData;
         }
 
         if( excluded )
