@@ -193,6 +193,7 @@ namespace Xceed.Tests
       style.TopBorder.Thickness = 4;
       style.TopBorder.DashStyle = DashStyle.Dash;
       Assert.Equal( "4, Dash", browsable[ "TopBorder" ].Converter.ConvertToInvariantString( style.TopBorder ) );
+      Assert.Equal( "Line Style", browsable[ "TopBorder" ].Converter.GetProperties( style.TopBorder )[ "DashStyle" ].DisplayName );
     }
   }
 }

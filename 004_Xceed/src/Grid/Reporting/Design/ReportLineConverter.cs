@@ -32,6 +32,20 @@ namespace Xceed.Grid.Reporting.Design
       return text;
     }
 
+    /// <summary>
+    /// The line's parts go to the property grid wrapped in EndUserPropertyDescriptor, as a report
+    /// style's properties do, so they show under their EndUserDisplayName.
+    /// </summary>
+    public override PropertyDescriptorCollection GetProperties( ITypeDescriptorContext context, object value, Attribute[] attributes )
+    {
+      PropertyDescriptorCollection endUserPropertyDescriptors = new PropertyDescriptorCollection( null );
+
+      foreach( PropertyDescriptor propertyDescriptor in base.GetProperties( context, value, attributes ) )
+        endUserPropertyDescriptors.Add( new EndUserPropertyDescriptor( propertyDescriptor ) );
+
+      return endUserPropertyDescriptors;
+    }
+
     private static string Append( string text, string part )
     {
       return ( text.Length == 0 ) ? part : text + ", " + part;
