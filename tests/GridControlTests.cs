@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
+using Xceed.Editors;
 using Xceed.Grid;
 using Xceed.Grid.Viewers;
 using Xunit;
@@ -136,6 +137,28 @@ namespace Xceed.Tests
           grid.DrawToBitmap( bitmap, new Rectangle( 0, 0, 300, 200 ) );
           Rectangle bounds = grid.DataRows[ 1 ].RowSelector.Bounds;
           Assert.Equal( Color.Red.ToArgb(), bitmap.GetPixel( bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2 ).ToArgb() );
+        }
+      }
+    }
+
+    [Fact]
+    public void ControlViewerTakesTheSelectionColorOfItsRow()
+    {
+      using( Form form = new Form() )
+      {
+        GridControl grid = new GridControl();
+        grid.Size = new Size( 300, 200 );
+        form.Controls.Add( grid );
+        grid.DataSource = NewTable();
+        grid.Columns[ "Name" ].CellViewerManager = new TextViewer( new WinTextBox() );
+        grid.InactiveSelectionBackColor = Color.Red;
+        grid.SelectedRows.Add( grid.DataRows[ 1 ] );
+
+        using( Bitmap bitmap = new Bitmap( 300, 200 ) )
+        {
+          grid.DrawToBitmap( bitmap, new Rectangle( 0, 0, 300, 200 ) );
+          Rectangle bounds = grid.DataRows[ 1 ].Cells[ "Name" ].Bounds;
+          Assert.Equal( Color.Red.ToArgb(), bitmap.GetPixel( bounds.Right - 6, bounds.Y + bounds.Height / 2 ).ToArgb() );
         }
       }
     }

@@ -411,8 +411,8 @@ namespace Xceed.Grid.Viewers
 
     /// <summary>
     /// Paints the cell's content in the display rectangle. With a control, the control is given the
-    /// cell's value, look and bounds, and drawn there; otherwise the image goes in its area and the
-    /// text in the rest.
+    /// cell's value, look, the colors of the display style (a selected row's) and bounds, and drawn
+    /// there; otherwise the image goes in its area and the text in the rest.
     /// </summary>
     public virtual void Paint( CellViewerPaintEventArgs e )
     {
@@ -501,6 +501,8 @@ namespace Xceed.Grid.Viewers
 
       this.SetControlValue( e.Cell );
       this.SetControlAppearance( e.Cell );
+      m_control.BackColor = e.DisplayVisualStyle.BackColor;
+      m_control.ForeColor = e.DisplayVisualStyle.ForeColor;
       this.CalculateControlBounds( e.Cell, ref bounds );
 
       if( ( bounds.Width <= 0 ) || ( bounds.Height <= 0 ) )
