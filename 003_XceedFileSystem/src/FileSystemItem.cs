@@ -810,8 +810,28 @@ namespace Xceed.FileSystem
 
       foreach( ItemPair folderPair in folderPairs )
       {
-        if( folderPair.target.Exists )
-          folderPair.current.DoCopyTo( session, folderPair.target, replaceExistingFiles );
+        bool retry = false;
+
+        do
+        {
+          try
+          {
+            if( folderPair.target.Exists )
+              folderPair.current.DoCopyTo( session, folderPair.target, replaceExistingFiles );
+
+            retry = false;
+          }
+          catch( Exception exceptionToProcess )
+          {
+            ItemExceptionAction action = session.OnException( exceptionToProcess, folderPair.current, folderPair.target );
+
+            if( action == ItemExceptionAction.Throw )
+              throw;
+
+            retry = ( action == ItemExceptionAction.Retry );
+          }
+        }
+        while( retry );
       }
 
       // Queued items are processed only after the whole list has been queued.
