@@ -73,6 +73,8 @@ namespace Xceed.Tests
       file.Name = "b.txt";
       Assert.Equal( "b.txt", file.Name );
       Assert.True( file.Exists && !m_root.GetFile( "a.txt" ).Exists );
+      Assert.Throws<ItemDoesNotExistException>( () => m_root.GetFile( "a.txt" ).Name = "c.txt" );
+      Assert.Throws<ItemDoesNotExistException>( () => m_root.GetFolder( "none" ).Name = "other" );
 
       Assert.Throws<ArgumentException>( () => file.Name = "c\0.txt" );
       Assert.Throws<ArgumentException>( () => file.Name = "d/c.txt" );
@@ -105,7 +107,9 @@ namespace Xceed.Tests
       file.SetName( skip, null, "c.txt" );
       Assert.Equal( "b.txt", file.Name );
 
-      Assert.Throws<FileSystemInternalException>( () => file.SetName( new FileSystemEvents(), null, "c.txt" ) );
+      Assert.Throws<ItemAlreadyExistsException>( () => file.SetName( new FileSystemEvents(), null, "c.txt" ) );
+      m_root.GetFolder( "d" ).Create();
+      Assert.Throws<ItemAlreadyExistsException>( () => m_root.GetFolder( "d" ).Name = "c.txt" );
     }
 
     [Fact]
@@ -133,8 +137,8 @@ namespace Xceed.Tests
       Write( tree, "b.txt", 10 ).Attributes = FileAttributes.ReadOnly;
 
       FileSystemEvents events = new FileSystemEvents();
-      events.AddingItemToProcess += ( sender, e ) => e.Excluded = ( e.CurrentItem.Name == "keep.txt" );
-      tree.Delete( events, null );
+      events.AddingItemToProcess += ( sender, e ) => e.Excluded = ( e.CurrentItem.Name == ( string )e.UserData );
+      tree.Delete( events, "keep.txt" );
 
       FileSystemItem[] left = m_root.GetItems( true );
       Assert.Equal( new[] { "tree", "sub", "keep.txt" }, Array.ConvertAll( left, item => item.Name ) );
@@ -152,6 +156,7 @@ namespace Xceed.Tests
       Write( source, "a.bin", 150000 ).LastWriteDateTime = new DateTime( 2001, 2, 3 );
       Write( source, "sub/b.bin", 5 );
       m_root.GetFolder( "src/empty" ).Create();
+      source.LastWriteDateTime = new DateTime( 2002, 3, 4 );
       AbstractFolder destination = m_root.GetFolder( "dst" );
 
       FileSystemEvents events = new FileSystemEvents();
@@ -170,6 +175,7 @@ namespace Xceed.Tests
       Assert.Equal( 5, destination.GetFile( "src/sub/b.bin" ).Size );
       Assert.True( destination.GetFolder( "src/empty" ).Exists );
       Assert.Equal( new DateTime( 2001, 2, 3 ), destination.GetFile( "src/a.bin" ).LastWriteDateTime );
+      Assert.Equal( new DateTime( 2002, 3, 4 ), destination.GetFolder( "src" ).LastWriteDateTime );
       Assert.Equal( 150005, bytes.AllFilesBytes.Total );
       Assert.Equal( 100, bytes.AllFilesBytes.Percent );
       Assert.Equal( 3, log.FindAll( line => line.StartsWith( "scan" ) ).Count );
