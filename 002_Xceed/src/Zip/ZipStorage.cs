@@ -89,17 +89,7 @@ namespace Xceed.Zip
         AbstractFile file = m_zipHandler.MainFile;
 
         if( diskNumber != m_lastDiskNumber )
-        {
-          file = this.GetPartFile( diskNumber, format );
-
-          if( !file.Exists )
-          {
-            AbstractFile otherFile = this.GetPartFile( diskNumber, ( format == SplitNameFormat.XceedZipActiveX ) ? SplitNameFormat.None : SplitNameFormat.XceedZipActiveX );
-
-            if( otherFile.Exists )
-              file = otherFile;
-          }
-        }
+          file = this.FindPartFile( diskNumber, format );
 
         storageFile = this.RequireDisk( session, diskNumber, reason, file );
       }
@@ -454,10 +444,7 @@ namespace Xceed.Zip
       // The parts that the archive no longer has are deleted, named as reading finds them.
       for( uint diskNumber = target.m_currentDiskNumber; diskNumber < m_lastDiskNumber; diskNumber++ )
       {
-        AbstractFile part = this.GetPartFile( diskNumber, m_zipHandler.SplitNameFormat );
-
-        if( !part.Exists )
-          part = this.GetPartFile( diskNumber, ( m_zipHandler.SplitNameFormat == SplitNameFormat.XceedZipActiveX ) ? SplitNameFormat.None : SplitNameFormat.XceedZipActiveX );
+        AbstractFile part = this.FindPartFile( diskNumber, m_zipHandler.SplitNameFormat );
 
         if( part.Exists )
           part.Delete();
@@ -605,6 +592,24 @@ namespace Xceed.Zip
         : Path.GetFileNameWithoutExtensionSimple( zipFile.Name ) + ".z" + ( diskNumber + 1 ).ToString( "00" );
 
       return zipFile.ParentFolder.GetFile( name );
+    }
+
+    /// <summary>
+    /// The part named by the format, or by the other format when only that part is there.
+    /// </summary>
+    private AbstractFile FindPartFile( uint diskNumber, SplitNameFormat format )
+    {
+      AbstractFile file = this.GetPartFile( diskNumber, format );
+
+      if( !file.Exists )
+      {
+        AbstractFile otherFile = this.GetPartFile( diskNumber, ( format == SplitNameFormat.XceedZipActiveX ) ? SplitNameFormat.None : SplitNameFormat.XceedZipActiveX );
+
+        if( otherFile.Exists )
+          file = otherFile;
+      }
+
+      return file;
     }
 
     /// <summary>
