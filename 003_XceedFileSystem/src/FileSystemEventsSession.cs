@@ -464,8 +464,14 @@ namespace Xceed.FileSystem
         m_itemProgressionArgs.TargetItem = target;
         m_itemProgressionArgs.UserData = m_userData;
 
-        // This call is not wrapped, so a handler's exception reaches the caller unchanged.
-        m_events.OnItemCompletion( m_sender, m_itemProgressionArgs );
+        try
+        {
+          m_events.OnItemCompletion( m_sender, m_itemProgressionArgs );
+        }
+        catch( Exception error )
+        {
+          throw new TargetInvocationException( error );
+        }
 
         m_userData = m_itemProgressionArgs.UserData;
       }
