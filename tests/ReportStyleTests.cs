@@ -80,12 +80,20 @@ namespace Xceed.Tests
       GridControlReportStyle source = new GridControlReportStyle();
       source.ForeColor = Color.Green;
       source.RowHeight = 12;
+      source.DataRows.Add( new RowReportStyle() );
+      source.DetailGrids.Add( new GridReportStyle() );
+      source.GroupLevels.Add( new GroupReportStyle() );
 
       GridControlReportStyle clone = ( GridControlReportStyle )source.Clone();
       clone.ForeColor = Color.Blue;
       clone.ResetRowHeight();
       clone.WordWrap = false;
+      clone.DataRows.Clear();
+      clone.DetailGrids.RemoveAt( 0 );
+      clone.GroupLevels.Add( new GroupReportStyle() );
 
+      Assert.Equal( 2, clone.GroupLevelCount );
+      Assert.Equal( 3, source.DataRowCount + source.DetailGridCount + source.GroupLevelCount );
       Assert.Equal( Color.Green, source.ForeColor );
       Assert.Equal( 12, source.RowHeight );
       Assert.False( source.IsWordWrapDefined );

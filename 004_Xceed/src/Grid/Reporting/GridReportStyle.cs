@@ -20,14 +20,18 @@ namespace Xceed.Grid.Reporting
     }
 
     /// <summary>
-    /// Copy constructor used by Clone. The three lists are copied by reference, so a clone and its
-    /// source share the same DataRows, DetailGrids and GroupLevels list objects.
+    /// Copy constructor used by Clone. The clone gets DataRows, DetailGrids and GroupLevels lists
+    /// of its own, so adding or removing entries in one leaves the other alone; the styles they
+    /// hold are shared, as the values of the Properties bag are.
     /// </summary>
     protected GridReportStyle( GridReportStyle gridReportStyle ) : base( gridReportStyle )
     {
-      m_dataRows = gridReportStyle.m_dataRows;
-      m_detailGrids = gridReportStyle.m_detailGrids;
-      m_groupLevels = gridReportStyle.m_groupLevels;
+      for( int i = 0; i < gridReportStyle.DataRowCount; i++ )
+        this.DataRows.Add( gridReportStyle.DataRows[ i ] );
+      for( int i = 0; i < gridReportStyle.DetailGridCount; i++ )
+        this.DetailGrids.Add( gridReportStyle.DetailGrids[ i ] );
+      for( int i = 0; i < gridReportStyle.GroupLevelCount; i++ )
+        this.GroupLevels.Add( gridReportStyle.GroupLevels[ i ] );
     }
 
     public override object Clone()
