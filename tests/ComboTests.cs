@@ -106,6 +106,17 @@ namespace Xceed.Tests
       Assert.Equal( "Id", combo.ValueMember );
       Assert.Equal( 3, combo.SelectedValue );
       Assert.Equal( "3, Three", combo.Text );
+
+      combo.AllowFreeText = true;
+      cell.Value = 2;
+      viewer.SetControlValue( cell );
+      Assert.Equal( 2, combo.SelectedValue );
+      Assert.Equal( "2, Two", combo.Text );
+
+      cell.Value = 7;
+      viewer.SetControlValue( cell );
+      Assert.Null( combo.SelectedItem );
+      Assert.Equal( "7", combo.Text );
     }
   }
 }

@@ -892,9 +892,8 @@ namespace Xceed.Grid.Viewers
         return;
       }
 
-      // With no ValueMember, or when free text is allowed, the value is shown as plain text
-      // instead of being matched to an item.
-      if( ( control.ValueMember == string.Empty ) || ( control.AllowFreeText ) )
+      // With no ValueMember, the value is shown as plain text instead of being matched to an item.
+      if( control.ValueMember == string.Empty )
       {
         control.SelectedItem = null;
         control.TextBoxArea.RawText = (string)Xceed.Utils.XceedConvert.ChangeType(
@@ -1042,9 +1041,10 @@ namespace Xceed.Grid.Viewers
         if( val == null )
           val = ComboBoxViewer.NullKey;
 
-        // Hashtable.Add throws ArgumentException on a key already present, so the ValueMember
-        // field must hold distinct values across rows.
-        m_indexDictionary.Add( val, i );
+        // A value held by several rows maps to the first of them, the item that SelectedValue
+        // picks; Hashtable.Add would throw on the repeated key.
+        if( !m_indexDictionary.Contains( val ) )
+          m_indexDictionary.Add( val, i );
       }
     }
 
