@@ -51,22 +51,26 @@ namespace Xceed.Grid
 			{
 				// Copying into a new Bitmap lets the image outlive the stream that the using block
 				// closes. GDI+ images loaded straight from a stream need that stream to stay open.
+				// The loaded image itself is disposed once copied.
 				if( resourceStream != null )
-					newImageList.Images.Add( new Bitmap( Image.FromStream( resourceStream ) ) );
+					using( Image image = Image.FromStream( resourceStream ) )
+						newImageList.Images.Add( new Bitmap( image ) );
 			}
 
 			indexResourceName = "Xceed.Grid.Bitmaps.Edition.ico";
 			using( Stream resourceStream = RowSelector.RowSelectorType.Assembly.GetManifestResourceStream( indexResourceName ) )
 			{
 				if( resourceStream != null )
-					newImageList.Images.Add( new Bitmap( Image.FromStream( resourceStream ) ) );
+					using( Image image = Image.FromStream( resourceStream ) )
+						newImageList.Images.Add( new Bitmap( image ) );
 			}
 
 			indexResourceName = "Xceed.Grid.Bitmaps.Current.ico";
 			using( Stream resourceStream = RowSelector.RowSelectorType.Assembly.GetManifestResourceStream( indexResourceName ) )
 			{
 				if( resourceStream != null )
-					newImageList.Images.Add( new Bitmap( Image.FromStream( resourceStream ) ) );
+					using( Image image = Image.FromStream( resourceStream ) )
+						newImageList.Images.Add( new Bitmap( image ) );
 			}
 
 			return newImageList;
