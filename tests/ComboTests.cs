@@ -117,6 +117,12 @@ namespace Xceed.Tests
       viewer.SetControlValue( cell );
       Assert.Null( combo.SelectedItem );
       Assert.Equal( "7", combo.Text );
+
+      cell = new Cell( new Xceed.Grid.DataRow(), new Column( "Name", typeof( string ) ) );
+      cell.Value = "abc";
+      viewer.SetControlValue( cell );
+      Assert.Null( combo.SelectedItem );
+      Assert.Equal( "abc", combo.Text );
     }
   }
 }

@@ -906,8 +906,19 @@ namespace Xceed.Grid.Viewers
       Column valueColumn = control.DropDownControl.Columns[ control.ValueMember ];
       if( valueColumn != null )
       {
-        control.SelectedValue = Xceed.Utils.XceedConvert.ChangeType(
-          val, valueColumn.DataType, cell.FormatProvider );
+        try
+        {
+          control.SelectedValue = Xceed.Utils.XceedConvert.ChangeType(
+            val, valueColumn.DataType, cell.FormatProvider );
+        }
+        catch( FormatException )
+        {
+          // Free text that the column's type cannot hold matches no item.
+          if( !control.AllowFreeText )
+            throw;
+
+          control.SelectedItem = null;
+        }
       }
       else
       {
