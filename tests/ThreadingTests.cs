@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Xceed.Compression;
+using Xceed.Utils.Threading;
 using Xceed.Zip.ReaderWriter;
 using Xunit;
 using SharpZipArchive = SharpCompress.Archives.Zip.ZipArchive;
@@ -103,6 +104,25 @@ namespace Xceed.Tests
 
         ZipWriterException exception = Assert.Throws<ZipWriterException>( () => writer.CloseZipFile() );
         Assert.IsType<IOException>( exception.InnerException );
+      }
+    }
+
+    /// <summary>
+    /// A pool too big for 32 bits or for memory is refused, down to the smallest pool; the block
+    /// past the locked ones and a block asked of an empty pool come without an overflow.
+    /// </summary>
+    [Fact]
+    public void BlockManagersRefuseWhatDoesNotFitAndCountEveryBlock()
+    {
+      Assert.False( new CMemBlockManager( 1024 * 1024 ).AllocateSpace( 5000 ) );
+
+      using( CMemBlockManagerMt manager = new CMemBlockManagerMt( 1024 * 1024 ) )
+        Assert.Equal( MyWindows.E_OUTOFMEMORY, manager.AllocateSpaceAlways( 5000, 3000 ) );
+
+      using( CMemBlockManagerMt manager = new CMemBlockManagerMt( 16 ) )
+      {
+        Assert.Equal( 0u, manager.AllocateSpace( 2, 1 ) );
+        Assert.Equal( new[] { 0u, 16u, uint.MaxValue }, new[] { manager.AllocateBlock(), manager.AllocateBlock(), manager.AllocateBlock() } );
       }
     }
 

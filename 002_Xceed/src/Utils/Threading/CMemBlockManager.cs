@@ -17,7 +17,7 @@ class CMemBlockManager
 
     if( ( _blockSize < 4 ) || ( numBlocks < 1 ) )
       return false;
-    uint totalSize = checked( numBlocks * _blockSize );
+    uint totalSize = unchecked( numBlocks * _blockSize );
     if( ( totalSize / _blockSize != numBlocks ) )
       return false;
 

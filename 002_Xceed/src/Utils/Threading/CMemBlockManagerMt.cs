@@ -68,7 +68,7 @@ class CMemBlockManagerMt : CMemBlockManager, IDisposable
 
     uint numLockBlocks = checked( numBlocks - numNoLockBlocks );
 
-    m_numFreeBlocks = numLockBlocks;
+    m_numFreeBlocks = numBlocks;
     m_numFreeBlocksThresholdMet = true;
 
     // Define a threshold to keep memory use at a low water mark.
@@ -123,7 +123,8 @@ class CMemBlockManagerMt : CMemBlockManager, IDisposable
 
       // we are in a critical section
       res = _AllocateBlock();
-      freeMemBlocks = m_numFreeBlocks = checked( m_numFreeBlocks - 1 );
+      if( res != uint.MaxValue )
+        freeMemBlocks = m_numFreeBlocks = checked( m_numFreeBlocks - 1 );
 
       // critical section is exited in the finally block
 
