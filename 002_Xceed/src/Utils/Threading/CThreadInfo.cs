@@ -42,6 +42,8 @@ namespace Xceed.Utils.Threading
                 if(disposing)
                 {
                     this.StopWaitClose();
+                    Threads.Event_Close(ref CompressEvent);
+                    Threads.Event_Close(ref CompressionCompletedEvent);
 
                     if (OutStreamSpec != null)
                         OutStreamSpec.Destroy();
