@@ -115,6 +115,7 @@ class CMemBlockManagerMt : CMemBlockManager, IDisposable
     uint res;
 
     uint freeMemBlocks = uint.MaxValue;
+    bool warnOutOfMemory = false;
 
     bool lockTaken = false;
     try
@@ -125,6 +126,14 @@ class CMemBlockManagerMt : CMemBlockManager, IDisposable
       res = _AllocateBlock();
       if( res != uint.MaxValue )
         freeMemBlocks = m_numFreeBlocks = checked( m_numFreeBlocks - 1 );
+
+      // when free blocks is down to 0, there is definitely an out of memory: warn other threads.
+      // The flag is cleared here, under the lock FreeBlock sets it under.
+      if( ( freeMemBlocks == 0 ) && m_numFreeBlocksThresholdMet )
+      {
+        m_numFreeBlocksThresholdMet = false;
+        warnOutOfMemory = true;
+      }
 
       // critical section is exited in the finally block
 
@@ -137,13 +146,10 @@ class CMemBlockManagerMt : CMemBlockManager, IDisposable
       }
     }
 
-    // when free blocks is down to 0, there is definitely an out of memory: warn other threads
-
-    if( ( freeMemBlocks == 0 ) && m_numFreeBlocksThresholdMet )
+    if( warnOutOfMemory )
     {
       // Notify waiting threads that they should wake up and write their data to disk.
       // Do it outside of the lock, to avoid unncessary context switches.
-      m_numFreeBlocksThresholdMet = false;
       OutOfMemoryEvent.Set();
     }
 
