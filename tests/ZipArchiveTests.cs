@@ -256,6 +256,25 @@ namespace Xceed.Tests
       File.WriteAllBytes( this.PathOf( "bad.zip" ), Data( 1000 ) );
 
       Assert.Throws<InvalidZipStructureException>( () => this.Open( "bad.zip" ) );
+
+      // An archive that no attempt can open is an error too, not an empty archive.
+      using( Sic.ZipArchive zip = Sic.ZipFile.Open( this.PathOf( "kept.zip" ), Sic.ZipArchiveMode.Create ) )
+        zip.CreateEntry( "a.txt" );
+
+      Assert.Throws<FileSystemNotSupportedException>( () => new ZipArchive( new UnreadableFile( this.PathOf( "kept.zip" ) ) ) );
+    }
+
+    /// <summary>
+    /// A file that refuses every read, whatever the share.
+    /// </summary>
+    private class UnreadableFile : DiskFile
+    {
+      public UnreadableFile( string fullPath ) : base( fullPath ) { }
+
+      protected override Stream DoOpenRead( FileSystemEventsSession session, FileShare share, FileOptions fileOptions )
+      {
+        throw new FileSystemNotSupportedException( this );
+      }
     }
 
     /// <summary>

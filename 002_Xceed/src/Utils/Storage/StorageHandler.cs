@@ -631,12 +631,15 @@ namespace Xceed.Utils.Storage
               }
               catch
               {
+                // A file that can't be opened either way is not loaded as an empty archive, which
+                // an update would then write over.
+                throw;
               }
             }
           }
 
-          // An absent, empty or unopenable file gives an empty archive; size 0 is stored so later
-          // checks reload once the file gains content.
+          // An absent or empty file gives an empty archive; size 0 is stored so later checks
+          // reload once the file gains content.
           if( stream == null )
           {
             m_refreshedSize = 0;
