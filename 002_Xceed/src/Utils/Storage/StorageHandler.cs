@@ -470,16 +470,16 @@ namespace Xceed.Utils.Storage
           // compares against the state this instance wrote and does not reload its own changes.
           if( ( m_rebuilding ) && ( !hadRebuildError ) )
           {
-            if( m_mainFile.Exists )
-              m_refreshedSize = m_mainFile.Size;
-            else
-              m_refreshedSize = 0;
-
             if( m_mainFile.HasLastWriteDateTime )
             {
               m_mainFile.Refresh();
               m_refreshedLastWriteDateTime = m_mainFile.LastWriteDateTime;
             }
+
+            if( m_mainFile.Exists )
+              m_refreshedSize = m_mainFile.Size;
+            else
+              m_refreshedSize = 0;
 
             if( lastRef )
             {
