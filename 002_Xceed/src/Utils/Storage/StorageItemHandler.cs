@@ -465,6 +465,14 @@ namespace Xceed.Utils.Storage
         var storageStream = this.OpenWriteObtainStream( session, createWrite, openStorageOnly, outputStream );
         writeStream = this.OpenWritePrepareStream( session, createWrite, openStorageOnly, outputStream, storageStream );
       } // try
+      catch
+      {
+        // A create-write that fails, opening storage included, leaves no item behind.
+        if ( createWrite && !openStorageOnly )
+          m_exists = false;
+
+        throw;
+      } // catch
       finally
       {
         this.Handler.ReleaseReference();
@@ -498,8 +506,7 @@ namespace Xceed.Utils.Storage
       this.OnOpeningStorageItemWriteStream( session, createWrite, openStorageOnly, outputStream );
 
       // On a create-write, the item is marked existing before storage is opened, so that
-      // RequiresUpdate sees it as persistent. OpenWritePrepareStream undoes this if wrapping
-      // fails.
+      // RequiresUpdate sees it as persistent. OpenWrite undoes this if a later step fails.
       if ( !openStorageOnly )
       {
         if ( createWrite )
