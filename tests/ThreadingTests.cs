@@ -103,6 +103,24 @@ namespace Xceed.Tests
 
         ZipWriterException exception = Assert.Throws<ZipWriterException>( () => writer.CloseZipFile() );
         Assert.IsType<IOException>( exception.InnerException );
+
+        // The manager still waits for the next writer's items after a failed run.
+        MemoryStream output = new MemoryStream();
+
+        using( ZipWriter next = new ZipWriter( output ) )
+        {
+          next.MultiThreadManager = manager;
+
+          for( int i = 0; i < 4; i++ )
+            next.QueueItem( new ZipItemLocalHeader( "g" + i ), Data( i, 200000 ), WriteInChunks );
+
+          next.CloseZipFile();
+        }
+
+        output.Position = 0;
+
+        using( var archive = SharpZipArchive.Open( output ) )
+          Assert.Equal( new[] { "g0", "g1", "g2", "g3" }, archive.Entries.Select( e => e.Key ) );
       }
     }
 

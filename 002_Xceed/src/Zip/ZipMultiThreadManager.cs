@@ -140,15 +140,19 @@ namespace Xceed.Zip
           m_waiting = true;
         }
 
-        // The flag is cleared only after a blocking run returns; if that run throws, it stays set
-        // and later waits return immediately.
+        // The flag is cleared when the blocking run ends, even if it throws.
         if( !isWaiting )
         {
-          m_multiThreadManager.ProcessItems( true );
-
-          lock( m_lock )
+          try
           {
-            m_waiting = false;
+            m_multiThreadManager.ProcessItems( true );
+          }
+          finally
+          {
+            lock( m_lock )
+            {
+              m_waiting = false;
+            }
           }
         }
       }
