@@ -1202,29 +1202,30 @@ namespace Xceed.Zip
 			// The parameters are checked even when no handler is attached, so bad arguments fail
 			// the same way whether or not anyone is listening.
 			this.ValidateParams( sender, e );
-			// The field is read twice, once for the test and once for the call. A removal on
-			// another thread between the two reads could leave it null.
-			if( this.m_readingZipItemProgression != null )
+			ReadingZipItemProgressionEventHandler handler = this.m_readingZipItemProgression;
+			if( handler != null )
 			{
-				this.m_readingZipItemProgression( sender, e );
+				handler( sender, e );
 			}
 		}
 
 		protected internal virtual void OnBuildingZipItemProgression( object sender, ItemProgressionEventArgs e )
 		{
 			this.ValidateParams( sender, e );
-			if( this.m_buildingZipItemProgression != null )
+			BuildingZipItemProgressionEventHandler handler = this.m_buildingZipItemProgression;
+			if( handler != null )
 			{
-				this.m_buildingZipItemProgression( sender, e );
+				handler( sender, e );
 			}
 		}
 
 		protected internal virtual void OnBuildingZipByteProgression( object sender, ByteProgressionEventArgs e )
 		{
 			this.ValidateParams( sender, e );
-			if( this.m_buildingZipByteProgression != null )
+			BuildingZipByteProgressionEventHandler handler = this.m_buildingZipByteProgression;
+			if( handler != null )
 			{
-				this.m_buildingZipByteProgression( sender, e );
+				handler( sender, e );
 			}
 		}
 
@@ -1233,27 +1234,30 @@ namespace Xceed.Zip
 		protected internal virtual void OnCopyingZipByteProgression( object sender, ByteProgressionEventArgs e )
 		{
 			this.ValidateParams( sender, e );
-			if( this.m_copyingZipByteProgression != null )
+			CopyingZipByteProgressionEventHandler handler = this.m_copyingZipByteProgression;
+			if( handler != null )
 			{
-				this.m_copyingZipByteProgression( sender, e );
+				handler( sender, e );
 			}
 		}
 
 		protected internal virtual void OnGatheringZipContentByteProgression( object sender, ByteProgressionEventArgs e )
 		{
 			this.ValidateParams( sender, e );
-			if( this.m_gatheringZipContentByteProgression != null )
+			GatheringZipContentByteProgressionEventHandler handler = this.m_gatheringZipContentByteProgression;
+			if( handler != null )
 			{
-				this.m_gatheringZipContentByteProgression( sender, e );
+				handler( sender, e );
 			}
 		}
 
 		protected internal virtual void OnDiskRequired( object sender, DiskRequiredEventArgs e )
 		{
 			this.ValidateParams( sender, e );
-			if( m_diskRequired != null )
+			DiskRequiredEventHandler handler = this.m_diskRequired;
+			if( handler != null )
 			{
-				this.m_diskRequired( sender, e );
+				handler( sender, e );
 			}
 		}
 
