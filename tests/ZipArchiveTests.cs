@@ -143,15 +143,24 @@ namespace Xceed.Tests
       archive.GetFile( "delete.txt" ).Delete();
       Write( archive.GetFile( "added.txt" ), Data( 500 ) );
 
+      // A password set on a written entry repacks it with its own level.
+      ZippedFile packed = ( ZippedFile )archive.GetFile( "packed.txt" );
+      packed.CompressionLevel = ( CompressionLevel )9;
+      Write( packed, Data( 600 ) );
+      packed.EncryptionPassword = "pw";
+
       archive = this.Open( "c.zip" );
       archive.Refresh();
 
-      Assert.Equal( new[] { "\\added.txt", "\\keep.txt", "\\renamed.txt", "\\replace.txt" }, Names( archive ) );
+      Assert.Equal( new[] { "\\added.txt", "\\keep.txt", "\\packed.txt", "\\renamed.txt", "\\replace.txt" }, Names( archive ) );
       Assert.Equal( Data( 150 ), Read( archive.GetFile( "keep.txt" ).OpenRead() ) );
       Assert.Equal( Data( 250 ), Read( archive.GetFile( "replace.txt" ).OpenRead() ) );
       Assert.Equal( CompressionMethod.Stored, ( ( ZippedFile )archive.GetFile( "replace.txt" ) ).CompressionMethod );
       Assert.Equal( Data( 300 ), Read( archive.GetFile( "renamed.txt" ).OpenRead() ) );
       Assert.Equal( Data( 500 ), Read( archive.GetFile( "added.txt" ).OpenRead() ) );
+      packed = ( ZippedFile )archive.GetFile( "packed.txt" );
+      Assert.Equal( new object[] { true, ( CompressionLevel )9 }, new object[] { packed.Encrypted, packed.CompressionLevel } );
+      Assert.Equal( Data( 600 ), Read( packed.OpenRead( "pw" ) ) );
     }
 
     [Fact]

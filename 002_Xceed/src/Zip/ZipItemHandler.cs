@@ -898,13 +898,13 @@ namespace Xceed.Zip
     }
 
     /// <summary>
-    /// A repack rewrites the entry with the handler defaults, except for the method and password,
-    /// which use the item's values if set.
+    /// A repack rewrites the entry with the handler defaults, except for the method, level and
+    /// password, which use the item's values if set.
     /// </summary>
     public override Stream OpenRepackWriteStream( FileSystemEventsSession session, Stream outputStream )
     {
       Xceed.Compression.CompressionMethod compressionMethod = this.EffectiveCompressionMethod;
-      Xceed.Compression.CompressionLevel compressionLevel = m_zipHandler.DefaultCompressionLevel;
+      Xceed.Compression.CompressionLevel compressionLevel = this.EffectiveCompressionLevel;
       string encryptionPassword = this.EffectiveEncryptionPassword;
       EncryptionMethod encryptionMethod = m_zipHandler.DefaultEncryptionMethod;
       int encryptionStrength = m_zipHandler.DefaultEncryptionStrength;
