@@ -41,15 +41,15 @@ namespace Xceed.Tests
     }
 
     /// <summary>
-    /// Three entries of 30000 bytes that don't compress, in parts of at most 40000 bytes; spanned
-    /// when events are given.
+    /// Three entries of 30000 bytes that don't compress, in parts of at most 40000 bytes (or the
+    /// size given); spanned when events are given.
     /// </summary>
-    private ZipArchive WriteSplit( SplitNameFormat format, ZipEvents events = null )
+    private ZipArchive WriteSplit( SplitNameFormat format, ZipEvents events = null, long splitSize = 40000 )
     {
       ZipArchive archive = new ZipArchive( new DiskFile( this.PathOf( "s.zip" ) ) );
 
       archive.BeginUpdate();
-      archive.SplitSize = 40000;
+      archive.SplitSize = splitSize;
       archive.SplitNameFormat = format;
       archive.AllowSpanning = ( events != null );
 
@@ -96,6 +96,24 @@ namespace Xceed.Tests
       // Updated after a reopen, unsplit: the old parts go, whatever their naming.
       archive.GetFile( "f0.bin" ).Delete();
       this.AssertParts( "s.zip" );
+    }
+
+    /// <summary>
+    /// The central directory's second record doesn't fit on the part where the first one is: it
+    /// goes whole to the last part, whose end record counts the two records on it.
+    /// </summary>
+    [Fact]
+    public void CentralDirectoryCrossingToTheLastPartKeepsItsRecordsWhole()
+    {
+      this.WriteSplit( SplitNameFormat.WinZip, null, 45231 );
+
+      byte[] last = File.ReadAllBytes( this.PathOf( "s.zip" ) );
+
+      Assert.Equal( 0x02014B50, BitConverter.ToInt32( last, 0 ) );
+      Assert.Equal( new[] { 2, 1, 2, 3 }, Enumerable.Range( 0, 4 ).Select( i => ( int )BitConverter.ToUInt16( last, last.Length - 18 + 2 * i ) ) );
+
+      ZipArchive.ClearCachedZipHandlers();
+      Assert.Equal( Data( 30000, 2 ), ZipArchiveTests.Read( new ZipArchive( new DiskFile( this.PathOf( "s.zip" ) ) ).GetFile( "f2.bin" ).OpenRead() ) );
     }
 
     [Fact]

@@ -380,7 +380,8 @@ namespace Xceed.Zip
     }
 
     /// <summary>
-    /// Writes the central header at the stream's position, which it returns.
+    /// Writes the central header and returns the position where it starts once written (a part
+    /// too full for it moves it on).
     /// </summary>
     public long WriteCentralHeader( Stream stream, out int writtenLength )
     {
@@ -388,12 +389,10 @@ namespace Xceed.Zip
 
       this.WriteCentralHeader( new BinaryWriter( buffer ), new TransientData(), null );
 
-      long position = stream.Position;
-
       writtenLength = ( int )buffer.Length;
       buffer.WriteTo( stream );
 
-      return position;
+      return stream.Position - writtenLength;
     }
 
     /// <summary>

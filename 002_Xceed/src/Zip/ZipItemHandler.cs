@@ -936,7 +936,7 @@ namespace Xceed.Zip
       if( endHeader == null )
         throw new ArgumentNullException( "endHeader" );
 
-      // This disk number is captured before the record is written, which may cross to a new disk.
+      // This disk number is captured before the record is written, which may move it to a new disk.
       uint currentDiskNumber = storage.CurrentDiskNumber;
 
       int headerWrittenLength;
@@ -946,10 +946,10 @@ namespace Xceed.Zip
       if( ( endHeader.CentralHeadersTotal == 0 ) )
       {
         endHeader.CentralDirectoryOffset = headerStreamPosition;
-        endHeader.CentralDiskNumber = currentDiskNumber;
+        endHeader.CentralDiskNumber = storage.CurrentDiskNumber;
       }
 
-      // A record that ends on a new disk starts that disk's count.
+      // A record moved to a new disk starts that disk's count.
       if( ( storage.CurrentDiskNumber != currentDiskNumber ) )
         endHeader.CentralHeadersCurrentDisk = 0;
 

@@ -393,8 +393,10 @@ namespace Xceed.Zip
 
           endHeader.RawComment = m_rawComment;
 
-          // The central directory starts on the next part when this one is full.
+          // The central directory starts on the next part when this one is full, and no record of
+          // it is split between two parts.
           ZipStorage.MoveToNextDisk( spannedOutput, output.Position, 1 );
+          spannedOutput.AllowBreak = false;
 
           for( int index = 0; index < itemHandlers.Count; index++ )
           {
@@ -403,6 +405,8 @@ namespace Xceed.Zip
             header.LocalHeaderOffset = offsets[ index ];
             itemHandlers[ index ].WriteCentralHeader( target, output, endHeader );
           }
+
+          spannedOutput.AllowBreak = true;
 
           // The end records are never split: they go whole on the part that ends the archive,
           // which then holds no central record when they move on.
