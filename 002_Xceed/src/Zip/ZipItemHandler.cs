@@ -898,13 +898,13 @@ namespace Xceed.Zip
     }
 
     /// <summary>
-    /// A repack rewrites the entry with the handler defaults, except for the method and password,
-    /// which use the item's values if set.
+    /// A repack rewrites the entry with the handler defaults, except for the method, level and
+    /// password, which use the item's values if set.
     /// </summary>
     public override Stream OpenRepackWriteStream( FileSystemEventsSession session, Stream outputStream )
     {
       Xceed.Compression.CompressionMethod compressionMethod = this.EffectiveCompressionMethod;
-      Xceed.Compression.CompressionLevel compressionLevel = m_zipHandler.DefaultCompressionLevel;
+      Xceed.Compression.CompressionLevel compressionLevel = this.EffectiveCompressionLevel;
       string encryptionPassword = this.EffectiveEncryptionPassword;
       EncryptionMethod encryptionMethod = m_zipHandler.DefaultEncryptionMethod;
       int encryptionStrength = m_zipHandler.DefaultEncryptionStrength;
@@ -936,7 +936,7 @@ namespace Xceed.Zip
       if( endHeader == null )
         throw new ArgumentNullException( "endHeader" );
 
-      // This disk number is captured before the record is written, which may cross to a new disk.
+      // This disk number is captured before the record is written, which may move it to a new disk.
       uint currentDiskNumber = storage.CurrentDiskNumber;
 
       int headerWrittenLength;
@@ -946,10 +946,10 @@ namespace Xceed.Zip
       if( ( endHeader.CentralHeadersTotal == 0 ) )
       {
         endHeader.CentralDirectoryOffset = headerStreamPosition;
-        endHeader.CentralDiskNumber = currentDiskNumber;
+        endHeader.CentralDiskNumber = storage.CurrentDiskNumber;
       }
 
-      // A record that ends on a new disk starts that disk's count.
+      // A record moved to a new disk starts that disk's count.
       if( ( storage.CurrentDiskNumber != currentDiskNumber ) )
         endHeader.CentralHeadersCurrentDisk = 0;
 
