@@ -157,7 +157,7 @@ namespace Xceed.Compression
       m_autoVerifyAuthenticationValue = true;
 
       // Salt length is half the key length: 128 bits gives 8 bytes of salt and a 16-byte key.
-      int saltAndKeyLength = strength / 16; // ( strength / 8 ) / 2
+      int saltLength = strength / 16; // ( strength / 8 ) / 2
       int keyLength = strength / 8;
 
       Rfc2898DeriveBytesRecord rfc2898DeriveBytesRecord = null;
@@ -172,7 +172,7 @@ namespace Xceed.Compression
       {
         // Each stream written gets a fresh salt, so no two entries share a keystream; the cache
         // serves reading only.
-        rfc2898DeriveBytesRecord = new Rfc2898DeriveBytesRecord( passwordBytes, saltAndKeyLength );
+        rfc2898DeriveBytesRecord = new Rfc2898DeriveBytesRecord( passwordBytes, saltLength );
       }
 
       // Initialize the AES engine.
@@ -188,23 +188,23 @@ namespace Xceed.Compression
           //       a distribution containing predictable patterns and
           //       outliers for security-related purposes.
           RNGCryptoServiceProvider randomProvider = new RNGCryptoServiceProvider();
-          // Fills the record's salt in place, so it must already be allocated at saltAndKeyLength
+          // Fills the record's salt in place, so it must already be allocated at saltLength
           // bytes.
           randomProvider.GetBytes( rfc2898DeriveBytesRecord.Salt );
         }
 
         m_header = new MemoryStream();
-        m_header.Write( rfc2898DeriveBytesRecord.Salt, 0, saltAndKeyLength );
+        m_header.Write( rfc2898DeriveBytesRecord.Salt, 0, saltLength );
       }
       else
       {
         // Read the salt from the input stream.
-        byte[] salt = new byte[ saltAndKeyLength ];
+        byte[] salt = new byte[ saltLength ];
 
         // Read may return fewer bytes than asked, so it loops until the whole salt has been read.
-        for( int saltIndex = 0; saltIndex < saltAndKeyLength; )
+        for( int saltIndex = 0; saltIndex < saltLength; )
         {
-          int byteCount = innerStream.Read( salt, saltIndex, saltAndKeyLength - saltIndex );
+          int byteCount = innerStream.Read( salt, saltIndex, saltLength - saltIndex );
           if( byteCount == 0 )
             throw new IOException( "Unexpected end of stream while reading encrypted stream." );
 
