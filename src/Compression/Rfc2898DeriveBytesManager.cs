@@ -152,7 +152,7 @@ namespace Xceed.Compression
       }
 
       // Methods
-      private static int ArraysEqual(byte[] a1, byte[] a2)
+      private static int CompareArrays(byte[] a1, byte[] a2)
       {
         // Also returns 0 when both arrays are null.
         if (ReferenceEquals(a1, a2))
@@ -186,7 +186,7 @@ namespace Xceed.Compression
 
       public int Compare(Rfc2898DeriveBytesRecord x, Rfc2898DeriveBytesRecord y)
       {
-        int dif = ArraysEqual(x.Password, y.Password);
+        int dif = CompareArrays(x.Password, y.Password);
         if (dif == 0)
         {
           byte[] xSalt = x.Salt;
