@@ -250,11 +250,11 @@ namespace Xceed.Compression
 
           // endOfInput set to true tells the decompressor that the given range is the whole input.
           bool endOfInput = true;
-          int byteCount = 0;
+          int remaining = 0;
           byte[] decompressedBuffer;
 
-          // byteCount is filled by the decompressor but is not used after this call.
-          int decompressedLength = tempDeflate.Decompress( buffer, offset, count, ref endOfInput, out decompressedBuffer, out byteCount );
+          // remaining is filled by the decompressor but is not used after this call.
+          int decompressedLength = tempDeflate.Decompress( buffer, offset, count, ref endOfInput, out decompressedBuffer, out remaining );
           if( decompressedLength < decompressedBuffer.Length )
           {
             byte[] tempBuffer = new byte[ decompressedLength ];
@@ -269,9 +269,9 @@ namespace Xceed.Compression
         {
           Decompressor tempDeflate64 = new ManagedDeflate64Decompressor( false, enforceFormatIntegrity );
           bool endOfInput = true;
-          int byteCount = 0;
+          int remaining = 0;
           byte[] decompressedBuffer;
-          int decompressedLength = tempDeflate64.Decompress( buffer, offset, count, ref endOfInput, out decompressedBuffer, out byteCount );
+          int decompressedLength = tempDeflate64.Decompress( buffer, offset, count, ref endOfInput, out decompressedBuffer, out remaining );
           if( decompressedLength < decompressedBuffer.Length )
           {
             byte[] tempBuffer = new byte[ decompressedLength ];
@@ -286,9 +286,9 @@ namespace Xceed.Compression
         {
           Decompressor tempBZIP2 = new ManagedBZip2Decompressor( '\0' );
           bool endOfInput = true;
-          int byteCount = 0;
+          int remaining = 0;
           byte[] decompressedBuffer;
-          int decompressedLength = tempBZIP2.Decompress( buffer, offset, count, ref endOfInput, out decompressedBuffer, out byteCount );
+          int decompressedLength = tempBZIP2.Decompress( buffer, offset, count, ref endOfInput, out decompressedBuffer, out remaining );
           if( decompressedLength < decompressedBuffer.Length )
           {
             byte[] tempBuffer = new byte[ decompressedLength ];
@@ -303,9 +303,9 @@ namespace Xceed.Compression
         {
           Decompressor tempBWT = new ManagedBZip2Decompressor( '\u0001' );
           bool endOfInput = true;
-          int byteCount = 0;
+          int remaining = 0;
           byte[] decompressedBuffer;
-          int decompressedLength = tempBWT.Decompress( buffer, offset, count, ref endOfInput, out decompressedBuffer, out byteCount );
+          int decompressedLength = tempBWT.Decompress( buffer, offset, count, ref endOfInput, out decompressedBuffer, out remaining );
           if( decompressedLength < decompressedBuffer.Length )
           {
             byte[] tempBuffer = new byte[ decompressedLength ];
@@ -320,9 +320,9 @@ namespace Xceed.Compression
         {
           Decompressor tempLzma = DecompressorFactory.CreateLzmaDecompressor();
           bool endOfInput = true;
-          int byteCount = 0;
+          int remaining = 0;
           byte[] decompressedBuffer;
-          int decompressedLength = tempLzma.Decompress( buffer, offset, count, ref endOfInput, out decompressedBuffer, out byteCount );
+          int decompressedLength = tempLzma.Decompress( buffer, offset, count, ref endOfInput, out decompressedBuffer, out remaining );
           if( decompressedLength < decompressedBuffer.Length )
           {
             byte[] tempBuffer = new byte[ decompressedLength ];
