@@ -337,11 +337,11 @@ namespace Xceed.Zip
 		{
 			get
 			{
-				return m_zipHandler.DefaultDefaultUnicodeUsagePolicy;
+				return m_zipHandler.DefaultUnicodeUsagePolicy;
 			}
 			set
 			{
-				m_zipHandler.DefaultDefaultUnicodeUsagePolicy = value;
+				m_zipHandler.DefaultUnicodeUsagePolicy = value;
 			}
 		}
 

@@ -296,7 +296,7 @@ namespace Xceed.Zip
       set { m_defaultTextEncoding = value; }
     }
 
-    public UnicodeUsagePolicy DefaultDefaultUnicodeUsagePolicy
+    public UnicodeUsagePolicy DefaultUnicodeUsagePolicy
     {
       get { return m_defaultUnicodeUsagePolicy; }
       set { m_defaultUnicodeUsagePolicy = value; }

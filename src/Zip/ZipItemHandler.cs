@@ -909,7 +909,7 @@ namespace Xceed.Zip
       EncryptionMethod encryptionMethod = m_zipHandler.DefaultEncryptionMethod;
       int encryptionStrength = m_zipHandler.DefaultEncryptionStrength;
       TextEncoding textEncoding = m_zipHandler.DefaultTextEncoding;
-      UnicodeUsagePolicy unicodeUsagePolicy = m_zipHandler.DefaultDefaultUnicodeUsagePolicy;
+      UnicodeUsagePolicy unicodeUsagePolicy = m_zipHandler.DefaultUnicodeUsagePolicy;
       bool useUnsafeCompressionMethodVersions = m_zipHandler.UseUnsafeCompressionMethodVersions;
 
       this.OpenWriteUpdateItemHeader( session, FileShare.None, false, null, false, outputStream, compressionMethod, compressionLevel, encryptionPassword, encryptionMethod, encryptionStrength, textEncoding, unicodeUsagePolicy, useUnsafeCompressionMethodVersions );
@@ -979,7 +979,7 @@ namespace Xceed.Zip
         m_header.HasDescriptorHeader = false;
 
         m_header.LanguageEncoding = m_zipHandler.DefaultTextEncoding == TextEncoding.Unicode;
-        m_header.UnicodeOnNonASCIIOnly = m_zipHandler.DefaultDefaultUnicodeUsagePolicy == UnicodeUsagePolicy.NonASCIIOnly;
+        m_header.UnicodeOnNonASCIIOnly = m_zipHandler.DefaultUnicodeUsagePolicy == UnicodeUsagePolicy.NonASCIIOnly;
         m_header.UseLocalMachineOEMCodePageForFilenames = m_zipHandler.UseLocalMachineOEMCodePageForFilenames;
         m_header.UnknownCharacterFallbackConversion = m_zipHandler.UnknownCharacterFallbackConversion;
       }

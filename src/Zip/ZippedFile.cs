@@ -1262,7 +1262,7 @@ namespace Xceed.Zip
       try
       {
         var defaultTextEncoding = m_zipHandler.DefaultTextEncoding;
-        var defaultUnicodeUsagePolicy = m_zipHandler.DefaultDefaultUnicodeUsagePolicy;
+        var defaultUnicodeUsagePolicy = m_zipHandler.DefaultUnicodeUsagePolicy;
         var useUnsafeCompressionMethodVersions = m_zipHandler.UseUnsafeCompressionMethodVersions;
 
         // An entry that doesn't exist yet is created: the public OpenWrite overloads can create
@@ -1313,7 +1313,7 @@ namespace Xceed.Zip
         EncryptionMethod encryptionMethod = m_zipHandler.DefaultEncryptionMethod;
         int encryptionStrength = m_zipHandler.DefaultEncryptionStrength;
         TextEncoding textEncoding = m_zipHandler.DefaultTextEncoding;
-        UnicodeUsagePolicy unicodeUsagePolicy = m_zipHandler.DefaultDefaultUnicodeUsagePolicy;
+        UnicodeUsagePolicy unicodeUsagePolicy = m_zipHandler.DefaultUnicodeUsagePolicy;
         bool useUnsafeCompressionMethodVersions = m_zipHandler.UseUnsafeCompressionMethodVersions;
 
         // The third argument is true, which marks the open as a create. The item need not exist
