@@ -604,19 +604,19 @@ namespace Xceed.Zip
 						// These numbers are the extra header signatures. SetExtraHeaders looks up
 						// the same values, so the two lists must be kept in step when a header
 						// type is added. Headers with other signatures add no flag.
-						case 21838:
+						case UnicodeExtraHeader.ExtraSignature:
 							headerFlags = headerFlags | ExtraHeaders.Unicode;
 							break;
-						case 10:
+						case FileTimesExtraHeader.ExtraSignature:
 							headerFlags = headerFlags | ExtraHeaders.FileTimes;
 							break;
-						case 21589:
+						case ExtendedTimeStampExtraHeader.ExtraSignature:
 							headerFlags = headerFlags | ExtraHeaders.ExtendedTimeStamp;
 							break;
-						case 28789:
+						case UTF8FilenameExtraHeader.ExtraSignature:
 							headerFlags = headerFlags | ExtraHeaders.UTF8Filename;
 							break;
-						case 25461:
+						case UTF8CommentExtraHeader.ExtraSignature:
 							headerFlags = headerFlags | ExtraHeaders.UTF8Comment;
 							break;
 						default:
@@ -783,7 +783,7 @@ namespace Xceed.Zip
 		/// </summary>
 		internal static void SetExtraHeaders( ExtraHeaders value, ExtraHeaderList extraHeaders )
 		{
-			ExtraHeader foundExtraHeader = extraHeaders.Find( 21838 );
+			ExtraHeader foundExtraHeader = extraHeaders.Find( UnicodeExtraHeader.ExtraSignature );
 			if( ( value & ExtraHeaders.Unicode ) == ExtraHeaders.Unicode )
 			{
 				//it should be there
@@ -801,7 +801,7 @@ namespace Xceed.Zip
 				}
 			}
 
-			foundExtraHeader = extraHeaders.Find( 10 );
+			foundExtraHeader = extraHeaders.Find( FileTimesExtraHeader.ExtraSignature );
 			if( ( value & ExtraHeaders.FileTimes ) == ExtraHeaders.FileTimes )
 			{
 				//it should be there
@@ -819,7 +819,7 @@ namespace Xceed.Zip
 				}
 			}
 
-			foundExtraHeader = extraHeaders.Find( 21589 );
+			foundExtraHeader = extraHeaders.Find( ExtendedTimeStampExtraHeader.ExtraSignature );
 			if( ( value & ExtraHeaders.ExtendedTimeStamp ) == ExtraHeaders.ExtendedTimeStamp )
 			{
 				//it should be there
@@ -837,7 +837,7 @@ namespace Xceed.Zip
 				}
 			}
 
-			foundExtraHeader = extraHeaders.Find( 28789 );
+			foundExtraHeader = extraHeaders.Find( UTF8FilenameExtraHeader.ExtraSignature );
 			if( ( value & ExtraHeaders.UTF8Filename ) == ExtraHeaders.UTF8Filename )
 			{
 				//it should be there
@@ -855,7 +855,7 @@ namespace Xceed.Zip
 				}
 			}
 
-			foundExtraHeader = extraHeaders.Find( 25461 );
+			foundExtraHeader = extraHeaders.Find( UTF8CommentExtraHeader.ExtraSignature );
 			if( ( value & ExtraHeaders.UTF8Comment ) == ExtraHeaders.UTF8Comment )
 			{
 				//it should be there

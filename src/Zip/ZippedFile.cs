@@ -491,14 +491,14 @@ namespace Xceed.Zip
               // The extra-field signatures 0x0A, 0x5455 and 0x554E map to the three known flags.
               // Headers with any other signature add nothing, and an entry with no headers yields
               // ExtraHeaders.None.
-              case 0x0A:
+              case FileTimesExtraHeader.ExtraSignature:
                 extraHeaders |= ExtraHeaders.FileTimes;
                 break;
-              case 0x5455:
+              case ExtendedTimeStampExtraHeader.ExtraSignature:
                 extraHeaders |= ExtraHeaders.ExtendedTimeStamp;
                 break;
 
-              case 0x554E:
+              case UnicodeExtraHeader.ExtraSignature:
                 extraHeaders |= ExtraHeaders.Unicode;
                 break;
             }
