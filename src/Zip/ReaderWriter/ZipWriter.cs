@@ -9,7 +9,6 @@ using Xceed.Utils.Dates;
 using Xceed.Utils.Streams;
 #pragma warning disable 1574  // for "no valid reference", above class/member cref values
 
-using ZipBinaryWriter = System.IO.BinaryWriter;
 using Xceed.Zip;
 using Xceed.FileSystem;
 
@@ -726,7 +725,7 @@ namespace Xceed.Zip.ReaderWriter
       // A fixed 64 KB buffer holds one header at a time. Every header write resets its position to
       // 0 afterwards.
       var memoryStream = new MemoryStream( new byte[ 65536 ], 0, 65536, true, true );
-      m_headerWriter = new ZipBinaryWriter( memoryStream, Encoding.UTF8 );
+      m_headerWriter = new BinaryWriter( memoryStream, Encoding.UTF8 );
     }
 
     internal void CloseInnerStreams()
@@ -936,7 +935,7 @@ namespace Xceed.Zip.ReaderWriter
       // directly follow the Zip64 end record.
       using( MemoryStream locatorStream = new MemoryStream() )
       {
-        ZipBinaryWriter writer = new ZipBinaryWriter( locatorStream );
+        BinaryWriter writer = new BinaryWriter( locatorStream );
         try
         {
           writer.Write( 0x07064b50u ); //Zip64 end of central directory locator signature
@@ -961,7 +960,7 @@ namespace Xceed.Zip.ReaderWriter
 
       using( MemoryStream locatorStream = new MemoryStream() )
       {
-        ZipBinaryWriter writer = new ZipBinaryWriter( locatorStream );
+        BinaryWriter writer = new BinaryWriter( locatorStream );
         try
         {
           // The record's own offset is captured before it is written, so the locator can point
@@ -998,7 +997,7 @@ namespace Xceed.Zip.ReaderWriter
 
       using( MemoryStream locatorStream = new MemoryStream() )
       {
-        ZipBinaryWriter writer = new ZipBinaryWriter( locatorStream );
+        BinaryWriter writer = new BinaryWriter( locatorStream );
         try
         {
           writer.Write( 0x06054b50u );//End of central directory signature
@@ -1106,7 +1105,7 @@ namespace Xceed.Zip.ReaderWriter
 
     ItemHeader.TransientData m_textData;
 
-    ZipBinaryWriter m_headerWriter;
+    BinaryWriter m_headerWriter;
 
     Encoding m_defaultPasswordTextEncoding;
 
