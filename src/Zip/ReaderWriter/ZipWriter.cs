@@ -938,7 +938,7 @@ namespace Xceed.Zip.ReaderWriter
         BinaryWriter writer = new BinaryWriter( locatorStream );
         try
         {
-          writer.Write( 0x07064b50u ); //Zip64 end of central directory locator signature
+          writer.Write( EndHeader.Zip64LocatorSignature ); //Zip64 end of central directory locator signature
           writer.Write( ( uint )0 );// Number of the disk with the start of the zip64 end of central directory 
           writer.Write( zip64EndHeaderOffset );//Relative offset of the zip64 end of central directory record 
           writer.Write( ( uint )1 ); // Number of disks
@@ -966,12 +966,12 @@ namespace Xceed.Zip.ReaderWriter
           // The record's own offset is captured before it is written, so the locator can point
           // back to it.
           endOffset = ( ulong )m_innerStream.Position;
-          writer.Write( 0x06064b50u ); //Zip64 end of central directory record signature
+          writer.Write( EndHeader.Zip64EndHeaderSignature ); //Zip64 end of central directory record signature
           // 44 excludes the signature and this size field itself: 2+2+4+4+8+8+8+8 = 44 bytes
           // follow.
           writer.Write( ( ulong )44 ); // Size of zip64 end of central directory record
-          writer.Write( ( ushort )45 ); // Version made by
-          writer.Write( ( ushort )45 ); // Version needed to extract
+          writer.Write( ( ushort )ZipVersionField.VerZip64 ); // Version made by
+          writer.Write( ( ushort )ZipVersionField.VerZip64 ); // Version needed to extract
           writer.Write( ( uint )0 ); // Number of this disk
           writer.Write( ( uint )0 ); // Number of the disk with the start of the central directory 
           writer.Write( ( ulong )m_itemInfoList.Count ); // Total number of entries in the central directory on this disk
@@ -1000,7 +1000,7 @@ namespace Xceed.Zip.ReaderWriter
         BinaryWriter writer = new BinaryWriter( locatorStream );
         try
         {
-          writer.Write( 0x06054b50u );//End of central directory signature
+          writer.Write( EndHeader.EndHeaderSignature );//End of central directory signature
           writer.Write( ( ushort )0 ); // number of this disk
           writer.Write( ( ushort )0 ); // number of the disk with the start of the central directory 
           // The 16- and 32-bit fields are passed through SafeUInt16 and SafeUInt32 because with
