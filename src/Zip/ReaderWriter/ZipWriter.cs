@@ -958,9 +958,9 @@ namespace Xceed.Zip.ReaderWriter
       byte[] data = null;
       ulong endOffset = 0;
 
-      using( MemoryStream locatorStream = new MemoryStream() )
+      using( MemoryStream recordStream = new MemoryStream() )
       {
-        BinaryWriter writer = new BinaryWriter( locatorStream );
+        BinaryWriter writer = new BinaryWriter( recordStream );
         try
         {
           // The record's own offset is captured before it is written, so the locator can point
@@ -983,7 +983,7 @@ namespace Xceed.Zip.ReaderWriter
         {
           writer.Close();
         }
-        data = locatorStream.ToArray();
+        data = recordStream.ToArray();
       }
 
       m_innerStream.Write( data, 0, data.Length );
@@ -995,9 +995,9 @@ namespace Xceed.Zip.ReaderWriter
     {
       byte[] data = null;
 
-      using( MemoryStream locatorStream = new MemoryStream() )
+      using( MemoryStream recordStream = new MemoryStream() )
       {
-        BinaryWriter writer = new BinaryWriter( locatorStream );
+        BinaryWriter writer = new BinaryWriter( recordStream );
         try
         {
           writer.Write( EndHeader.EndHeaderSignature );//End of central directory signature
@@ -1024,7 +1024,7 @@ namespace Xceed.Zip.ReaderWriter
         {
           writer.Close();
         }
-        data = locatorStream.ToArray();
+        data = recordStream.ToArray();
       }
 
       m_innerStream.Write( data, 0, data.Length );
