@@ -410,8 +410,7 @@ namespace Xceed.Zip.ReaderWriter
     /// </summary>
     public Stream GetItemDataStream()
     {
-      ItemDataStreamWriter writer = new ItemDataStreamWriter( this );
-      return writer;
+      return new ItemDataStreamWriter( this );
     }
 
 
@@ -533,7 +532,7 @@ namespace Xceed.Zip.ReaderWriter
         {
           int bytesToWrite = ( int ) ( headerStream.Position - initialPosition );
 
-          m_innerStream.Write( outputBuffer, outputOffset, ( int )bytesToWrite );
+          m_innerStream.Write( outputBuffer, outputOffset, bytesToWrite );
         }
       }
       finally
@@ -1312,9 +1311,7 @@ namespace Xceed.Zip.ReaderWriter
       {
         m_zipWriter.WriteItemLocalHeaderInternal( m_zipItemLocalHeader );
 
-        Stream iostream = m_zipWriter.GetItemDataStream();
-
-        return iostream;
+        return m_zipWriter.GetItemDataStream();
       }
 
       public MultiThreadExceptionAction OnException( Exception exception )
