@@ -362,8 +362,7 @@ namespace Xceed.Zip
         {
           using (ZipItemHandlerToken itemToken = m_zipHandler.GetItemToken(m_fullName))
           {
-            var handler = itemToken.ItemHandler;
-            return handler.KnownEncryptionPassword;
+            return itemToken.ItemHandler.KnownEncryptionPassword;
           }
         }
         catch (Exception exception)
@@ -382,8 +381,7 @@ namespace Xceed.Zip
         {
           using (ZipItemHandlerToken itemToken = m_zipHandler.GetItemToken(m_fullName))
           {
-            var handler = itemToken.ItemHandler;
-            handler.EncryptionPassword = value;
+            itemToken.ItemHandler.EncryptionPassword = value;
           }
         }
         catch (Exception exception)
@@ -406,8 +404,7 @@ namespace Xceed.Zip
         {
           using (ZipItemHandlerToken itemToken = m_zipHandler.GetItemToken(m_fullName))
           {
-            var handler = itemToken.ItemHandler;
-            return handler.KnownDecryptionPassword;
+            return itemToken.ItemHandler.KnownDecryptionPassword;
           }
         }
         catch (Exception exception)
@@ -426,8 +423,7 @@ namespace Xceed.Zip
         {
           using (ZipItemHandlerToken itemToken = m_zipHandler.GetItemToken(m_fullName))
           {
-            var handler = itemToken.ItemHandler;
-            handler.KnownDecryptionPassword = value;
+            itemToken.ItemHandler.KnownDecryptionPassword = value;
           }
         }
         catch (Exception exception)
@@ -519,8 +515,7 @@ namespace Xceed.Zip
         {
           try
           {
-            var item = itemToken.ItemHandler;
-            ZipArchive.SetExtraHeaders(value, item.ExtraHeaders);
+            ZipArchive.SetExtraHeaders(value, itemToken.ItemHandler.ExtraHeaders);
           }
           finally
           {
@@ -1062,9 +1057,7 @@ namespace Xceed.Zip
           if (parentFullName.Length == 1)
             return new ZipArchive(m_zipHandler);
 
-          ZippedFolder folder = new ZippedFolder(m_zipHandler, parentFullName);
-
-          return folder;
+          return new ZippedFolder(m_zipHandler, parentFullName);
         }
         catch (Exception exception)
         {
@@ -1136,7 +1129,7 @@ namespace Xceed.Zip
             // The token is taken before the existence check so that the same item handler answers
             // both the check and the size.
             if (this.Exists == false)
-              throw new ItemDoesNotExistException((FileSystemItem)this);
+              throw new ItemDoesNotExistException(this);
 
             return itemToken.ItemHandler.UncompressedSize;
           }
@@ -1156,7 +1149,7 @@ namespace Xceed.Zip
     protected override Stream DoOpenRead(FileSystemEventsSession session, FileShare share, FileOptions fileOptions)
     {
       if (this.Exists == false)
-        throw new ItemDoesNotExistException((FileSystemItem)this);
+        throw new ItemDoesNotExistException(this);
 
       if ((share != FileShare.None) && (share != FileShare.Read))
         throw new FileSystemNotSupportedException("ZippedFile objects can only be opened with FileShare.None or FileShare.Read for reading.", this);
@@ -1199,7 +1192,7 @@ namespace Xceed.Zip
       // Unlike the public OpenWrite overload, this path requires an existing entry. Creation goes
       // through DoCreateWrite instead.
       if (this.Exists == false)
-        throw new ItemDoesNotExistException((FileSystemItem)this);
+        throw new ItemDoesNotExistException(this);
 
       // fileOptions are ignored
 
@@ -1350,7 +1343,7 @@ namespace Xceed.Zip
         using (ZipItemHandlerToken itemToken = m_zipHandler.GetItemToken(m_fullName))
         {
           if (itemToken.ItemHandler.Exists == true)
-            throw new ItemAlreadyExistsException((FileSystemItem)this);
+            throw new ItemAlreadyExistsException(this);
 
           // The parent folder must already exist. A missing parent at this point is reported as an
           // internal error and not as a user error.
@@ -1380,7 +1373,7 @@ namespace Xceed.Zip
         using (ZipItemHandlerToken itemToken = m_zipHandler.GetItemToken(m_fullName))
         {
           if (itemToken.ItemHandler.Exists != true)
-            throw new ItemDoesNotExistException((FileSystemItem)this);
+            throw new ItemDoesNotExistException(this);
 
           itemToken.ItemHandler.Delete();
         }
@@ -1461,8 +1454,7 @@ namespace Xceed.Zip
         if( (m_zipHandler.DefaultEncryptionPassword.Length > 0) && (m_zipHandler.DefaultEncryptionMethod == EncryptionMethod.Compatible)
             && ( sourceItem.HasLastWriteDateTime ) )
         {
-          DateTime modifDateTime = sourceItem.LastWriteDateTime;
-          item.SetLastModifiedDateTimeCore( modifDateTime );
+          item.SetLastModifiedDateTimeCore( sourceItem.LastWriteDateTime );
           item.TouchFile = false;
         }
 
@@ -1505,7 +1497,7 @@ namespace Xceed.Zip
       }
       finally
       {
-        m_zipHandler.ReleaseReference(); ;
+        m_zipHandler.ReleaseReference();
       }
     }
 
@@ -1544,7 +1536,7 @@ namespace Xceed.Zip
       }
       finally
       {
-        m_zipHandler.ReleaseReference(); ;
+        m_zipHandler.ReleaseReference();
       }
     }
 
