@@ -296,8 +296,7 @@ namespace Xceed.Zip
         }
         else
         {
-          Xceed.Compression.CompressionMethod compressionMethod = 
-            ( Xceed.Compression.CompressionMethod )CompressionMethod;
+          Xceed.Compression.CompressionMethod compressionMethod = CompressionMethod;
 
           if( m_header.UseUnsafeCompressionMethodVersions )
             compressionMethod += 1000;
