@@ -601,7 +601,7 @@ namespace Xceed.Zip
 				{
 					switch( currentHeader.Signature )
 					{
-						// These numbers are the extra header signatures. SetExtraHeaders looks up
+						// These are the extra header signatures. SetExtraHeaders looks up
 						// the same values, so the two lists must be kept in step when a header
 						// type is added. Headers with other signatures add no flag.
 						case UnicodeExtraHeader.ExtraSignature:
