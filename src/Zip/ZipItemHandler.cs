@@ -296,8 +296,7 @@ namespace Xceed.Zip
         }
         else
         {
-          Xceed.Compression.CompressionMethod compressionMethod = 
-            ( Xceed.Compression.CompressionMethod )CompressionMethod;
+          Xceed.Compression.CompressionMethod compressionMethod = CompressionMethod;
 
           if( m_header.UseUnsafeCompressionMethodVersions )
             compressionMethod += 1000;
@@ -909,7 +908,7 @@ namespace Xceed.Zip
       EncryptionMethod encryptionMethod = m_zipHandler.DefaultEncryptionMethod;
       int encryptionStrength = m_zipHandler.DefaultEncryptionStrength;
       TextEncoding textEncoding = m_zipHandler.DefaultTextEncoding;
-      UnicodeUsagePolicy unicodeUsagePolicy = m_zipHandler.DefaultDefaultUnicodeUsagePolicy;
+      UnicodeUsagePolicy unicodeUsagePolicy = m_zipHandler.DefaultUnicodeUsagePolicy;
       bool useUnsafeCompressionMethodVersions = m_zipHandler.UseUnsafeCompressionMethodVersions;
 
       this.OpenWriteUpdateItemHeader( session, FileShare.None, false, null, false, outputStream, compressionMethod, compressionLevel, encryptionPassword, encryptionMethod, encryptionStrength, textEncoding, unicodeUsagePolicy, useUnsafeCompressionMethodVersions );
@@ -979,7 +978,7 @@ namespace Xceed.Zip
         m_header.HasDescriptorHeader = false;
 
         m_header.LanguageEncoding = m_zipHandler.DefaultTextEncoding == TextEncoding.Unicode;
-        m_header.UnicodeOnNonASCIIOnly = m_zipHandler.DefaultDefaultUnicodeUsagePolicy == UnicodeUsagePolicy.NonASCIIOnly;
+        m_header.UnicodeOnNonASCIIOnly = m_zipHandler.DefaultUnicodeUsagePolicy == UnicodeUsagePolicy.NonASCIIOnly;
         m_header.UseLocalMachineOEMCodePageForFilenames = m_zipHandler.UseLocalMachineOEMCodePageForFilenames;
         m_header.UnknownCharacterFallbackConversion = m_zipHandler.UnknownCharacterFallbackConversion;
       }

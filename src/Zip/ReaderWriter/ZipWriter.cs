@@ -9,7 +9,6 @@ using Xceed.Utils.Dates;
 using Xceed.Utils.Streams;
 #pragma warning disable 1574  // for "no valid reference", above class/member cref values
 
-using ZipBinaryWriter = System.IO.BinaryWriter;
 using Xceed.Zip;
 using Xceed.FileSystem;
 
@@ -411,8 +410,7 @@ namespace Xceed.Zip.ReaderWriter
     /// </summary>
     public Stream GetItemDataStream()
     {
-      ItemDataStreamWriter writer = new ItemDataStreamWriter( this );
-      return writer;
+      return new ItemDataStreamWriter( this );
     }
 
 
@@ -534,7 +532,7 @@ namespace Xceed.Zip.ReaderWriter
         {
           int bytesToWrite = ( int ) ( headerStream.Position - initialPosition );
 
-          m_innerStream.Write( outputBuffer, outputOffset, ( int )bytesToWrite );
+          m_innerStream.Write( outputBuffer, outputOffset, bytesToWrite );
         }
       }
       finally
@@ -726,7 +724,7 @@ namespace Xceed.Zip.ReaderWriter
       // A fixed 64 KB buffer holds one header at a time. Every header write resets its position to
       // 0 afterwards.
       var memoryStream = new MemoryStream( new byte[ 65536 ], 0, 65536, true, true );
-      m_headerWriter = new ZipBinaryWriter( memoryStream, Encoding.UTF8 );
+      m_headerWriter = new BinaryWriter( memoryStream, Encoding.UTF8 );
     }
 
     internal void CloseInnerStreams()
@@ -936,10 +934,10 @@ namespace Xceed.Zip.ReaderWriter
       // directly follow the Zip64 end record.
       using( MemoryStream locatorStream = new MemoryStream() )
       {
-        ZipBinaryWriter writer = new ZipBinaryWriter( locatorStream );
+        BinaryWriter writer = new BinaryWriter( locatorStream );
         try
         {
-          writer.Write( 0x07064b50u ); //Zip64 end of central directory locator signature
+          writer.Write( EndHeader.Zip64LocatorSignature ); //Zip64 end of central directory locator signature
           writer.Write( ( uint )0 );// Number of the disk with the start of the zip64 end of central directory 
           writer.Write( zip64EndHeaderOffset );//Relative offset of the zip64 end of central directory record 
           writer.Write( ( uint )1 ); // Number of disks
@@ -959,20 +957,20 @@ namespace Xceed.Zip.ReaderWriter
       byte[] data = null;
       ulong endOffset = 0;
 
-      using( MemoryStream locatorStream = new MemoryStream() )
+      using( MemoryStream recordStream = new MemoryStream() )
       {
-        ZipBinaryWriter writer = new ZipBinaryWriter( locatorStream );
+        BinaryWriter writer = new BinaryWriter( recordStream );
         try
         {
           // The record's own offset is captured before it is written, so the locator can point
           // back to it.
           endOffset = ( ulong )m_innerStream.Position;
-          writer.Write( 0x06064b50u ); //Zip64 end of central directory record signature
+          writer.Write( EndHeader.Zip64EndHeaderSignature ); //Zip64 end of central directory record signature
           // 44 excludes the signature and this size field itself: 2+2+4+4+8+8+8+8 = 44 bytes
           // follow.
           writer.Write( ( ulong )44 ); // Size of zip64 end of central directory record
-          writer.Write( ( ushort )45 ); // Version made by
-          writer.Write( ( ushort )45 ); // Version needed to extract
+          writer.Write( ( ushort )ZipVersionField.VerZip64 ); // Version made by
+          writer.Write( ( ushort )ZipVersionField.VerZip64 ); // Version needed to extract
           writer.Write( ( uint )0 ); // Number of this disk
           writer.Write( ( uint )0 ); // Number of the disk with the start of the central directory 
           writer.Write( ( ulong )m_itemInfoList.Count ); // Total number of entries in the central directory on this disk
@@ -984,7 +982,7 @@ namespace Xceed.Zip.ReaderWriter
         {
           writer.Close();
         }
-        data = locatorStream.ToArray();
+        data = recordStream.ToArray();
       }
 
       m_innerStream.Write( data, 0, data.Length );
@@ -996,12 +994,12 @@ namespace Xceed.Zip.ReaderWriter
     {
       byte[] data = null;
 
-      using( MemoryStream locatorStream = new MemoryStream() )
+      using( MemoryStream recordStream = new MemoryStream() )
       {
-        ZipBinaryWriter writer = new ZipBinaryWriter( locatorStream );
+        BinaryWriter writer = new BinaryWriter( recordStream );
         try
         {
-          writer.Write( 0x06054b50u );//End of central directory signature
+          writer.Write( EndHeader.EndHeaderSignature );//End of central directory signature
           writer.Write( ( ushort )0 ); // number of this disk
           writer.Write( ( ushort )0 ); // number of the disk with the start of the central directory 
           // The 16- and 32-bit fields are passed through SafeUInt16 and SafeUInt32 because with
@@ -1025,7 +1023,7 @@ namespace Xceed.Zip.ReaderWriter
         {
           writer.Close();
         }
-        data = locatorStream.ToArray();
+        data = recordStream.ToArray();
       }
 
       m_innerStream.Write( data, 0, data.Length );
@@ -1106,7 +1104,7 @@ namespace Xceed.Zip.ReaderWriter
 
     ItemHeader.TransientData m_textData;
 
-    ZipBinaryWriter m_headerWriter;
+    BinaryWriter m_headerWriter;
 
     Encoding m_defaultPasswordTextEncoding;
 
@@ -1313,9 +1311,7 @@ namespace Xceed.Zip.ReaderWriter
       {
         m_zipWriter.WriteItemLocalHeaderInternal( m_zipItemLocalHeader );
 
-        Stream iostream = m_zipWriter.GetItemDataStream();
-
-        return iostream;
+        return m_zipWriter.GetItemDataStream();
       }
 
       public MultiThreadExceptionAction OnException( Exception exception )
