@@ -91,8 +91,8 @@ class CMemBlockManagerMt : CMemBlockManager, IDisposable
     
     for( ; ; )
     {
-      if( AllocateSpace( desiredNumberOfBlocks, numNoLockBlocks ) == 0 )
-        return 0;
+      if( AllocateSpace( desiredNumberOfBlocks, numNoLockBlocks ) == MyWindows.S_OK )
+        return MyWindows.S_OK;
 
       if( desiredNumberOfBlocks == numNoLockBlocks )
         return MyWindows.E_OUTOFMEMORY;

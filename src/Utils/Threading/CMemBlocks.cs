@@ -40,13 +40,13 @@ class CMemBlocks
 
       uint hr = StreamUtils.WriteStream( outStream, manager.Data, checked( (int)Blocks[ i ] ), curSize );
 
-      if( hr != 0 )
+      if( hr != MyWindows.S_OK )
         return hr;
 
       totalSize = checked ( totalSize - curSize );
       i = checked( i + 1 );
     }
-    return 0;
+    return MyWindows.S_OK;
   }
 }
 

@@ -80,7 +80,7 @@ namespace Xceed.Utils.Threading
                 Item.Aborted = true;
 
             if (OutStreamSpec != null)
-                OutStreamSpec.StopWriting(unchecked((uint)(-2147467260))); // E_ABORT;
+                OutStreamSpec.StopWriting(MyWindows.E_ABORT);
 
             if (Threads.Event_IsCreated(CompressEvent))
                 CompressEvent.Set();

@@ -25,9 +25,9 @@ namespace Xceed.Utils.Threading
                 offset += (int)processedSizeLoc;
                 size -= processedSizeLoc;
                 if (processedSizeLoc == 0)
-                    return 0;
+                    return MyWindows.S_OK;
             }
-            return 0;
+            return MyWindows.S_OK;
         }
 
         /// <summary>
@@ -37,11 +37,11 @@ namespace Xceed.Utils.Threading
         {
             uint realProcessedSize = size;
             uint res = StreamUtils.ReadStream(stream, data, offset, ref realProcessedSize);
-            if (res != 0)
+            if (res != MyWindows.S_OK)
                 return res;
             if (size != realProcessedSize)
-                return 1; // S_FALSE;
-            return 0;
+                return MyWindows.S_FALSE;
+            return MyWindows.S_OK;
         }
 
         /// <summary>
@@ -51,11 +51,11 @@ namespace Xceed.Utils.Threading
         {
             uint realProcessedSize = size;
             uint res = StreamUtils.ReadStream(stream, data, offset, ref realProcessedSize);
-            if (res != 0)
+            if (res != MyWindows.S_OK)
                 return res;
             if (size != realProcessedSize)
-                return unchecked((uint)(-2147467259)); //E_FAIL;
-            return 0;
+                return MyWindows.E_FAIL;
+            return MyWindows.S_OK;
         }
 
         /// <summary>
@@ -71,9 +71,9 @@ namespace Xceed.Utils.Threading
                 offset += (int)processedSizeLocal;
                 size -= processedSizeLocal;
                 if (processedSizeLocal == 0)
-                    return unchecked((uint)(-2147467259));
+                    return MyWindows.E_FAIL;
             }
-            return 0;
+            return MyWindows.S_OK;
         }
     }
 }
