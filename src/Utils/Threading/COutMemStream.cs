@@ -166,8 +166,7 @@ namespace Xceed.Utils.Threading
                             {
                                 _realStreamMode = true;
                                 WriteToRealStream();
-                                int tmp = OutSeqStream.Write(data, offset, size);
-                                writtenTotal += tmp;
+                                writtenTotal += OutSeqStream.Write(data, offset, size);
                                 return writtenTotal;
                             }
                         case 2:
@@ -194,9 +193,6 @@ namespace Xceed.Utils.Threading
         /// </summary>
         public override long Seek(long offset, System.IO.SeekOrigin seekOrigin)
         {
-            long res = 0;
-            res = 0;
-
             if (_realStreamMode)
             {
                 if (OutStream == null)
@@ -222,8 +218,7 @@ namespace Xceed.Utils.Threading
                 throw new System.NotImplementedException();
             }
 
-            res = (long)GetPos();
-            return res;
+            return (long)GetPos();
         }
 
 

@@ -32,8 +32,7 @@ class CRecordVector<T>
 
   public T Back()
   {
-    T retValue = m_list[ checked( m_list.Count - 1 ) ];
-    return retValue;
+    return m_list[ checked( m_list.Count - 1 ) ];
   }
 
   public void DeleteBack()

@@ -101,18 +101,18 @@ namespace Xceed.Utils.Threading
                     break;
                 // Item is copied to a local first, so the finally block reports on the same item
                 // even if the field is replaced.
-                Xceed.FileSystem.Threading.IMultiThreadItem t = Item;
+                Xceed.FileSystem.Threading.IMultiThreadItem item = Item;
                 try
                 {
                     try
                     {
                         Exception ex;
-                        t.Process(out ex);
-                        t.Exception = ex;
+                        item.Process(out ex);
+                        item.Exception = ex;
                     }
                     catch (System.Exception ex)
                     {
-                        t.Exception = ex;
+                        item.Exception = ex;
 
                         string exceptionDisplay = String.Format("{0}: -->{1}: {2}\n{3}", Thread.CurrentThread.ManagedThreadId, ex.GetType().Name, ex.Message, ex.StackTrace);
                         System.Diagnostics.Debug.WriteLine(exceptionDisplay);
@@ -127,7 +127,7 @@ namespace Xceed.Utils.Threading
                 }
                 finally
                 {
-                    t.ProcessEnded(t.Exception);
+                    item.ProcessEnded(item.Exception);
                     CompressionCompletedEvent.Set();
                 }
             }
@@ -135,8 +135,8 @@ namespace Xceed.Utils.Threading
 
         private void FuncToRun(object param)
         {
-            CThreadInfo item = (CThreadInfo)param;
-            item.WaitAndCode();
+            CThreadInfo info = (CThreadInfo)param;
+            info.WaitAndCode();
         }
     }
 }

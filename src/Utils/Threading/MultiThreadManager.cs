@@ -186,12 +186,12 @@ class MultiThreadManager : IDisposable
     else if( memoryPerThread > MultiThreadManager.MaxMemoryPerThread )
       memoryPerThread = MultiThreadManager.MaxMemoryPerThread;
 
-    ulong maxVelocityMemory = (ulong) Int32.MaxValue;
-    ulong numThreadsRatio = (ulong) memoryPerThread;
-    ulong numThreadsRatio2 = (ulong) numThreads;
+    ulong maxTotalMemory = (ulong) Int32.MaxValue;
+    ulong threadMemory = (ulong) memoryPerThread;
+    ulong threadCount = (ulong) numThreads;
 
-    if( ( numThreadsRatio * numThreadsRatio2 ) > maxVelocityMemory)
-      memoryPerThread = (int)( maxVelocityMemory / numThreadsRatio2 );
+    if( ( threadMemory * threadCount ) > maxTotalMemory)
+      memoryPerThread = (int)( maxTotalMemory / threadCount );
     return memoryPerThread;
   }
 
@@ -482,23 +482,17 @@ class MultiThreadManager : IDisposable
 
   private bool HasWork()
   {
-    bool hasWork = ( this.HasThreads() || this.HasBufferedItems() );
-
-    return hasWork;
+    return ( this.HasThreads() || this.HasBufferedItems() );
   }
  
   private bool HasThreads()
   {
-    bool hasThreads = ( ( !m_items.IsEmpty ) || ( threadIndices.Count > 0  ) );
-
-    return hasThreads;
+    return ( ( !m_items.IsEmpty ) || ( threadIndices.Count > 0  ) );
   }
 
   private bool HasBufferedItems()
   {
-    bool hasBufferedItems = ( this.refs.RefsList.Count > 0 );
-
-    return hasBufferedItems;
+    return ( this.refs.RefsList.Count > 0 );
   }
 
   CMemBlockManagerMt memManager;
