@@ -359,8 +359,7 @@ namespace Xceed.Utils.Storage
 
       // The first stored item is looked up with exists false, so a missing entry is created as a
       // non-existing placeholder.
-      StorageItemHandler itemHandler = this.GetItem( item.FullName, false );
-      return itemHandler;
+      return this.GetItem( item.FullName, false );
     }
 
     /// <summary>

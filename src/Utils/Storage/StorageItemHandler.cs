@@ -133,8 +133,7 @@ namespace Xceed.Utils.Storage
         // Trims the trailing separator so that a folder name such as "a\b\" yields "b" rather than
         // an empty name.
         fullName = fullName.TrimEnd( Xceed.Utils.Paths.Path.DirectorySeparatorChar );
-        var name = Xceed.Utils.Paths.Path.GetFileNameSimple( fullName );
-        return name;
+        return Xceed.Utils.Paths.Path.GetFileNameSimple( fullName );
       }
     }
 

@@ -378,7 +378,7 @@ namespace Xceed.Utils.Storage
 
     #endregion
 
-    #region WriteNoSplit
+    #region WriteNoBreak
 
     public void WriteNoBreak(byte[] buffer, int offset, int count)
     {
@@ -523,7 +523,6 @@ namespace Xceed.Utils.Storage
 
       if ( m_writing )
       {
-        var unused = m_storage.StorageFile;
         m_innerStream = m_storage.OpenStorageFileForWriting();
 
         // The self-tracked position restarts on the new disk.
