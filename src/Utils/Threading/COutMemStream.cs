@@ -122,7 +122,7 @@ namespace Xceed.Utils.Threading
                     uint remain = _memManager.GetBlockSize() - _curBlockPos;
                     // The copy is limited to the rest of the current block; for example, with a 64
                     // KB block and position 60 KB, at most 4 KB goes in this pass.
-                    if ((long)size < remain) remain = (uint)size;
+                    if (size < remain) remain = (uint)size;
 
 
                     Buffer.BlockCopy(data, offset, dest, (int)destPos, (int)remain);
