@@ -122,7 +122,7 @@ namespace Xceed.Utils.Threading
                     uint remain = _memManager.GetBlockSize() - _curBlockPos;
                     // The copy is limited to the rest of the current block; for example, with a 64
                     // KB block and position 60 KB, at most 4 KB goes in this pass.
-                    if ((long)size < remain) remain = (uint)size;
+                    if (size < remain) remain = (uint)size;
 
 
                     Buffer.BlockCopy(data, offset, dest, (int)destPos, (int)remain);
@@ -166,8 +166,7 @@ namespace Xceed.Utils.Threading
                             {
                                 _realStreamMode = true;
                                 WriteToRealStream();
-                                int tmp = OutSeqStream.Write(data, offset, size);
-                                writtenTotal += tmp;
+                                writtenTotal += OutSeqStream.Write(data, offset, size);
                                 return writtenTotal;
                             }
                         case 2:
@@ -194,9 +193,6 @@ namespace Xceed.Utils.Threading
         /// </summary>
         public override long Seek(long offset, System.IO.SeekOrigin seekOrigin)
         {
-            long res = 0;
-            res = 0;
-
             if (_realStreamMode)
             {
                 if (OutStream == null)
@@ -222,8 +218,7 @@ namespace Xceed.Utils.Threading
                 throw new System.NotImplementedException();
             }
 
-            res = (long)GetPos();
-            return res;
+            return (long)GetPos();
         }
 
 
