@@ -782,12 +782,12 @@ namespace Xceed.FileSystem
     protected virtual FileSystemItem ListCopyTo( FileSystemEventsSession session, bool replaceExistingFiles )
     {
       Xceed.FileSystem.Threading.IMultiThreadManager threadManager = session.MultiThreadManager;
-      // "multithread" is true only when the session has no thread manager. In that case each pair
+      // "singleThreaded" is true only when the session has no thread manager. Then each pair
       // is copied inline and completed here. With a manager, pairs are only queued, and their
       // completion is not raised in this loop.
-      bool multithread = ( threadManager == null );
+      bool singleThreaded = ( threadManager == null );
 
-      ItemPair firstItemPair = session.GetNextItemPair( multithread, true );
+      ItemPair firstItemPair = session.GetNextItemPair( singleThreaded, true );
       ItemPair currentItemPair = firstItemPair;
       // Inline, folders are only created in the loop; they get their properties after it,
       // innermost first, once their items are in place.
@@ -797,7 +797,7 @@ namespace Xceed.FileSystem
       {
         this.ListCopyToCore( session, currentItemPair, replaceExistingFiles );
 
-        if( multithread == true )
+        if( singleThreaded == true )
         {
           session.OnItemCompleted();
 
@@ -805,7 +805,7 @@ namespace Xceed.FileSystem
             folderPairs.Insert( 0, currentItemPair );
         }
 
-        currentItemPair = session.GetNextItemPair( multithread, true );
+        currentItemPair = session.GetNextItemPair( singleThreaded, true );
       }
 
       foreach( ItemPair folderPair in folderPairs )
@@ -973,14 +973,14 @@ namespace Xceed.FileSystem
     protected virtual FileSystemItem ListMoveTo( FileSystemEventsSession session, bool replaceExistingFiles )
     {
       ItemPair currentItemPair;
-      ItemPair currentItemPairItem = null;
+      ItemPair lastItemPair = null;
       do
       {
         currentItemPair = session.GetNextItemPair( true );
 
         if( currentItemPair != null )
         {
-          currentItemPairItem = currentItemPair;
+          lastItemPair = currentItemPair;
 
           this.ListMoveToCore( session, currentItemPair, replaceExistingFiles );
 
@@ -991,8 +991,8 @@ namespace Xceed.FileSystem
 
       // Move returns the target of the last pair processed, while copy returns the first;
       // BuildList is called with "forward" false in MoveTo.
-      if( currentItemPairItem != null )
-        return currentItemPairItem.target;
+      if( lastItemPair != null )
+        return lastItemPair.target;
 
       throw new FileSystemInternalException( "The lastItemPair is null in ListMoveTo" );
     }
@@ -1479,7 +1479,7 @@ namespace Xceed.FileSystem
     /// </summary>
     protected static bool PrepareException( FileSystemItem item, ref Exception except )
     {
-      bool isFileSystemException = true;
+      bool canRethrow = true;
 
       FileSystemException fileSystemException = except as FileSystemException;
 
@@ -1488,7 +1488,7 @@ namespace Xceed.FileSystem
         if( fileSystemException.Item == null )
           fileSystemException.Item = item;
 
-        return isFileSystemException;
+        return canRethrow;
       }
 
       // With no item the static filter decides; with an item its overridable IsPublicException
@@ -1496,11 +1496,11 @@ namespace Xceed.FileSystem
       bool isPublicException = ( item != null ) ? item.IsPublicException( except ) : ExceptionFilter.IsPublicException( except );
 
       if( isPublicException == true )
-        return isFileSystemException;
+        return canRethrow;
 
-      isFileSystemException = false;
+      canRethrow = false;
       except = new FileSystemInternalException( item, except );
-      return isFileSystemException;
+      return canRethrow;
     }
 
     protected virtual bool IsPublicException( Exception exception )
