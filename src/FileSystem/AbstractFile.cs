@@ -831,7 +831,7 @@ namespace Xceed.FileSystem
 
       try
       {
-        int totalBytesProcessed = 0;
+        int lastBytesRead = 0;
         int bytesRead;
         // The abort flag is checked before each Read, so an abort stops the copy between chunks
         // and never in the middle of one. A chunk that has already been read is always written
@@ -841,18 +841,18 @@ namespace Xceed.FileSystem
           // Progress for a chunk is reported only when the next chunk has been read, so each
           // report lags one chunk behind. The final chunk is never reported here. The caller
           // accounts for it, as FileMultiThreadItem.Process does with OnBytesCompleted.
-          if( totalBytesProcessed > 0 )
+          if( lastBytesRead > 0 )
           {
             if( byteProgressionEventArgs == null )
-              session.OnBytesProcessed( totalBytesProcessed );
+              session.OnBytesProcessed( lastBytesRead );
             else
-              session.OnBytesProcessed( byteProgressionEventArgs, totalBytesProcessed );
+              session.OnBytesProcessed( byteProgressionEventArgs, lastBytesRead );
           }
 
           // This holds only the size of the last chunk, not a running total. With a 65536-byte
           // buffer and a 150000-byte source, the reads return 65536, 65536 and 18928 bytes. The
           // loop reports 65536 twice, and the last 18928 bytes are never reported.
-          totalBytesProcessed = bytesRead;
+          lastBytesRead = bytesRead;
           // Only bytesRead bytes are written, never bufferSize. A short read, such as the end of
           // the stream or a network source, must not copy stale bytes from the previous chunk.
           destinationStream.Write( buffer, bufferOffset, bytesRead );
