@@ -318,10 +318,10 @@ namespace Xceed.FileSystem
           currentFileBytes.Total = 0;
           currentFileBytes.Processed = 0;
 
-          long tmp = this.GetItemSize( current );
+          long itemSize = this.GetItemSize( current );
 
-          if( tmp > 0 )
-            currentFileBytes.Total += tmp;
+          if( itemSize > 0 )
+            currentFileBytes.Total += itemSize;
 
           byteProgressionArgs.UserData = m_userData;
 
