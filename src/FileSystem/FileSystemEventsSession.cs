@@ -520,9 +520,8 @@ namespace Xceed.FileSystem
       if( ( ! ( except is FileSystemException ) )
         && ( ! ( ExceptionFilter.IsPublicException( except ) ) ) )
       {
-        FileSystemInternalException tmp = new FileSystemInternalException( except );
-        except = tmp;
-        wrappedForwarded = tmp;
+        wrappedForwarded = new FileSystemInternalException( except );
+        except = wrappedForwarded;
       }
 
       if( m_events.WantsItemException )
@@ -593,9 +592,8 @@ namespace Xceed.FileSystem
       if( ( ! ( exception is FileSystemException ) )
         && ( ! ( ExceptionFilter.IsPublicException( exception ) ) ) )
       {
-        FileSystemInternalException tmp = new FileSystemInternalException( exception );
-        exception = tmp;
-        wrappedForwarded = tmp;
+        wrappedForwarded = new FileSystemInternalException( exception );
+        exception = wrappedForwarded;
       }
 
       if( m_events.WantsPathException )

@@ -44,13 +44,12 @@ namespace Xceed.FileSystem
         itemTypeString = "unspecified";
 
       char invalidChar = path[ invalidCharIndex ];
-      string message = string.Format(
+      return string.Format(
         "The character '{1}' at index {2} in path '{0}' is invalid for the {3} class.",
         path,
         invalidChar,
         invalidCharIndex,
         itemTypeString );
-      return message;
     }
 
     public string Path
@@ -86,8 +85,7 @@ namespace Xceed.FileSystem
     {
       get
       {
-        char c = this.Path[ this.InvalidCharIndex ];
-        return c;
+        return this.Path[ this.InvalidCharIndex ];
       }
     }
 

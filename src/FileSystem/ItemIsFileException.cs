@@ -29,10 +29,9 @@ namespace Xceed.FileSystem
 
     public static string DefaultMessage( string path )
     {
-      string message = string.Format(
+      return string.Format(
         "The name '{0}' represents a file.",
         path );
-      return message;
     }
 
     public string Path

@@ -28,10 +28,9 @@ namespace Xceed.FileSystem
 
     public static string DefaultMessage( string path )
     {
-      string message = string.Format(
+      return string.Format(
         "The name '{0}' represents a folder.",
         path );
-      return message;
     }
 
     public string Path
