@@ -671,7 +671,6 @@ namespace Xceed.FileSystem
           bool canDelete = true;
           if( currentItemPair.current is AbstractFolder )
           {
-            // A folder that still contains items is not deleted here.
             AbstractFolder currentFolder = (AbstractFolder)currentItemPair.current;
 
             // A non-empty folder is skipped silently, not reported as a failure.
@@ -1398,7 +1397,6 @@ namespace Xceed.FileSystem
       // A folder that still holds items is left in place without error.
       if( this is AbstractFolder )
       {
-        // A folder that still contains items is not deleted here.
         AbstractFolder folder = (AbstractFolder)this;
         if( folder.GetItems( false ).Length != 0 )
           canDelete = false;
