@@ -67,9 +67,7 @@ namespace Xceed.Grid.Reporting
     {
       // Every unit is converted through hundredths of an inch. One hundredth is 0.254 mm, 0.0254
       // cm or 0.16 sixteenths.
-      Unit unit = sourceUnit;
-
-      switch( unit )
+      switch( sourceUnit )
       {
         case Unit.Millimeters:
           // Math.Round rounds a midpoint to the even neighbor. For example, 0.381 mm is 1.5
@@ -103,11 +101,9 @@ namespace Xceed.Grid.Reporting
     /// <returns>The specified value converted into the base measurement unit.</returns>
     public static double FromHundredthsOfAnInch( int value, Unit destinationUnit )
     {
-      Unit unit = destinationUnit;
-
       // No rounding is done here, so a round trip can differ from the input. For example, 1 mm
       // becomes 4 hundredths, which converts back to 1.016 mm.
-      switch( unit )
+      switch( destinationUnit )
       {
         case Unit.Millimeters:
           return value * 0.254;
