@@ -232,7 +232,7 @@ namespace Xceed.Grid.Reporting
       set
       {
         // The value -1 acts as a "reset to default" sentinel, as for BackgroundImageAlignment.
-        if( value == ( ImageStyle )( -1 ) )
+        if( value == ImageStyle.None )
         {
           this.ResetBackgroundImageStyle();
           return;
