@@ -19,7 +19,7 @@ namespace Xceed.Grid.Reporting
         /// Copying is delegated to the base class's copy constructor. No field is copied here.
         /// </summary>
         protected GroupReportStyle( GroupReportStyle groupReportStyle )
-          : base( ( GridElementReportStyle )groupReportStyle )
+          : base( groupReportStyle )
         {
         }
 
