@@ -770,10 +770,9 @@ namespace Xceed.Editors
 
     protected internal override void OnColumnRemoved( ColumnRemovedEventArgs e )
     {
-      Column column = e.Column;
       // Removes the handler added in OnColumnAdded so that a removed column no longer triggers
       // width updates.
-      column.VisibleChanged -= new EventHandler( this.Column_VisibleChanged );
+      e.Column.VisibleChanged -= new EventHandler( this.Column_VisibleChanged );
 
       base.OnColumnRemoved( e );
     }
@@ -796,11 +795,7 @@ namespace Xceed.Editors
         if( container == null )
           return null;
 
-        Control control = container.BoundControl;
-
-        WinComboBox winCombo = control as WinComboBox;
-
-        return winCombo;
+        return container.BoundControl as WinComboBox;
       }
     }
 
