@@ -231,7 +231,7 @@ namespace Xceed.Grid.Reporting
       }
       set
       {
-        // The value -1 acts as a "reset to default" sentinel, as for BackgroundImageAlignment.
+        // ImageStyle.None (-1) acts as a "reset to default" sentinel, as for BackgroundImageAlignment.
         if( value == ImageStyle.None )
         {
           this.ResetBackgroundImageStyle();
