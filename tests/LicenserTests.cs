@@ -5,6 +5,9 @@ using Xceed.Validation;
 using Xceed.Zip;
 using Xunit;
 
+// The test classes run one after another: CheckBoxViewer's painted bitmaps sit in one static cache that the grid tests share.
+[assembly: CollectionBehavior( DisableTestParallelization = true )]
+
 namespace Xceed.Tests
 {
   [CollectionDefinition( "Licence", DisableParallelization = true )]

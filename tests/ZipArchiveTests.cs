@@ -204,19 +204,33 @@ namespace Xceed.Tests
     [InlineData( EncryptionMethod.WinZipAes, CompressionMethod.PPMd )]
     public void EncryptedEntriesNeedTheirPassword( EncryptionMethod method, CompressionMethod compression )
     {
-      ZipArchive archive = this.Open( "e.zip" );
-      ZippedFile file = ( ZippedFile )archive.GetFile( "secret.txt" );
+      ZippedFile file;
 
-      using( Stream stream = file.OpenWrite( compression, CompressionLevel.Normal, "right", method, 256 ) )
-        stream.Write( Data( 1000 ), 0, 1000 );
+      // The traditional header checks one byte, so a wrong password passes it once in 256 headers:
+      // the entry is written again, with a new header, until the wrong password is refused, 3 times at most.
+      for( int tries = method == EncryptionMethod.Compatible ? 3 : 1; ; tries-- )
+      {
+        file = ( ZippedFile )this.Open( "e.zip" ).GetFile( "secret.txt" );
 
-      ZipArchive.ClearCachedZipHandlers();
-      file = ( ZippedFile )this.Open( "e.zip" ).GetFile( "secret.txt" );
+        using( Stream stream = file.OpenWrite( compression, CompressionLevel.Normal, "right", method, 256 ) )
+          stream.Write( Data( 1000 ), 0, 1000 );
 
-      Assert.True( file.Encrypted );
-      Assert.Equal( method, file.EncryptionMethod );
-      Assert.Equal( Data( 1000 ), Read( file.OpenRead( "right" ) ) );
-      Assert.Throws<InvalidDecryptionPasswordException>( () => Read( file.OpenRead( "wrong" ) ) );
+        ZipArchive.ClearCachedZipHandlers();
+        file = ( ZippedFile )this.Open( "e.zip" ).GetFile( "secret.txt" );
+
+        Assert.True( file.Encrypted );
+        Assert.Equal( method, file.EncryptionMethod );
+        Assert.Equal( Data( 1000 ), Read( file.OpenRead( "right" ) ) );
+
+        Exception refusal = Record.Exception( () => Read( file.OpenRead( "wrong" ) ) );
+
+        if( refusal is InvalidDecryptionPasswordException || tries == 1 )
+        {
+          Assert.IsType<InvalidDecryptionPasswordException>( refusal );
+          break;
+        }
+      }
+
       Assert.Throws<InvalidDecryptionPasswordException>( () => file.OpenRead() );
     }
 
